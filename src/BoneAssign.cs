@@ -1,0 +1,63 @@
+using UnityEngine;
+
+/// <summary>
+/// Each frame of animation, every saved vertex is moved by the world offset between ModelTarg and
+/// this transform. The rend mesh must keep the vertex count it had in Awake.
+/// </summary>
+public class BoneAssign : MonoBehaviour {
+
+
+	public MeshFilter rend;
+	public MeshFilter target;
+
+	public Transform ModelTarg;
+
+	private GameObject newtrans;
+	public Vector3 [] Vpossave;
+
+	public Animation anim;
+
+	private void Awake()
+	{
+		Mesh tnm = Object.Instantiate(rend.sharedMesh);
+		Vpossave = tnm.vertices;
+		newtrans = new GameObject("NEWTRANS");
+		newtrans.transform.position = transform.position;
+		newtrans.transform.rotation = transform.rotation;
+		newtrans.transform.parent = transform.parent;
+	}
+
+	/// <summary>
+	/// This runs in LateUpdate so that ModelTarg already holds this frame's animated pose.
+	/// </summary>
+	private void LateUpdate()
+	{
+		if(anim.isPlaying)
+		{
+			newtrans.transform.position = ModelTarg.position;
+			newtrans.transform.rotation = ModelTarg.rotation;
+
+			Vector3 vdiff = newtrans.transform.localPosition - transform.localPosition;
+
+
+			// A new mesh copy is made every animated frame.
+			Mesh tnm = Object.Instantiate(rend.sharedMesh);
+
+			Vector3[] bones = tnm.vertices;
+
+
+			for(int n = 0;n < bones.Length;n++)
+			{
+				Vector3 p1 = ModelTarg.TransformPoint(Vpossave[n]);
+				Vector3 p2 = transform.TransformPoint(Vpossave[n]);
+				bones[n] = Vpossave[n] + (p1 - p2);
+			}
+
+			tnm.vertices = bones;
+			tnm.RecalculateBounds ();
+			rend.sharedMesh = tnm;
+		
+		}
+	
+	}
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class ScaleMin : MonoBehaviour {
+
+	public RectTransform ParTrans;
+	public RectTransform MyTrans;
+	public float rat;
+	public float rat2;
+
+	void Update () {
+
+		rat = ParTrans.lossyScale.x/ParTrans.lossyScale.y;
+		rat2 = ParTrans.lossyScale.y/ParTrans.lossyScale.x;
+
+		// The shorter axis is shrunk by the parent's aspect ratio, keeping this 0.79-scaled child
+		// undistorted inside a non-uniform parent.
+		Vector3 s = new Vector3(.79f * Mathf.Min(1,rat),.79f * Mathf.Min(1,rat2),.79f);
+
+		MyTrans.localScale = s;
+
+	}
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps only the Y rotation opposite the camera's, leaving X and Z untouched.
+/// </summary>
+public class Swivel : MonoBehaviour {
+	public Transform Cam;
+	// Use this for initialization
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		Vector3 v3=transform.eulerAngles;
+		// The sign is negated, so this mirrors the camera yaw rather than copying it.
+		v3.y=-Cam.eulerAngles.y;
+		transform.eulerAngles=v3;
+	}
+}

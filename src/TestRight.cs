@@ -1,0 +1,19 @@
+using UnityEngine;
+/// <summary>
+/// Runs in the editor too, drawing rays to compare transform.right with a right vector built from
+/// forward.
+/// </summary>
+[ExecuteInEditMode]
+public class TestRight : MonoBehaviour {
+
+	// Update is called once per frame
+	void Update () {
+		Vector3 ff=transform.forward;
+		// Swapping forward x and z with a negated x rotates it 90 degrees about Y, e.g. forward
+		// (0,0,1) gives (1,0,0).
+		Vector3 ggr=new Vector3(ff.z,ff.y,-ff.x);
+		Debug.DrawRay(transform.position,transform.right,Color.yellow);
+		Debug.DrawRay(transform.position,ggr,Color.red);
+		Debug.DrawRay(transform.position,ff,Color.green);
+	}
+}

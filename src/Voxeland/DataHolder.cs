@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Voxeland
+{
+/// <summary>
+/// Declares no members; it can only be attached as a component.
+/// </summary>
+public class DataHolder:MonoBehaviour
+{
+}
+}
