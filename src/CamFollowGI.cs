@@ -31,8 +31,7 @@ public class CamFollowGI : MonoBehaviour
 			{
 				GiScript.thecounter = 0;
 			}
-			// cnt is never increased here, so force stays set and the counter is zeroed every
-			// frame after the first move.
+			cnt++;
 			if(cnt>2)
 			{
 				force = false;

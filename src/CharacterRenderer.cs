@@ -821,7 +821,6 @@ public class CharacterRenderer : MonoBehaviour
             for (int j = 0; j < TheDude.CharacterMeshLOD[lod].CharacterMeshs[i].RenderMaterials.Length; j++)
             {
                 int matpos = TheDude.CharacterMeshLOD[lod].CharacterMeshs[i].RenderMaterials[j];
-                matpos = j;
                 mat = TheDude.CharacterMeshLOD[lod].CharacterMeshs[i].AllMaterials[matpos];
                 if (TheDude.CharacterMeshLOD[lod].CharacterMeshs[i].UseRandomMaterial)
                 {
@@ -1169,6 +1168,7 @@ public class CharacterRenderer : MonoBehaviour
                 }
                 else
                 {
+                    frm = new Mesh();
                     TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CMesh.BakeMesh(frm);
                 }
                 sm.Mesh.Add(frm);

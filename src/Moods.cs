@@ -95,9 +95,7 @@ public class Moods : MonoBehaviour
 			FadeToTint();
 			if(CurrentFade<=0)
 			{
-				// FadeOutTint is never cleared, so this sets FadeInTint true while still fading
-				// out. Every later frame then fades in and back out.
-				FadeInTint = FadeOutTint;
+				FadeOutTint = false;
 			}
 		}
 	}

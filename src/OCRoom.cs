@@ -39,6 +39,10 @@ public class OCRoom : MonoBehaviour
 				visible.Add(qq[m]);
 			}	
 		}
+		for (int n = 0; n < NotVisible.Length; n++)
+		{
+			notvisible.AddRange(NotVisible[n].GetComponentsInChildren<Renderer>());
+		}
 	}
 
 

@@ -94,7 +94,7 @@ public class SkinnedMeshCombiner : MonoBehaviour{
             newUV[i].y = Mathf.Lerp(packingResult[0+objectNum].yMin,packingResult[0+objectNum].yMax,oldUV[i].y); //lerp y UV
             //+1 to the loop
 
-            if(i>=(UVs[0+objectNum])+UVStart){
+            if(i+1>=(UVs[0+objectNum])+UVStart){
                 UVStart+=UVs[0+objectNum];
                 objectNum+=1;
             }

@@ -114,6 +114,7 @@ public class TheBattleMaker : MonoBehaviour
 				}
 			}
 			ai.HoldPosition = Armies [i].HoldPosition;
+			ai.SetRandom = Armies [i].TeamColor;
 
 			if (UnitLibrary [Armies [i].Unit].CustomSettings == true)
 			{

@@ -1423,7 +1423,7 @@ public class ThreadedMovement : MonoBehaviour
 									if (nextpoi != -1) {
 										Units [unit].Path.Add (nextpoi);
 										dcount++;
-										if (Units [unit].Path.Count >= 2 && dcount < MaxPathDraw && !UnitGrid.TheGrid [Units [unit].Path [Units [unit].Path.Count - 2]].ObNear) {
+										if (Units [unit].Path.Count >= 3 && dcount < MaxPathDraw && !UnitGrid.TheGrid [Units [unit].Path [Units [unit].Path.Count - 2]].ObNear) {
 											Units [unit].Path.RemoveAt (Units [unit].Path.Count - 2);
 										}
 									}

@@ -311,7 +311,7 @@ public class UnitGrid : MonoBehaviour
 
     /// <summary>
     /// Cell size is `us`; the added us * 0.25 is in cell units. Points at or left/below the grid
-    /// corner all map to cell 0, and ids are capped at total.
+    /// corner all map to cell 0, and ids are capped at the last cell, total - 1.
     /// </summary>
     public static int GetGridPosition(Vector3 pos)
     {
@@ -324,7 +324,7 @@ public class UnitGrid : MonoBehaviour
 
             // E.g. us 0.5 and pos 3.1, 1.2 from the corner: x = 6.325, y = 2.525, id = 6 *
             // GridSize + 2.
-            final = Mathf.Min((int)total, ((int)x * (int)gs) + (int)y);
+            final = Mathf.Min((int)total - 1, ((int)x * (int)gs) + (int)y);
 
         }
         return final;

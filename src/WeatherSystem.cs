@@ -121,7 +121,7 @@ public class WeatherSystem : MonoBehaviour
         currentweather = CurrentWeather;
 
 		if (lastdist != RenderDistance) { // change fog encdistance with view distance (render distance)
-			RenderSettings.fogEndDistance = RenderDistance * ClearFogDens;
+			RenderSettings.fogEndDistance = RenderDistance * (CurrentWeather == 2 ? StormFogDens : CurrentWeather == 1 ? OvercastFogDens : ClearFogDens);
 			lastdist = RenderDistance;
 		}
 		RaycastHit wheretocutrain = new RaycastHit ();
@@ -443,7 +443,7 @@ public class WeatherSystem : MonoBehaviour
 				mydaynight.SkyNightTop = Color.Lerp(CurrentSkyNightTop,OvercastNightTop,transition);
 				mydaynight.SkyNightHor = Color.Lerp(CurrentSkyNightHor,OvercastNightHor,transition);
 				mydaynight.SunAfternoon = Color.Lerp(CurrentSunDay,OvercastSunDay,transition);
-				mydaynight.SunMorning = Color.Lerp(CurrentSunDawn,OvercastSunDay,transition);
+				mydaynight.SunMorning = Color.Lerp(CurrentSunDawn,OvercastSunDawn,transition);
 
 				float FogValue = RenderDistance * OvercastFogDens;
 				RenderSettings.fogEndDistance = Mathf.Lerp(CurrentFogDens,FogValue,transition);
@@ -457,7 +457,7 @@ public class WeatherSystem : MonoBehaviour
 				mydaynight.SkyNightTop = Color.Lerp(CurrentSkyNightTop,ClearNightTop,transition);
 				mydaynight.SkyNightHor = Color.Lerp(CurrentSkyNightHor,ClearNightHor,transition);
 				mydaynight.SunAfternoon = Color.Lerp(CurrentSunDay,ClearSunDay,transition);
-				mydaynight.SunMorning = Color.Lerp(CurrentSunDawn,ClearSunDay,transition);
+				mydaynight.SunMorning = Color.Lerp(CurrentSunDawn,ClearSunDawn,transition);
 				float FogValue = RenderDistance * ClearFogDens;
 				RenderSettings.fogEndDistance = Mathf.Lerp(CurrentFogDens,FogValue,transition);
 			}

@@ -63,8 +63,7 @@ namespace Voxeland
 
 
 
-            // The loop count is fixed and does not read spreadIterations.
-            for (int t = 0; t < 10000; t++)
+            for (int t = 0; t < spreadIterations; t++)
             {
                 // Scans forward to the next grass cell, so spreading starts from grass that
                 // already exists. If there is none, the scan stops at the last cell.
@@ -97,9 +96,7 @@ namespace Voxeland
             {
                 for (int j = grass.offsetZ + margins; j < grass.offsetZ + grass.sizeZ - margins; j++)
                 {
-                    // The row index is offset by margins, so interior cells start at index
-                    // 2*margins. This only matches grass.offsetZ + margins when margins is 0.
-                    matrix3[0, j - grass.offsetZ + margins, 0] = grass[i, j];
+                    matrix3[0, j - grass.offsetZ - margins, 0] = grass[i, j];
                 }
 
                 Column column = data.WriteGrassColumn(i, grass.offsetZ + margins );

@@ -32,6 +32,9 @@ namespace UnityEngine
 		// Builds objects as a scene file would: every Awake comes after the whole build.
 		public static void Build(Action build) { Engine.Build(build); }
 
+		// The first live component of a type, as a test finds what a scene holds.
+		public static T Find<T>() where T : Component { foreach (T c in Engine.Live<T>()) return c; return null; }
+
 		public static void Frame(float dt = 1 / 30f) { Engine.Frame(dt); }
 		public static void Frames(int n, float dt = 1 / 30f) { for (int i = 0; i < n; i++) Engine.Frame(dt); }
 		public static bool RunUntil(Func<bool> done, int maxFrames, float dt = 1 / 30f)

@@ -1,0 +1,204 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The start's menu and battle, played through the game's own scripts.
+public class BattleTests
+{
+	static BattleMenu Menu()
+	{
+		TestWorld.Fresh();
+		return Program.OpenMenu();
+	}
+	static CompanyAI[] Companies()
+	{
+		return GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).ToArray();
+	}
+
+	[Fact]
+	public void BattleMenu_StartFillsTheMenuAndACategoryChangeRebuildsItsSlot()
+	{
+		BattleMenu menu = Menu();
+		Assert.Equal("Plains", menu.MapSel.captionText.text);
+		Assert.Equal(new[] { "None", "Infantry" }, menu.PlayerBattle[0].category.options.Select(o => o.text));
+		Assert.Equal("Swordsman", menu.PlayerBattle[0].unit.options[0].text);
+		Assert.Equal("16", menu.PlayerBattle[0].amount.text);
+		Assert.False(menu.PlayerBattle[2].Army.gameObject.activeSelf);
+		// 16 units give a side of 5; Spacing 3 and SpacingRanks 2 on a map 120 wide, rank 1.5.
+		float ratio = 1f / 120 / 2;
+		Vector3 scale = menu.PlayerBattle[0].Army.transform.localScale;
+		Assert.Equal((ratio * 10 + ratio * 2) / 1.5f, scale.x, 4);
+		Assert.Equal((ratio * 15 + ratio * 2) * 1.5f, scale.y, 4);
+		menu.PlayerBattle[0].category.value = 0;
+		Assert.Equal("None", menu.PlayerBattle[0].unit.options.Single().text);
+		Assert.Equal("0", menu.PlayerBattle[0].amount.text);
+		Assert.False(menu.PlayerBattle[0].Army.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void BattleMenu_StartBattleTurnsTheSlotsIntoArmiesAndLoadsTheMap()
+	{
+		BattleMenu menu = Menu();
+		menu.PlayerBattle[1].Orders.value = 1;
+		menu.PlayerBattle[2].category.value = 1;
+		menu.PlayerBattle[2].amount.text = "0";
+		menu.StartBattle();
+		Host.Frame();
+		TheBattleMaker maker = Host.Find<TheBattleMaker>();
+		Assert.Equal(2, maker.Armies.Count);
+		Assert.Equal(new[] { 0, 1 }, maker.Armies.Select(a => a.Team));
+		Assert.Equal(new[] { false, true }, maker.Armies.Select(a => a.HoldPosition));
+		Assert.Equal(new[] { 0, 1 }, maker.Armies.Select(a => a.TeamColor));
+		// The markers sit at 175 and 225 of a map panel 400 wide: 15 either side of the centre.
+		Assert.Equal(105, maker.Armies[0].Position.x, 3);
+		Assert.Equal(135, maker.Armies[1].Position.x, 3);
+		Assert.Equal(270, maker.Armies[0].Rotation.y, 3);
+		Assert.False(menu);
+	}
+
+	[Fact]
+	public void BattleMenu_WithNoArmyLeftLogsNoUnitsAndStays()
+	{
+		BattleMenu menu = Menu();
+		menu.PlayerBattle[0].category.value = 0;
+		menu.PlayerBattle[1].amount.text = "0";
+		menu.StartBattle();
+		Host.Frame();
+		Assert.Contains("No Units", Host.Log);
+		Assert.True(menu);
+		Assert.Null(GameObject.FindGameObjectWithTag("battle"));
+	}
+
+	[Fact]
+	public void Start_ASavedPrefsFileChoosesTheArmies()
+	{
+		TestWorld.Fresh();
+		File.WriteAllLines(Host.PrefsPath, new[] { "cat1=1", "unit1=0", "team1=0", "amount1=9", "rank1=1", "cat2=1", "unit2=0", "team2=2", "amount2=25", "rank2=1" });
+		Host.PrefsPath = Host.PrefsPath;
+		BattleMenu menu = Program.OpenMenu();
+		Assert.True(Program.StartBattle(menu));
+		CompanyAI[] ai = Companies();
+		Assert.Equal(new[] { 9, 25 }, ai.Select(a => a.Amount));
+		Assert.Equal(new[] { 0, 2 }, ai.Select(a => a.Team));
+	}
+
+	[Fact]
+	public void TheBattleMaker_SpawnsEachArmyAndGroupsTheTeams()
+	{
+		Assert.True(Program.StartBattle(Menu()));
+		CompanyAI[] ai = Companies();
+		Assert.Equal(new[] { 105f, 135f }, ai.Select(a => Mathf.Round(a.transform.position.x)));
+		Assert.Equal(new[] { 6, 6 }, ai.Select(a => a.FrontRow));
+		Assert.Equal(new[] { 0, 1 }, ai.Select(a => a.SetRandom));
+		Assert.Equal(new[] { "Team: 1 (Swordsmans)", "Team: 2 (Swordsmans)" }, Scenes.Battle.Teams.Select(t => t.TeamName));
+		Assert.Equal(6, Camera.main.transform.position.y, 3);
+		Assert.Equal(105, Camera.main.transform.position.x, 3);
+	}
+
+	[Fact]
+	public void UnitGrid_BuildsTheGridFromGroundRaycasts()
+	{
+		TestWorld.Fresh();
+		Host.Build(() =>
+		{
+			Box("Ground", 8, new Vector3(10, -0.5f, 10), new Vector3(20, 1, 20));
+			Box("Hill", 8, new Vector3(15, 1, 5), new Vector3(2, 2, 2));
+			Box("Wall", 20, new Vector3(5, 1, 15), new Vector3(2, 2, 2));
+			Box("7", 30, new Vector3(15, 0.5f, 15), new Vector3(2, 1, 2));
+			UnitGrid g = new GameObject("UnitGrid").AddComponent<UnitGrid>();
+			g.GridSize = 20; g.UnitSize = 1; g.GroundCollision = (1 << 8) | (1 << 20) | (1 << 30);
+		});
+		UnitGrid.GridPoint hill = UnitGrid.TheGrid[UnitGrid.GetGridPosition(new Vector3(15.1f, 0, 5.1f))];
+		Assert.Equal(2, hill.GroundHeight, 3);
+		Assert.Equal(Vector3.up, hill.GroundNorm);
+		Assert.True(UnitGrid.TheGrid[UnitGrid.GetGridPosition(new Vector3(5.1f, 0, 15.1f))].Occupied);
+		Assert.Equal(7, UnitGrid.TheGrid[UnitGrid.GetGridPosition(new Vector3(15.1f, 0, 15.1f))].DamageZone);
+		UnitGrid.GridPoint flat = UnitGrid.TheGrid[UnitGrid.GetGridPosition(new Vector3(3.1f, 0, 3.1f))];
+		Assert.False(flat.Occupied);
+		Assert.Equal(new Vector2(3, 3), flat.Position);
+		Assert.Equal(399, UnitGrid.GetGridPosition(new Vector3(1000, 0, 1000)));
+	}
+	static void Box(string name, int layer, Vector3 center, Vector3 size)
+	{
+		GameObject g = new GameObject(name);
+		g.layer = layer;
+		BoxCollider b = g.AddComponent<BoxCollider>();
+		b.center = center; b.size = size;
+	}
+
+	[Fact]
+	public void CharacterRenderer_BakesEveryClipThenDrawsEveryUnit()
+	{
+		Assert.True(Program.StartBattle(Menu()));
+		CharacterRenderer cr = Host.Find<CharacterRenderer>();
+		Assert.True(CharacterRenderer.AllCharacters.Single().IsComplete);
+		foreach (CharacterRenderer.SolidAnimation a in cr.TheDude.Animations)
+			Assert.True(a.LOD[0].Meshes.Count >= a.FrameRate);
+		var frames = cr.TheDude.Animations[1].LOD[0].Meshes.Select(m => m.Mesh[0]).ToList();
+		Assert.Equal(frames.Count, frames.Distinct().Count());
+		Host.Frame();
+		Assert.True(Host.DrawMeshCalls >= 32);
+		float before = CharacterRenderer.AllCharacters[0].CharacterRenders[0].PlayTime;
+		Host.Frames(2);
+		Assert.NotEqual(before, CharacterRenderer.AllCharacters[0].CharacterRenders[0].PlayTime);
+	}
+
+	[Fact]
+	public void InGameMenu_ShowsLoadingUntilBakedThenPressKStartsTheBattle()
+	{
+		BattleMenu menu = Menu();
+		menu.StartBattle();
+		Host.Frames(20);
+		InGameMenu igm = Host.Find<InGameMenu>();
+		Assert.True(igm.LoadingUnits.activeSelf);
+		Assert.False(InGameMenu.Ready);
+		Assert.True(Host.RunUntil(() => InGameMenu.Ready, 2000));
+		Assert.True(igm.PressK.activeSelf);
+		Assert.False(igm.LoadingUnits.activeSelf);
+		Host.Press(KeyCode.K);
+		Assert.True(InGameMenu.BattleStarted);
+		Assert.False(igm.PressK.activeSelf);
+	}
+
+	[Fact]
+	public void CompanyAI_SpawnsItsSoldiersMarchesAndFights()
+	{
+		Assert.True(Program.StartBattle(Menu()));
+		CompanyAI[] ai = Companies();
+		Assert.All(ai, a => Assert.Equal(16, a.Units.Count));
+		Assert.All(ai, a => Assert.All(a.Units, u => Assert.Equal(1, u.Trans.Position.y, 1)));
+		Assert.Same(ai[1], ai[0].EnemysAI.Single());
+		Vector3 start = ai[0].transform.position;
+		Assert.True(Program.Fight());
+		Assert.NotEqual(start, ai[0].transform.position);
+		CompanyAI winner = ai.Single(a => a.UnitsLeft > 0), loser = ai.Single(a => a.UnitsLeft == 0);
+		Assert.Equal(16, winner.EnemiesKilled);
+		Assert.Equal(16, loser.EnemiesKilled + winner.UnitsLeft);
+	}
+
+	[Fact]
+	public void ThreadedMovement_BringsTheSoldiersTogether()
+	{
+		Assert.True(Program.StartBattle(Menu()));
+		CompanyAI[] ai = Companies();
+		float Gap() => Vector3.Distance(ai[0].Units[0].Trans.Position, ai[1].Units[0].Trans.Position);
+		float before = Gap();
+		Host.Press(KeyCode.K);
+		Assert.True(Host.RunUntil(() => Gap() < before - 10, 1500));
+		// A traced path keeps the unit's own last clear cell first, the cell steering counts from.
+		Assert.True(Host.RunUntil(() => ThreadedMovement.Units.Any(u => u.Path.Count >= 2 && u.Path[0] == u.LastClear), 300));
+		Assert.True(Host.RunUntil(() => ThreadedMovement.Units.Any(u => u.HP < 100), 600));
+	}
+
+	[Fact]
+	public void SlowTime_TalliesTheTeamsAndNamesTheVictor()
+	{
+		Assert.True(Program.StartBattle(Menu()));
+		Host.Frame();
+		Assert.Contains("Team: 1 (Swordsmans): Remaining: 16.  Enemies Killed: 0", Host.Labels);
+		Assert.True(Program.Fight());
+		Assert.Matches(@"^Team: [12] \(Swordsmans\) Is Victorious!$", Scenes.Battle.Victorious.text);
+		Assert.True(CompanyAI.BattleOver);
+	}
+}

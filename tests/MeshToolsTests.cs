@@ -1,0 +1,272 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MeshToolsTests
+{
+	static Mesh Tri(params Vector3[] v) => new Mesh { vertices = v.Length > 0 ? v : new[] { Vector3.zero, new Vector3(1, 0, 0), new Vector3(0, 1, 0) }, triangles = new[] { 0, 1, 2 } };
+
+	static GameObject Part(string name, Transform parent, Vector3 pos, Mesh mesh, params Material[] mats)
+	{
+		GameObject g = new GameObject(name);
+		g.transform.parent = parent;
+		g.transform.localPosition = pos;
+		g.AddComponent<MeshFilter>().sharedMesh = mesh;
+		if (mats.Length > 0) g.AddComponent<MeshRenderer>().sharedMaterials = mats;
+		return g;
+	}
+
+	static AnimationClip Clip(string name, float length) => new AnimationClip { name = name, clipLength = length };
+
+	[Fact]
+	public void CombineMeshes_OneSubmeshPerSharedMaterialSkippingMismatchedRenderers()
+	{
+		TestWorld.Fresh();
+		Material red = new Material(Shader.Find("Diffuse")), blue = new Material(Shader.Find("Diffuse"));
+		CombineMeshes c = null;
+		Host.Build(() =>
+		{
+			Transform house = new GameObject("house").transform;
+			Part("wall", house, new Vector3(5, 0, 0), Tri(), red);
+			Part("roof", house, Vector3.zero, Tri(), blue);
+			Mesh two = Tri(Vector3.zero, new Vector3(1, 1, 1), new Vector3(0, 1, 0), new Vector3(1, 0, 0));
+			two.SetTriangles(new[] { 1, 2, 3 }, 1);
+			Part("door", house, Vector3.zero, two, blue, red);
+			Part("bad", house, new Vector3(0, 50, 0), Tri(), red, blue); // two materials, one submesh
+			c = new GameObject("combined").AddComponent<CombineMeshes>();
+			c.Objects = new[] { house.gameObject };
+		});
+		c.Combine();
+		Mesh m = c.GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(new[] { red, blue }, c.GetComponent<MeshRenderer>().sharedMaterials);
+		Assert.Equal(2, m.subMeshCount);
+		Assert.Equal(12, m.triangles.Length);
+		Assert.Contains(m.vertices, v => v == new Vector3(6, 0, 0));
+		Assert.DoesNotContain(m.vertices, v => v.y >= 50);
+		Assert.Contains(Host.Log, l => l.StartsWith("Mismatch between material count"));
+	}
+
+	[Fact]
+	public void CombineUnitMeshes_HidesPartsAndWritesThemAsOneMeshOnceOrEveryFrame()
+	{
+		TestWorld.Fresh();
+		CombineUnitMeshes c = null;
+		GameObject unit = null, arm = null;
+		MeshFilter combined = null;
+		Host.Build(() =>
+		{
+			unit = new GameObject("unit");
+			c = unit.AddComponent<CombineUnitMeshes>();
+			Part("body", unit.transform, Vector3.zero, Tri());
+			arm = Part("arm", unit.transform, new Vector3(2, 0, 0), Tri());
+			combined = new GameObject("combined").AddComponent<MeshFilter>();
+			combined.gameObject.AddComponent<MeshRenderer>();
+			c.Combined = combined.transform;
+			c.CombineOnce = true;
+		});
+		Host.Frame();
+		Mesh m = combined.sharedMesh;
+		Assert.False(arm.activeSelf);
+		Assert.False(c.CombineOnce);
+		Assert.Equal(6, m.vertexCount);
+		Assert.True(m.vertices[4] == new Vector3(3, 0, 0));
+		unit.transform.position = new Vector3(0, 0, 10);
+		Host.Frame();
+		Assert.Same(m, combined.sharedMesh);
+		c.Combine = true;
+		Host.Frame();
+		Assert.True(combined.sharedMesh.vertices[4] == new Vector3(3, 0, 10));
+	}
+
+	[Fact]
+	public void SkinnedMeshCombiner_MergesSkinsWithBonesWeightsAndAtlasUVs()
+	{
+		TestWorld.Fresh();
+		GameObject root = null;
+		GameObject[] parts = new GameObject[2];
+		Color[] cols = { Color.red, Color.blue };
+		Host.Build(() =>
+		{
+			root = new GameObject("dude");
+			root.AddComponent<SkinnedMeshCombiner>();
+			for (int k = 0; k < 2; k++)
+			{
+				Transform bone = new GameObject("bone" + k).transform;
+				bone.parent = root.transform;
+				parts[k] = new GameObject("part" + k);
+				parts[k].transform.parent = root.transform;
+				Mesh mesh = Tri();
+				mesh.uv = new[] { new Vector2(.25f, .25f), new Vector2(.75f, .25f), new Vector2(.25f, .75f) };
+				mesh.boneWeights = new BoneWeight[3].Select(w => new BoneWeight { weight0 = 1 }).ToArray();
+				Texture2D tex = new Texture2D(32, 32);
+				tex.SetPixels(Enumerable.Repeat(cols[k], 32 * 32).ToArray());
+				SkinnedMeshRenderer smr = parts[k].AddComponent<SkinnedMeshRenderer>();
+				smr.sharedMesh = mesh;
+				smr.bones = new[] { bone };
+				smr.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = tex };
+			}
+		});
+		Host.Frame();
+		SkinnedMeshRenderer r = root.GetComponent<SkinnedMeshRenderer>();
+		Assert.True(parts[0] == null && parts[1] == null);
+		Assert.Equal(new[] { "bone0", "bone1" }, r.bones.Select(b => b.name));
+		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1 }, r.sharedMesh.boneWeights.Select(w => w.boneIndex0));
+		Texture2D atlas = (Texture2D)r.sharedMaterial.mainTexture;
+		Vector2[] uv = r.sharedMesh.uv;
+		for (int i = 0; i < 6; i++)
+			Assert.True(cols[i / 3] == atlas.GetPixel((int)(uv[i].x * atlas.width), (int)(uv[i].y * atlas.height)), "vertex " + i);
+	}
+
+	[Fact]
+	public void BoneAssign_MovesMeshWithAnimatedTargetOnlyWhilePlaying()
+	{
+		TestWorld.Fresh();
+		MeshFilter mf = null;
+		Animation anim = null;
+		Host.Build(() =>
+		{
+			GameObject model = new GameObject("shield");
+			mf = model.AddComponent<MeshFilter>();
+			mf.sharedMesh = Tri(new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1));
+			anim = model.AddComponent<Animation>();
+			anim.clip = Clip("swing", 1);
+			Transform hand = new GameObject("hand").transform;
+			hand.position = new Vector3(0, 2, 0);
+			hand.rotation = Quaternion.Euler(0, 90, 0);
+			BoneAssign b = model.AddComponent<BoneAssign>();
+			b.rend = mf; b.ModelTarg = hand; b.anim = anim;
+		});
+		Mesh first = mf.sharedMesh;
+		Host.Frame();
+		Assert.Same(first, mf.sharedMesh);
+		anim.Play();
+		Host.Frame();
+		Assert.True(mf.sharedMesh.vertices[0] == new Vector3(0, 2, -1));
+	}
+
+	[Fact]
+	public void RenderDude_CameraRendersIntoTextureShownOnMaterial()
+	{
+		TestWorld.Fresh();
+		RenderDude rd = null;
+		Host.Build(() =>
+		{
+			rd = new GameObject("portrait").AddComponent<RenderDude>();
+			rd.cam = new GameObject("cam").AddComponent<Camera>();
+			rd.mat = new Material(Shader.Find("Unlit/Texture"));
+			rd.Res = 64;
+		});
+		Host.Frame();
+		Assert.Same(rd.tex, rd.cam.targetTexture);
+		Assert.Same(rd.tex, rd.mat.mainTexture);
+		Assert.Equal(64, rd.tex.width);
+		Assert.True(rd.tex.useMipMap);
+	}
+
+	static Quaternion YZ(Quaternion q) => new Quaternion(q.x, -q.y, -q.z, q.w);
+	static Quaternion XY(Quaternion q) => new Quaternion(-q.x, -q.y, q.z, q.w);
+	static readonly Quaternion Off = Quaternion.Euler(1, 1, 1); // the default 1-degree offsets
+
+	static Transform Bone(string name, Transform parent, Vector3 euler)
+	{
+		Transform t = new GameObject(name).transform;
+		t.parent = parent;
+		t.localRotation = Quaternion.Euler(euler);
+		return t;
+	}
+
+	[Fact]
+	public void SimpleMirrorAnimation_ReflectsCentreBonesAndSwapsLimbsAcrossYZ()
+	{
+		TestWorld.Fresh();
+		SimpleMirrorAnimation m = null;
+		Host.Build(() =>
+		{
+			m = new GameObject("rig").AddComponent<SimpleMirrorAnimation>();
+			m.head = Bone("head", m.transform, new Vector3(0, 30, 0));
+			m.leftArm = Bone("l", m.transform, new Vector3(10, 20, 30));
+			m.rightArm = Bone("r", m.transform, new Vector3(-5, 0, 40));
+			m.mirrorYZ = true;
+		});
+		Host.Frame();
+		Assert.True(m.head.localRotation == YZ(Quaternion.Euler(0, 30, 0) * Off));
+		Assert.True(m.rightArm.localRotation == YZ(Quaternion.Euler(10, 20, 30) * Off));
+		Assert.True(m.leftArm.localRotation == YZ(Quaternion.Euler(-5, 0, 40) * Off));
+	}
+
+	[Fact]
+	public void GroupMirrorControl_KeyTogglesXYPlaneOnEveryMirroredChild()
+	{
+		TestWorld.Fresh();
+		SimpleMirrorAnimation[] rigs = new SimpleMirrorAnimation[2];
+		Host.Build(() =>
+		{
+			GroupMirrorControl g = new GameObject("group").AddComponent<GroupMirrorControl>();
+			g.mirrorKey = KeyCode.M;
+			g.mirrorXY = true;
+			for (int i = 0; i < 2; i++)
+			{
+				rigs[i] = new GameObject("rig" + i).AddComponent<SimpleMirrorAnimation>();
+				rigs[i].transform.parent = g.transform;
+				rigs[i].head = Bone("head", rigs[i].transform, new Vector3(20, 30, 0));
+			}
+		});
+		Host.Key(KeyCode.M, true);
+		Host.Frame();
+		Assert.All(rigs, r => Assert.True(r.mirrorXY && !r.mirrorYZ && r.mirrorHeadXY));
+		Assert.True(rigs[1].head.localRotation == XY(Quaternion.Euler(20, 30, 0) * Off));
+		Host.Key(KeyCode.M, false);
+		Host.Frame();
+		Host.Key(KeyCode.M, true);
+		Host.Frame();
+		Assert.All(rigs, r => Assert.False(r.mirrorXY || r.mirrorYZ));
+	}
+
+	[Fact]
+	public void MecTest_ChangedCurrentAnimPlaysThatClip()
+	{
+		TestWorld.Fresh();
+		AnimationClip walk = Clip("walk", 1), swing = Clip("swing", 1);
+		MecTest t = null;
+		Animator anim = null;
+		Host.Build(() =>
+		{
+			GameObject g = new GameObject("dude");
+			anim = g.AddComponent<Animator>();
+			anim.clips.AddRange(new[] { walk, swing });
+			t = g.AddComponent<MecTest>();
+			t.Anim = anim; t.Clips = new[] { walk, swing }; t.Speed = 1.5f; t.CrossFade = false;
+			t.CurrentAnim = 1;
+		});
+		Host.Frame();
+		Assert.Same(swing, anim.GetCurrentAnimatorClipInfo(0)[0].clip);
+		Assert.Equal(1.5f, anim.speed);
+		t.CurrentAnim = 0;
+		Host.Frame();
+		Assert.Same(walk, anim.GetCurrentAnimatorClipInfo(0)[0].clip);
+		Assert.Equal("Animation is: walk", Host.Log.Last());
+	}
+
+	[Fact]
+	public void Run_MoveKeysCrossfadeToRunElseIdle()
+	{
+		TestWorld.Fresh();
+		Animation anim = null;
+		Host.Build(() =>
+		{
+			GameObject g = new GameObject("runner");
+			anim = g.AddComponent<Animation>();
+			Run r = g.AddComponent<Run>();
+			r.run = Clip("run", 2); r.idle = Clip("idle", 1);
+			anim.AddClip(r.run, "run");
+			anim.AddClip(r.idle, "idle");
+		});
+		Host.Key(KeyCode.D, true);
+		Host.Frame();
+		Assert.True(anim["run"].enabled && !anim["idle"].enabled);
+		Assert.Equal(2f, anim["run"].speed);
+		Host.Key(KeyCode.D, false);
+		Host.Frame();
+		Assert.True(anim["idle"].enabled && !anim["run"].enabled);
+	}
+}

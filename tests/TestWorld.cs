@@ -1,0 +1,17 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class TestWorld
+{
+	// A new engine with its own empty prefs file.
+	public static void Fresh()
+	{
+		string prefs = Path.Combine(Path.GetTempPath(), "battlesim-tests", "prefs.txt");
+		Host.Reset(prefs);
+		PlayerPrefs.DeleteAll();
+	}
+}
