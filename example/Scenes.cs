@@ -15,12 +15,13 @@ public static class Scenes
 	public static BattleMenu Menu;
 	public static SlowTime Battle;
 
-	// Scenes in build order: 0 the intro, 1 the menu (ExtendedFlycam.LoadMenu), then the map.
+	// Scenes in build order: 0 the intro, 1 the menu (ExtendedFlycam.LoadMenu), then the maps.
 	public static void Register()
 	{
 		Host.RegisterScene("Intro", () => { });
 		Host.RegisterScene("Menu", BuildMenu);
 		Host.RegisterScene(Map, BuildBattle);
+		Host.RegisterScene("Hills", BuildBattle);
 	}
 
 	public static GameObject Make(string name, Transform parent = null, string tag = null)
@@ -73,9 +74,19 @@ public static class Scenes
 		Object.DontDestroyOnLoad(Assets);
 		GameObject lib = Make("BattleLibrary", Assets.transform);
 		Library = lib.AddComponent<TheBattleMaker>();
-		Library.UnitLibrary = new List<TheBattleMaker.BattleUnit> { Unit("Swordsman", 1.5f) };
+		Library.UnitLibrary = new List<TheBattleMaker.BattleUnit> { Unit("Swordsman", 1.5f), Archer() };
 		Library.CategoryLibrary = new List<TheBattleMaker.UnitCategory> {
-			new TheBattleMaker.UnitCategory { CategoryName = "Infantry", Units = new List<int> { 0 }, StartingAmount = 16 } };
+			new TheBattleMaker.UnitCategory { CategoryName = "Infantry", Units = new List<int> { 0 }, StartingAmount = 16 },
+			new TheBattleMaker.UnitCategory { CategoryName = "Archers", Units = new List<int> { 1 }, StartingAmount = 16 } };
+	}
+
+	// A ranged unit type: its company shoots from UnitAttackRange through the "Arrows" MassProjectile.
+	static TheBattleMaker.BattleUnit Archer()
+	{
+		TheBattleMaker.BattleUnit archer = Unit("Archer", 1.5f);
+		CompanyAI ai = archer.ArmyPrefab.GetComponent<CompanyAI>();
+		ai.Ranged = true; ai.ProjectileTag = "Arrows"; ai.UnitAttackRange = 25; ai.Accuracy = 0.02f; ai.UnitDamage = 34;
+		return archer;
 	}
 
 	// A unit type: the army prefab (a company) and the character prefab that draws its soldiers.
@@ -134,7 +145,11 @@ public static class Scenes
 		MapData map = Make("MapData", Assets.transform).AddComponent<MapData>();
 		map.MapName = "Plains"; map.SceneName = Map; map.CenterPos = new Vector3(120, 0, 120); map.MapWidth = 120;
 		map.MapSprite = new Sprite();
-		menu.MapsDat = new[] { map };
+		// A second map: the same battle ground under its own scene, centred elsewhere and narrower.
+		MapData hills = Make("MapData Hills", Assets.transform).AddComponent<MapData>();
+		hills.MapName = "Hills"; hills.SceneName = "Hills"; hills.CenterPos = new Vector3(100, 0, 140); hills.MapWidth = 80;
+		hills.MapSprite = new Sprite();
+		menu.MapsDat = new[] { map, hills };
 		menu.MapImage = Ui<Image>("MapImage", canvas.transform);
 		RectTransform mapRect = menu.MapImage.rectTransform;
 		mapRect.sizeDelta = new Vector2(400, 400);
@@ -234,7 +249,8 @@ public static class Scenes
 
 		MassProjectile arrows = Make("Arrows", null, "Arrows").AddComponent<MassProjectile>();
 		arrows.Mesh = Triangle(); arrows.Mat = new Material(Shader.Find("Standard")); arrows.Cam = camObj.transform;
-		arrows.BulletHits = Sounds("arrowhit"); arrows.BulletWizz = Sounds("wizz");
+		arrows.BulletHits = Sounds("arrowhit"); arrows.BulletWizz = Sounds("wizz"); arrows.MoveSpeed = 30;
+		arrows.StickIntoGround = true; arrows.Impact = Blood("Dust", null);
 		Blood("Blood", "blood");
 		Blood("BloodSplat", "bloodsplat");
 		UnitSoundManage sounds = Make("UnitSounds", null, "unitsounds").AddComponent<UnitSoundManage>();
@@ -256,8 +272,10 @@ public static class Scenes
 		player.CSound = player.gameObject.AddComponent<AudioSource>();
 		player.RayLay = 1 << GroundLayer;
 		player.Rallied = Ui<Text>("Rallied", canvas.transform);
+		player.Selected = Color.yellow; player.Normal = Color.white;
 		player.Orders = new Text[6];
 		for (int i = 0; i < 6; i++) player.Orders[i] = Ui<Text>("Order" + (i + 1), player.OrderOptions);
+		player.HPUI.gameObject.SetActive(false); player.OrderOptions.gameObject.SetActive(false);
 
 		InGameMenu igm = Make("InGameMenu").AddComponent<InGameMenu>();
 		igm.Menu = Make("Menu", canvas.transform); igm.Menu.SetActive(false);
@@ -272,7 +290,7 @@ public static class Scenes
 		fly.Menu = igm.Menu; fly.Slider = igm.Slider; fly.ChuckErr = igm.ChuckErr; fly.ms = look;
 	}
 
-	static PartielRender Blood(string name, string tag)
+	public static PartielRender Blood(string name, string tag)
 	{
 		PartielRender p = Make(name, null, tag).AddComponent<PartielRender>();
 		GameObject drop = Make(name + " Drop", Assets.transform);

@@ -516,7 +516,7 @@ public class MassProjectile : MonoBehaviour
 					}
 				}
 
-				if (gridpos > 0 && gridpos < (UnitGrid.TheGrid.Length - 100))
+				if (remove || gridpos > 0 && gridpos < (UnitGrid.TheGrid.Length - 100))
 				{
 				}
 				else
@@ -528,7 +528,7 @@ public class MassProjectile : MonoBehaviour
 
 				// Stuck shots follow the blended ground height and are removed once they are more
 				// than 40 units from the camera.
-				if (StickIntoGround && AllProjectiles[n].GoalPosition == zero)
+				if (!remove && StickIntoGround && AllProjectiles[n].GoalPosition == zero)
 				{
 					gridpos = UnitGrid.GetGridPosition(AllProjectiles[n].RealPosition);
 					Vector3 fs = AllProjectiles[n].RealPosition - AllProjectiles[n].GoalPosition;
@@ -543,7 +543,7 @@ public class MassProjectile : MonoBehaviour
 					}
 
 				}
-				// The remove flag keeps a shot from being removed twice in one pass.
+				// The remove flag keeps a removed shot's index (now the next shot) from being read again.
 				if (!remove && AllProjectiles[n].timealive > Life)
 				{
 					AllProjectiles.RemoveAt(n);

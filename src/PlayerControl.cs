@@ -146,7 +146,7 @@ public class PlayerControl : MonoBehaviour
         
 		// The highlight is cleared before the new raycast and set again below, so only the current
 		// target stays marked.
-		if (SelectedDude != null && SelectedDude.HitDude != null)
+		if (SelectedDude.HitDude != null)
 			SelectedDude.HitDude.Sold.PlayerSelected = false;
 		Vector3 pos = Cam.position;
 		// The ray starts slightly left of the camera.
@@ -293,7 +293,7 @@ public class PlayerControl : MonoBehaviour
 					
 					OrderOptions.gameObject.SetActive(!OrderOptions.gameObject.activeInHierarchy);
 					PlayerRally = true;
-					playsound = true;
+					playsound = PlayerOrdered = true;
 				}
 				if (Input.GetKeyUp(KeyCode.Alpha2))
 				{
@@ -304,7 +304,7 @@ public class PlayerControl : MonoBehaviour
 					// the possessed soldier.
 					if (SelectedDude != null && SelectedDude.HitDude != null && SelectedDude.HitDude.Sold.Team != Dude.Sold.Team)
 					{
-						playsound = true;
+						playsound = PlayerOrdered = true;
 						for (int i = 0; i < AiToCommand.Count; i++)
 						{
 							AiToCommand[i].Sold.FollowLeader = false;
@@ -318,7 +318,7 @@ public class PlayerControl : MonoBehaviour
 				{
 					
 					OrderOptions.gameObject.SetActive(!OrderOptions.gameObject.activeInHierarchy);
-					playsound = true;
+					playsound = PlayerOrdered = true;
 					HoldGround = false;
 					for (int i = 0; i < AiToCommand.Count; i++)
 					{
@@ -332,7 +332,7 @@ public class PlayerControl : MonoBehaviour
 				{
 					
 					OrderOptions.gameObject.SetActive(!OrderOptions.gameObject.activeInHierarchy);
-					playsound = true;
+					playsound = PlayerOrdered = true;
 					HoldGround = true;
 					for (int i = 0; i < AiToCommand.Count; i++)
 					{
@@ -345,7 +345,7 @@ public class PlayerControl : MonoBehaviour
 				{
 					
 					OrderOptions.gameObject.SetActive(!OrderOptions.gameObject.activeInHierarchy);
-					playsound = true;
+					playsound = PlayerOrdered = true;
 					HoldGround = false;
 					for (int i = 0; i < AiToCommand.Count; i++)
 					{
@@ -358,7 +358,7 @@ public class PlayerControl : MonoBehaviour
 				{
 					HoldGround = false;
 					OrderOptions.gameObject.SetActive(!OrderOptions.gameObject.activeInHierarchy);
-					playsound = true;
+					playsound = PlayerOrdered = true;
 					for (int i = 0; i < AiToCommand.Count; i++)
 					{
 						AiToCommand[i].Sold.Leader = null;

@@ -21,7 +21,7 @@ public class BattleTests
 	{
 		BattleMenu menu = Menu();
 		Assert.Equal("Plains", menu.MapSel.captionText.text);
-		Assert.Equal(new[] { "None", "Infantry" }, menu.PlayerBattle[0].category.options.Select(o => o.text));
+		Assert.Equal(new[] { "None", "Infantry", "Archers" }, menu.PlayerBattle[0].category.options.Select(o => o.text));
 		Assert.Equal("Swordsman", menu.PlayerBattle[0].unit.options[0].text);
 		Assert.Equal("16", menu.PlayerBattle[0].amount.text);
 		Assert.False(menu.PlayerBattle[2].Army.gameObject.activeSelf);

@@ -481,11 +481,12 @@ namespace UnityEngine
 		public static Color color = Color.white;
 		public static GUISkin skin = new GUISkin();
 
-		// Host: the texts labelled this frame.
+		// Host: the texts labelled and the textures drawn (with the colour they were drawn in) this frame.
 		internal static List<string> labels = new List<string>();
-		internal static void BeginFrame() => labels.Clear();
+		internal static List<(Rect rect, Texture image, Color color)> textures = new List<(Rect, Texture, Color)>();
+		internal static void BeginFrame() { labels.Clear(); textures.Clear(); }
 
 		public static void Label(Rect position, string text) => labels.Add(text);
-		public static void DrawTexture(Rect position, Texture image) { }
+		public static void DrawTexture(Rect position, Texture image) => textures.Add((position, image, color));
 	}
 }
