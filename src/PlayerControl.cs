@@ -146,7 +146,7 @@ public class PlayerControl : MonoBehaviour
         
 		// The highlight is cleared before the new raycast and set again below, so only the current
 		// target stays marked.
-		if (SelectedDude.HitDude != null)
+		if (SelectedDude != null && SelectedDude.HitDude != null)
 			SelectedDude.HitDude.Sold.PlayerSelected = false;
 		Vector3 pos = Cam.position;
 		// The ray starts slightly left of the camera.
