@@ -288,6 +288,29 @@ public static class Scenes
 		igm.CiniText = Ui<Text>("CiniText", canvas.transform);
 		igm.ms = look; igm.ms2 = look;
 		fly.Menu = igm.Menu; fly.Slider = igm.Slider; fly.ChuckErr = igm.ChuckErr; fly.ms = look;
+
+		// The world: the day from the menu's time, the weather from the menu's choice (Clear, Overcast, Storm) or a random day.
+		GameObject world = Make("World");
+		DayNightCycle day = world.AddComponent<DayNightCycle>();
+		day.Sun = Make("Sun", world.transform).AddComponent<Light>();
+		day.SunRep = Make("SunRep", world.transform).AddComponent<Light>();
+		day.MoonLight = Make("Moon", world.transform).AddComponent<Light>();
+		day.GI = Make("GI", world.transform).transform;
+		day.GI.gameObject.AddComponent<RenderGIPlane>().enabled = false;
+		day.Sky = new Material(Shader.Find("Skybox"));
+		WeatherGenerator weather = world.AddComponent<WeatherGenerator>();
+		weather.DayNight = day; weather.GI = day.GI.GetComponent<RenderGIPlane>();
+		weather.RandomWeather = true;
+		weather.Weathers = new[] { Sky("Clear", new Color(0.3f, 0.5f, 0.9f), 0, 1), Sky("Overcast", Color.white * 0.7f, 0, 0, 2), Sky("Storm", Color.white * 0.3f, 8000, 1) };
+		GameObject rain = Make("Rain", world.transform);
+		weather.RainPrefab = rain.transform; weather.RainPart = rain.AddComponent<ParticleSystem>(); weather.RainSound = rain.AddComponent<AudioSource>();
+	}
+
+	static WeatherGenerator.WeatherColor Sky(string name, Color sky, int rain, params int[] next)
+	{
+		return new WeatherGenerator.WeatherColor { WeatherName = name, WeatherName2 = name, DaySkyTop = sky, DaySkyHor = sky, MornSkyTop = sky, MornSkyHor = sky,
+			NightSkyTop = sky * 0.1f, NightSkyHor = sky * 0.1f, DaySunColor = Color.white, MornSunColor = Color.yellow, NightSunColor = Color.blue,
+			Connections = new List<int>(next), RainAmount = rain, Common = 1 };
 	}
 
 	public static PartielRender Blood(string name, string tag)

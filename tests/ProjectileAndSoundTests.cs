@@ -19,9 +19,14 @@ public class ProjectileAndSoundTests
 		Assert.True(Program.StartBattle(menu));
 		return GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).ToArray();
 	}
-	static SpriteManager.Soldier Nearest(CompanyAI ai, Vector3 to, SpriteManager.Soldier but = null)
+	static SpriteManager.Soldier Nearest(CompanyAI ai, Vector3 to)
 	{
-		return ai.Units.Where(u => u != but).OrderBy(u => Vector3.Distance(u.Trans.Position, to)).First();
+		return ai.Units.OrderBy(u => Vector3.Distance(u.Trans.Position, to)).First();
+	}
+	// 12.85 from p toward q, 0.3 above p.
+	static Vector3 Off(Vector3 p, Vector3 q)
+	{
+		return p + new Vector3(q.x - p.x, 0, q.z - p.z).normalized * 12.85f + Vector3.up * 0.3f;
 	}
 	static T Add<T>(string name, Vector3 position) where T : Component
 	{
@@ -49,24 +54,35 @@ public class ProjectileAndSoundTests
 		Assert.DoesNotContain(Host.Log, l => l.Contains("MassProjectile"));
 	}
 
-	// Three shots from the second army's front: at t (damage 30), at t2 (100), and at t leading it sideways (no damage).
+	// Three shots for the second army, each from 12.85 off its target: the hit scan samples every 1 and meets it 0.85
+	// short. At the nearest enemy t from s's side (damage 30); at t2, t's farthest comrade, from beyond him, where no one
+	// stands (100); and at t from s's side leading him 4 sideways (no damage), to the side whose path is clearer.
 	[Fact]
 	public void MassProjectile_ShotsLeadArcHitCountTheKillBlastTheirCellAndStick()
 	{
 		CompanyAI[] ai = Battle();
 		MassProjectile arrows = Host.Find<MassProjectile>();
 		arrows.DamageRadias = 2;
-		SpriteManager.Soldier s = Nearest(ai[1], ai[0].transform.position), t = Nearest(ai[0], s.Trans.Position), t2 = Nearest(ai[0], s.Trans.Position, t);
-		Vector3 from = s.Trans.Position + Vector3.up * 0.3f;
-		arrows.SpawnProjectile(from, t.Trans.Position, t.Trans, 30, ai[1], s.Trans, 0, Vector3.zero);
-		arrows.SpawnProjectile(from, t2.Trans.Position, t2.Trans, 100, ai[1], s.Trans, 0, Vector3.zero);
-		arrows.SpawnProjectile(from, t.Trans.Position, t.Trans, 0, ai[1], s.Trans, 0, new Vector3(0, 0, 3));
+		SpriteManager.Soldier s = Nearest(ai[1], ai[0].transform.position), t = Nearest(ai[0], s.Trans.Position);
+		SpriteManager.Soldier t2 = ai[0].Units.OrderByDescending(u => Vector3.Distance(u.Trans.Position, t.Trans.Position)).First();
+		Vector3 to = t.Trans.Position, from = Off(to, s.Trans.Position), side = Vector3.Cross(to - from, Vector3.up).normalized * 4;
+		// How near the path from 'from' through p and on to its landing passes t's company.
+		float Clear(Vector3 p) => ai[0].Units.Min(u =>
+		{
+			Vector2 fp = new Vector2(p.x - from.x, p.z - from.z) * 1.4f, fu = new Vector2(u.Trans.Position.x - from.x, u.Trans.Position.z - from.z);
+			return Vector2.Distance(fu, fp * Mathf.Clamp01(Vector2.Dot(fu, fp) / fp.sqrMagnitude));
+		});
+		// The target's move times the flight time (distance / MoveSpeed) puts the aim 4 off t.
+		Vector3 lead = (Clear(to + side) > Clear(to - side) ? side : -side) * arrows.MoveSpeed / Vector3.Distance(from, to);
+		arrows.SpawnProjectile(from, to, t.Trans, 30, ai[1], s.Trans, 0, Vector3.zero);
+		arrows.SpawnProjectile(Off(t2.Trans.Position, 2 * t2.Trans.Position - to), t2.Trans.Position, t2.Trans, 100, ai[1], s.Trans, 0, Vector3.zero);
+		arrows.SpawnProjectile(from, to, t.Trans, 0, ai[1], s.Trans, 0, lead);
 		int draws = Host.DrawMeshCalls;
 		Host.Frames(2);
 		Assert.Equal(draws + 3, Host.DrawMeshCalls);
 		MassProjectile.MyProjectile straight = arrows.AllProjectiles[0], led = arrows.AllProjectiles[2];
 		Assert.True(straight.RealPosition.y > from.y && straight.GoalPosition.y > 0);
-		Assert.True(led.GoalPosition.z - straight.GoalPosition.z > 0.05f);
+		Assert.True(Vector3.Dot(led.GoalPosition - straight.GoalPosition, lead.normalized) > 0.2f);
 		Assert.True(Host.RunUntil(() => led.GoalPosition == Vector3.zero, 40));
 		// Hit and blast on t; the kill of t2 counted once; a dust burst for each.
 		Assert.Equal(40, t.HP);
