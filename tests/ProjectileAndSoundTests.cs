@@ -138,8 +138,10 @@ public class ProjectileAndSoundTests
 	public void PartielRender_BakesItsBurstThenPlaysItsDecalsNearTheCameraUpToMaxDecals()
 	{
 		Battle();
-		PartielRender blood = GameObject.FindGameObjectWithTag("blood").GetComponent<PartielRender>();
-		Assert.False(blood.BakeParticles);
+		// The start's bursts fly at random, some only down; this one, thrown gently upward, is in the air three frames at least.
+		PartielRender blood = null;
+		Host.Build(() => { blood = Scenes.Blood("Burst", null); blood.StartingForce = 1; blood.DirectionForce = Vector3.up; });
+		Assert.True(Host.RunUntil(() => !blood.BakeParticles, 30));
 		Assert.True(blood.AnimFrames > 2);
 		Assert.Equal(blood.AnimFrames, blood.MeshAnimations.Count);
 		Assert.Equal(blood.AnimFrames / 10f, blood.AnimTime, 4);
@@ -268,7 +270,9 @@ public class ProjectileAndSoundTests
 	public void ColliderSpawn_KeepsAPooledColliderOnEachUnitOfItsCellAndParksTheSpare()
 	{
 		CompanyAI[] ai = Battle();
-		SpriteManager.Soldier u = ai[0].Units[0], v = ai[1].Units[0];
+		// A unit's cell may hold a neighbour too (each unit takes the cells around its own): take units alone in theirs.
+		SpriteManager.Soldier Alone(CompanyAI a) => a.Units.First(x => UnitGrid.TheGrid[UnitGrid.GetGridPosition(x.Trans.Position)].AllUnits.Count == 1);
+		SpriteManager.Soldier u = Alone(ai[0]), v = Alone(ai[1]);
 		ColliderSpawn spawn = Add<ColliderSpawn>("ColliderSpawn", u.Trans.Position);
 		spawn.ColSpawn = UnitCollider();
 		Host.Frame();
