@@ -62,10 +62,8 @@ namespace UnityEngine
 		public static void SetGlobalFloat(string name, float value) => floats[name] = value;
 		public static void SetGlobalInt(string name, int value) => floats[name] = value;
 		public static void SetGlobalTexture(string name, Texture value) => textures[name] = value;
-		public static Color GetGlobalColor(string name) { vectors.TryGetValue(name, out Vector4 v); return new Color(v.x, v.y, v.z, v.w); }
 		public static Vector4 GetGlobalVector(string name) { vectors.TryGetValue(name, out Vector4 v); return v; }
 		public static float GetGlobalFloat(string name) { floats.TryGetValue(name, out float f); return f; }
-		public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
 		public static Texture GetGlobalTexture(string name) { textures.TryGetValue(name, out Texture t); return t; }
 		public static void EnableKeyword(string keyword) => keywords.Add(keyword);
 		public static void DisableKeyword(string keyword) => keywords.Remove(keyword);
