@@ -37,10 +37,12 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		// Sources that were played; AudioListener mixes the ones still playing.
+		// Every source made; AudioListener mixes the ones playing.
 		internal static readonly List<AudioSource> live = new List<AudioSource>();
 
 		bool playing;
+
+		public AudioSource() { live.Add(this); }
 
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
@@ -54,7 +56,6 @@ namespace UnityEngine
 		{
 			time = 0;
 			playing = clip != null;
-			Register();
 		}
 
 		public void Stop()
@@ -63,19 +64,11 @@ namespace UnityEngine
 			time = 0;
 		}
 
-		void Register()
-		{
-			live.RemoveAll(s => s == null);
-			if (!live.Exists(s => ReferenceEquals(s, this)))
-				live.Add(this);
-		}
-
 		// Audio runs on real time, at the source's pitch.
 		internal override void EngineUpdate()
 		{
 			if (!playing || !enabled)
 				return;
-			Register();
 			if (clip == null)
 			{
 				playing = false;
@@ -250,7 +243,6 @@ namespace UnityEngine
 	{
 		internal List<AnimationClip> clips = new List<AnimationClip>(); // set by the host
 		AnimationClip[] layerClips = new AnimationClip[0];
-		float[] layerWeights = new float[0];
 
 		public float speed { get; set; } = 1;
 
@@ -264,12 +256,8 @@ namespace UnityEngine
 			layerClips[layer] = c;
 		}
 
-		public void SetLayerWeight(int layerIndex, float weight)
-		{
-			if (layerIndex >= layerWeights.Length)
-				Array.Resize(ref layerWeights, layerIndex + 1);
-			layerWeights[layerIndex] = weight;
-		}
+		// Nothing is posed here, so the weights have no effect.
+		public void SetLayerWeight(int layerIndex, float weight) { }
 
 		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
 		{
