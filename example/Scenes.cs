@@ -142,14 +142,8 @@ public static class Scenes
 		GameObject canvas = Make("Canvas");
 		canvas.AddComponent<RectTransform>();
 		BattleMenu menu = Menu = Make("BattleMenu").AddComponent<BattleMenu>();
-		MapData map = Make("MapData", Assets.transform).AddComponent<MapData>();
-		map.MapName = "Plains"; map.SceneName = Map; map.CenterPos = new Vector3(120, 0, 120); map.MapWidth = 120;
-		map.MapSprite = new Sprite();
 		// A second map: the same battle ground under its own scene, centred elsewhere and narrower.
-		MapData hills = Make("MapData Hills", Assets.transform).AddComponent<MapData>();
-		hills.MapName = "Hills"; hills.SceneName = "Hills"; hills.CenterPos = new Vector3(100, 0, 140); hills.MapWidth = 80;
-		hills.MapSprite = new Sprite();
-		menu.MapsDat = new[] { map, hills };
+		menu.MapsDat = new[] { MapInfo("Plains", Map, new Vector3(120, 0, 120), 120), MapInfo("Hills", "Hills", new Vector3(100, 0, 140), 80) };
 		menu.MapImage = Ui<Image>("MapImage", canvas.transform);
 		RectTransform mapRect = menu.MapImage.rectTransform;
 		mapRect.sizeDelta = new Vector2(400, 400);
@@ -205,6 +199,14 @@ public static class Scenes
 		custom.Move = Field("Move", canvas.transform, "1");
 		custom.Name = Field("Name", canvas.transform, "");
 		custom.CharacterViewList.onValueChanged.AddListener(v => custom.UpdateCharacterView());
+	}
+
+	static MapData MapInfo(string name, string scene, Vector3 centre, float width)
+	{
+		MapData map = Make("MapData " + name, Assets.transform).AddComponent<MapData>();
+		map.MapName = name; map.SceneName = scene; map.CenterPos = centre; map.MapWidth = width;
+		map.MapSprite = new Sprite();
+		return map;
 	}
 
 	// The map's battle scene: ground, grid, movement, the battle log and its UI, projectiles, blood, sounds,
