@@ -6,15 +6,8 @@ using Xunit;
 // The start's menu and battle, played through the game's own scripts.
 public class BattleTests
 {
-	static BattleMenu Menu()
-	{
-		TestWorld.Fresh();
-		return Program.OpenMenu();
-	}
-	static CompanyAI[] Companies()
-	{
-		return GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).ToArray();
-	}
+	static BattleMenu Menu() => TestWorld.Menu();
+	static CompanyAI[] Companies() => TestWorld.Companies();
 
 	[Fact]
 	public void BattleMenu_StartFillsTheMenuAndACategoryChangeRebuildsItsSlot()

@@ -9,7 +9,7 @@ public class FightersAndVrTests
 
 	static AnimationClip Clip(Animation anim, string name)
 	{
-		AnimationClip c = new AnimationClip { name = name, clipLength = 1 };
+		AnimationClip c = Scenes.Clip(name, 1);
 		anim.AddClip(c, name);
 		return c;
 	}

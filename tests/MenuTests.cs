@@ -7,11 +7,7 @@ using Xunit;
 // The menu's saved battles, custom units, army markers and maps, the graphics settings and the intro screens.
 public class MenuTests
 {
-	static BattleMenu Menu()
-	{
-		TestWorld.Fresh();
-		return Program.OpenMenu();
-	}
+	static BattleMenu Menu() => TestWorld.Menu();
 	// A second start: a new engine reading the same prefs file, with the statics a new process has fresh.
 	static BattleMenu Restart()
 	{
@@ -21,7 +17,7 @@ public class MenuTests
 	}
 	static string[] Texts(Dropdown d) => d.options.Select(o => o.text).ToArray();
 	static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.001f, expected + " != " + actual);
-	static CompanyAI Company(int team) => GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).Single(a => a.Team == team);
+	static CompanyAI Company(int team) => TestWorld.Companies().Single(a => a.Team == team);
 
 	[Fact]
 	public void BattleMenu_SaveLastAndLoadLastBringBackTheSlotsMarkersAndMap()

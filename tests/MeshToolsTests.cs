@@ -16,7 +16,7 @@ public class MeshToolsTests
 		return g;
 	}
 
-	static AnimationClip Clip(string name, float length) => new AnimationClip { name = name, clipLength = length };
+	static AnimationClip Clip(string name, float length) => Scenes.Clip(name, length);
 
 	[Fact]
 	public void CombineMeshes_OneSubmeshPerSharedMaterialSkippingMismatchedRenderers()

@@ -8,11 +8,10 @@ public class PlayerTests
 {
 	static CompanyAI[] Battle()
 	{
-		TestWorld.Fresh();
-		Assert.True(Program.StartBattle(Program.OpenMenu()));
+		Assert.True(Program.StartBattle(TestWorld.Menu()));
 		return Companies();
 	}
-	static CompanyAI[] Companies() => GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).ToArray();
+	static CompanyAI[] Companies() => TestWorld.Companies();
 	static Transform Cam => Camera.main.transform;
 
 	// The player aims: the camera 4 behind and 2 above a soldier of the company (inside the flycam's square), at it.
@@ -317,8 +316,7 @@ public class PlayerTests
 	[Fact]
 	public void CompanyAI_CTogglesCheeringAndKTogglesDefendOnHotkeyCompaniesOnceReady()
 	{
-		TestWorld.Fresh();
-		BattleMenu menu = Program.OpenMenu();
+		BattleMenu menu = TestWorld.Menu();
 		menu.StartBattle();
 		Host.Frames(3);
 		CompanyAI[] ai = Companies();

@@ -10,14 +10,13 @@ public class ProjectileAndSoundTests
 	// from the first; amount is both slots' soldiers.
 	static CompanyAI[] Battle(int category = 1, bool close = false, string amount = "16")
 	{
-		TestWorld.Fresh();
-		BattleMenu menu = Program.OpenMenu();
+		BattleMenu menu = TestWorld.Menu();
 		menu.PlayerBattle[0].category.value = category;
 		menu.PlayerBattle[0].amount.text = menu.PlayerBattle[1].amount.text = amount;
 		if (close) menu.PlayerBattle[1].Army.rectTransform.localPosition = new Vector3(200, 200, 0);
 		Host.Frame();
 		Assert.True(Program.StartBattle(menu));
-		return GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).ToArray();
+		return TestWorld.Companies();
 	}
 	static SpriteManager.Soldier Nearest(CompanyAI ai, Vector3 to)
 	{

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -13,5 +14,18 @@ static class TestWorld
 		string prefs = Path.Combine(Path.GetTempPath(), "battlesim-tests", "prefs.txt");
 		Host.Reset(prefs);
 		PlayerPrefs.DeleteAll();
+	}
+
+	// The start's menu scene in a new engine.
+	public static BattleMenu Menu()
+	{
+		Fresh();
+		return Program.OpenMenu();
+	}
+
+	// The battle's companies, in the order TheBattleMaker made them.
+	public static CompanyAI[] Companies()
+	{
+		return GameObject.FindGameObjectsWithTag("company").Select(g => g.GetComponent<CompanyAI>()).ToArray();
 	}
 }
