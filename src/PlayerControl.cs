@@ -180,7 +180,7 @@ public class PlayerControl : MonoBehaviour
 		{
 			nulltimer = 0;
 		}
-		if (SelectedDude.HitDude != null)
+		if (SelectedDude != null && SelectedDude.HitDude != null)
 		{
 			SelectedDude.HitDude.Sold.PlayerSelected = true;
 			Vector3 low = SelectedDude.HitPoint;

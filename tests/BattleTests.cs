@@ -168,6 +168,8 @@ public class BattleTests
 		CompanyAI winner = ai.Single(a => a.UnitsLeft > 0), loser = ai.Single(a => a.UnitsLeft == 0);
 		Assert.Equal(16, winner.EnemiesKilled);
 		Assert.Equal(16, loser.EnemiesKilled + winner.UnitsLeft);
+		// Each soldier's character starts in the frame its company made it, and nothing aimed at throws no more.
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 	}
 
 	[Fact]

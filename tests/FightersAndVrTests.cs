@@ -26,13 +26,21 @@ public class FightersAndVrTests
 		return hp;
 	}
 
+	// The ground the fighters stand on, its top at their feet.
+	static void Ground()
+	{
+		GameObject g = new GameObject("ground");
+		g.transform.position = new Vector3(0, -1, 0);
+		g.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+	}
+
 	// A fighter as its prefab holds it: collider, rigidbody, health, animation with its clips, voice; sight blocked by layer 8.
 	static Bot Fighter(string name, int team, Vector3 pos, float yaw, int health = 100)
 	{
 		GameObject g = Unit(name, team, pos, health).gameObject;
 		g.transform.eulerAngles = new Vector3(0, yaw, 0);
 		g.AddComponent<BoxCollider>();
-		g.AddComponent<Rigidbody>().useGravity = false;
+		g.AddComponent<Rigidbody>();
 		Bot bot = g.AddComponent<Bot>();
 		Animation anim = g.AddComponent<Animation>();
 		bot.CharacterToAnimate = anim;
@@ -70,7 +78,7 @@ public class FightersAndVrTests
 		Fresh();
 		Bot a = null, b = null;
 		// b stands 10 ahead of a, looking away from it.
-		Host.Build(() => { a = Fighter("a", 1, Vector3.zero, 0); b = Fighter("b", 2, new Vector3(0, 0, 10), 0, 20); });
+		Host.Build(() => { Ground(); a = Fighter("a", 1, Vector3.zero, 0); b = Fighter("b", 2, new Vector3(0, 0, 10), 0, 20); });
 		Animation anim = a.CharacterToAnimate;
 
 		Host.Frames(5);
@@ -88,6 +96,7 @@ public class FightersAndVrTests
 		Assert.True(Host.RunUntil(() => b.HP.CurrentHealth < 20, 150));
 		Assert.True(a.Attack);
 		Assert.InRange(a.transform.position.z, 6, 7);
+		Assert.Equal(0f, a.transform.position.y, 3);
 		Assert.Equal(a.transform, b.Target);
 
 		Assert.True(Host.RunUntil(() => b.HP.CurrentHealth <= 0, 90));
@@ -108,6 +117,7 @@ public class FightersAndVrTests
 		TeamHealth dead = null, open = null;
 		Host.Build(() =>
 		{
+			Ground();
 			a = Fighter("a", 1, Vector3.zero, 0);
 			GameObject wall = new GameObject("wall") { layer = 8 };
 			wall.transform.position = new Vector3(0, 0, 5);
@@ -129,7 +139,7 @@ public class FightersAndVrTests
 		Fresh();
 		Bot a = null;
 		Transform mark = null;
-		Host.Build(() => { a = Fighter("a", 1, Vector3.zero, 0); mark = new GameObject("mark").transform; });
+		Host.Build(() => { Ground(); a = Fighter("a", 1, Vector3.zero, 0); mark = new GameObject("mark").transform; });
 		a.Hunt = true; a.Target = mark; a.HuntTime = 1;
 
 		Host.Frames(20);

@@ -427,9 +427,9 @@ namespace UnityEngine
 	public static class Random
 	{
 		static readonly object gate = new object();
-		static System.Random rng = new System.Random(0);
+		static System.Random rng = new System.Random();
 
-		// The host seeds the generator so that runs repeat.
+		// Seeded afresh in each process; the host's Reset seeds it so that the tests repeat.
 		internal static void Seed(int seed) { lock (gate) rng = new System.Random(seed); }
 
 		// In [0,1], both ends included.
