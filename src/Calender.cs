@@ -12,6 +12,8 @@ public class Calender : MonoBehaviour
 	public int CurrentDayMonth = 0;
 	//Private variable used to test new dayLast frame for new day startup code.
 	private int lastmday = 0;
+	//The DayNightCycle's hour last frame, to see its midnight wrap.
+	private float lasthour = 0;
 
 	//Sets the min and max temperature for every month
 	public Vector2[] MonthTempProbabilities;
@@ -41,6 +43,12 @@ public class Calender : MonoBehaviour
 			AddMonth();		
 		}
 		//detect if new day is detected from DayNightCycle.CurrentHour script. if so, advance one day, generate weather for the new day, and detect if a month has finished to reset.
+		DayNightCycle mydaynight = (DayNightCycle)GetComponent("DayNightCycle");
+		if(lasthour-mydaynight.CurrentHour>12)
+		{
+			CurrentDayMonth++;
+		}
+		lasthour = mydaynight.CurrentHour;
 		if(lastmday!=CurrentDayMonth)
 		{
 			// Regenerating before the month rollover means the day that triggers rollover is also

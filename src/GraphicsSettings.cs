@@ -36,6 +36,7 @@ public class GraphicsSettings : MonoBehaviour {
 		else{
 			// With OverRideLoaded set, the inspector values are used and the saved preferences are
 			// not read at all.
+			animationResolution=AnimationResolution;
 			CharacterLOD=ConvertToDecimal(characterLOD);
 			TerrainQuality=terrainQuality;
 			ShadowQual=shadowQual;

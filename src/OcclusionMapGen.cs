@@ -50,8 +50,8 @@ public class OcclusionMapGen : MonoBehaviour {
 		
 		   }
 		  Corner=transform.position;
-		  Corner+=-transform.forward*CubeSize*length/2;
-		  Corner+=transform.right*CubeSize*Width/2;
+		  Corner+=-transform.forward*CubeSize*Width/2;
+		  Corner+=transform.right*CubeSize*length/2;
 		   Debug.DrawLine(transform.position,Corner);
 		  if(GenerateMap){
 			  CreateGride();
@@ -64,8 +64,8 @@ public class OcclusionMapGen : MonoBehaviour {
 		Outside= new List<Vector3>();
 		Vector3 curPos= Corner;
 		curPos=transform.position;
-		curPos+=-transform.forward*CubeSize*length/2;
-		  curPos+=transform.right*CubeSize*Width/2;
+		curPos+=-transform.forward*CubeSize*Width/2;
+		  curPos+=transform.right*CubeSize*length/2;
 		
 		
 		
@@ -91,7 +91,7 @@ public class OcclusionMapGen : MonoBehaviour {
 				Outside.Add(curPos);
 				Colors[i]=Color.white;
 				curPos+=transform.forward*CubeSize;
-				curPos+=transform.right*CubeSize*Width;
+				curPos+=transform.right*CubeSize*length;
 				counter=0;
 			}
 		

@@ -12,7 +12,7 @@ public class RotateView : MonoBehaviour {
 	}
 	void LateUpdate () {
 		// A jump above 160 degrees is taken as a recentre and the rig is turned again.
-		if(Mathf.Abs(Head.eulerAngles.y - last) > 160){
+		if(Mathf.Abs(Mathf.DeltaAngle(last, Head.eulerAngles.y)) > 160){
 			CorrectView();
 		}
 	}

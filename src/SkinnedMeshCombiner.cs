@@ -50,6 +50,10 @@ public class SkinnedMeshCombiner : MonoBehaviour{
             if(smr.material.mainTexture!=null){
                 textures.Add(smr.GetComponent<Renderer>().material.mainTexture as Texture2D);
             }
+            else{
+                // A blank area of its own keeps the atlas areas in line with the meshes.
+                textures.Add(new Texture2D(1,1));
+            }
 
             // CombineInstance 
             CombineInstance ci = new CombineInstance(); 

@@ -258,14 +258,14 @@ public class MenuTests
 		{
 			GraphicsSettings g = new GameObject("Overridden").AddComponent<GraphicsSettings>();
 			g.terrain = terrain; g.OverRideLoaded = true;
-			g.terrainQuality = 3; g.shadowQual = 1; g.postQuality = 1; g.characterLOD = 2;
+			g.terrainQuality = 3; g.shadowQual = 1; g.postQuality = 1; g.characterLOD = 2; g.AnimationResolution = 1.5f;
 		});
-		var kept = (GraphicsSettings.CharacterLOD, GraphicsSettings.TerrainQuality, GraphicsSettings.PostQuality, GraphicsSettings.ShadowQual);
+		var kept = (GraphicsSettings.animationResolution, GraphicsSettings.CharacterLOD, GraphicsSettings.TerrainQuality, GraphicsSettings.PostQuality, GraphicsSettings.ShadowQual);
 		// Back to a new process's statics before asserting, so that later battles bake as usual.
 		GraphicsSettings.animationResolution = 1; GraphicsSettings.CharacterLOD = 1; GraphicsSettings.ShadowQual = 4;
 		GraphicsSettings.TerrainQuality = 0; GraphicsSettings.PostQuality = 0;
 		Assert.Equal((0.6f, 1.5f, 1, 3, 5), applied);
-		Assert.Equal((0.6f, 3, 1, 1), kept);
+		Assert.Equal((1.5f, 0.6f, 3, 1, 1), kept);
 		Assert.Equal((16f, ShadowQuality.Disable, AnisotropicFiltering.Disable), (terrain.heightmapPixelError, QualitySettings.shadows, QualitySettings.anisotropicFiltering));
 	}
 

@@ -83,13 +83,14 @@ public class MeshToolsTests
 	{
 		TestWorld.Fresh();
 		GameObject root = null;
-		GameObject[] parts = new GameObject[2];
-		Color[] cols = { Color.red, Color.blue };
+		// The middle part has no texture.
+		GameObject[] parts = new GameObject[3];
+		Color[] cols = { Color.red, Color.black, Color.blue };
 		Host.Build(() =>
 		{
 			root = new GameObject("dude");
 			root.AddComponent<SkinnedMeshCombiner>();
-			for (int k = 0; k < 2; k++)
+			for (int k = 0; k < 3; k++)
 			{
 				Transform bone = new GameObject("bone" + k).transform;
 				bone.parent = root.transform;
@@ -103,18 +104,18 @@ public class MeshToolsTests
 				SkinnedMeshRenderer smr = parts[k].AddComponent<SkinnedMeshRenderer>();
 				smr.sharedMesh = mesh;
 				smr.bones = new[] { bone };
-				smr.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = tex };
+				smr.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = k == 1 ? null : tex };
 			}
 		});
 		Host.Frame();
 		SkinnedMeshRenderer r = root.GetComponent<SkinnedMeshRenderer>();
-		Assert.True(parts[0] == null && parts[1] == null);
-		Assert.Equal(new[] { "bone0", "bone1" }, r.bones.Select(b => b.name));
-		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1 }, r.sharedMesh.boneWeights.Select(w => w.boneIndex0));
+		Assert.True(parts[0] == null && parts[1] == null && parts[2] == null);
+		Assert.Equal(new[] { "bone0", "bone1", "bone2" }, r.bones.Select(b => b.name));
+		Assert.Equal(new[] { 0, 0, 0, 1, 1, 1, 2, 2, 2 }, r.sharedMesh.boneWeights.Select(w => w.boneIndex0));
 		Texture2D atlas = (Texture2D)r.sharedMaterial.mainTexture;
 		Vector2[] uv = r.sharedMesh.uv;
-		for (int i = 0; i < 6; i++)
-			Assert.True(cols[i / 3] == atlas.GetPixel((int)(uv[i].x * atlas.width), (int)(uv[i].y * atlas.height)), "vertex " + i);
+		for (int i = 0; i < 9; i++)
+			if (i / 3 != 1) Assert.True(cols[i / 3] == atlas.GetPixel((int)(uv[i].x * atlas.width), (int)(uv[i].y * atlas.height)), "vertex " + i);
 	}
 
 	[Fact]

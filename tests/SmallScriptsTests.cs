@@ -107,7 +107,7 @@ public class SmallScriptsTests
 	}
 
 	[Fact]
-	public void RotateView_RecentresRigOnStartAndOnYawJump()
+	public void RotateView_RecentresRigOnStartAndOnYawJumpNotOnATurnAcrossNorth()
 	{
 		TestWorld.Fresh();
 		Transform rig = null, head = null;
@@ -123,6 +123,9 @@ public class SmallScriptsTests
 		Host.Frame();
 		Assert.Equal(270f, head.eulerAngles.y, 2);
 		head.localEulerAngles = new Vector3(0, 50, 0); // a small turn is left alone
+		Host.Frame();
+		Assert.Equal(240f, rig.eulerAngles.y, 2);
+		head.localEulerAngles = new Vector3(0, 130, 0); // on across north, from 270 to 10: a 100-degree turn
 		Host.Frame();
 		Assert.Equal(240f, rig.eulerAngles.y, 2);
 		head.localEulerAngles = new Vector3(0, 200, 0); // a recentre jump

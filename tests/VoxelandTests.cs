@@ -79,11 +79,14 @@ public class VoxelandTests
 		for (int x = 5; x < 15; x++)
 			for (int z = 7; z < 17; z++) grass[x, z] = (byte)(1 + (x * 3 + z) % 5);
 		Data data = new Data();
+		// Grass already there past the interior's last row stays.
+		data.WriteGrassColumn(8, 15).AddBlocks(9, 2);
 
 		new GrassGenerator().ToData(data, grass, 2);
 
 		for (int x = 7; x < 13; x++)
 			for (int z = 9; z < 15; z++) Assert.Equal(grass[x, z], data.GetGrass(x, z));
 		Assert.Equal(0, data.GetGrass(6, 9));
+		Assert.Equal(new byte[] { 9, 9 }, new[] { data.GetGrass(8, 15), data.GetGrass(8, 16) });
 	}
 }

@@ -108,15 +108,17 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void Calender_PlansTheDayFromTheMonthAndPMovesOnAMonth()
+	public void Calender_PlansTheDayFromTheMonthPMovesOnAMonthAndMidnightOnADay()
 	{
 		TestWorld.Fresh();
-		Calender c = null; WeatherSystem ws = null;
+		DayNightCycle.SetTime = false;
+		Calender c = null; WeatherSystem ws = null; DayNightCycle d = null;
 		Host.Build(() =>
 		{
 			GameObject g = new GameObject("weather");
 			c = g.AddComponent<Calender>();
 			(ws = g.AddComponent<WeatherSystem>()).enabled = false;
+			d = Day(g, 240);
 			c.MonthTempProbabilities = new Vector2[12];
 			c.MonthWeatherProbabilities = new Vector4[12];
 			c.MonthTempProbabilities[0] = new Vector2(10, 20); c.MonthWeatherProbabilities[0] = new Vector4(1, 0, 0, 0);
@@ -138,6 +140,18 @@ public class WorldTests
 		Host.Press(KeyCode.P);
 		Assert.Equal(0, c.CurrentMonth);
 		Assert.Equal(0, ws.CurrentWeather);
+
+		// The DayNightCycle's midnight starts a new day with a new plan; the thirtieth turns the month.
+		Vector4[] plan = ws.Scheduale;
+		d.CurrentTime = 230; Host.Frames(12, 1);
+		Assert.Equal(1, c.CurrentDayMonth);
+		Assert.NotSame(plan, ws.Scheduale);
+		Assert.All(ws.Scheduale, h => Assert.Equal(0f, h.x));
+		c.CurrentDayMonth = 29; Host.Frame();
+		d.CurrentTime = 230; Host.Frames(12, 1);
+		Assert.Equal(0, c.CurrentDayMonth);
+		Assert.Equal(1, c.CurrentMonth);
+		Assert.All(ws.Scheduale, h => Assert.Equal(2f, h.x));
 	}
 
 	// DayNightCycle and WeatherSystem together, a main camera (turned 30 degrees), the player, rain and snow pools
@@ -606,6 +620,13 @@ public class WorldTests
 		o.GenerateMap = true;
 		Host.Frame();
 		Assert.InRange(o.Colors[5].r, 0.01f, open - 0.1f);
+
+		// A room 6 cells along its rows and 4 rows deep: every row starts on the same side, one cell after the last.
+		o.length = 6; o.Width = 4;
+		o.GenerateMap = true;
+		Host.Frame();
+		for (int row = 0; row < 4; row++) Near(new Vector3(3, 0, row - 2), o.Grid[row * 6]);
+		Near(new Vector3(-2, 0, 1), o.Grid[23]);
 	}
 
 	[Fact]

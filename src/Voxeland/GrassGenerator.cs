@@ -90,7 +90,7 @@ namespace Voxeland
 
         public void ToData(Data data, Matrix2<byte> grass, int margins = 0)
         {
-            Matrix3<byte> matrix3 = new Matrix3<byte>( 1, grass.sizeZ, 1 );
+            Matrix3<byte> matrix3 = new Matrix3<byte>( 1, grass.sizeZ - margins*2, 1 );
 
             for (int i = grass.offsetX + margins; i < grass.offsetX + grass.sizeX - margins; i++)
             {

@@ -363,6 +363,8 @@ namespace UnityEngine
 		public static int Abs(int v) => Math.Abs(v);
 		public static float Atan(float f) => (float)Math.Atan(f);
 		public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
+		// The shortest turn from current to target, in (-180, 180].
+		public static float DeltaAngle(float current, float target) { float d = ((target - current) % 360 + 360) % 360; return d > 180 ? d - 360 : d; }
 		public static int FloorToInt(float f) => (int)Math.Floor(f);
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float Max(float a, float b) => a > b ? a : b;
