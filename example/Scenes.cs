@@ -102,7 +102,9 @@ public static class Scenes
 		ai.Defend = true;
 		ai.IdleAnimId = 0; ai.WalkAnimId = 1; ai.RunAnimId = 2; ai.AttackAnimsId = new[] { 3 };
 		ai.DeathAnimId = 4; ai.BlockAnimId = 5; ai.CheerAnim = 6;
-		ai.RandomMaterialAmount = 2;
+		// A blow may be blocked in the idle pause after an attack, which a slowest attack of 1.5 gives.
+		ai.BlockChance = 0.3f; ai.SlowestAttackAnim = 1.5f;
+		ai.RandomMaterialAmount = 4;
 		ai.SwordHits = Sounds("hit"); ai.SwordBlocks = Sounds("block"); ai.InBattle = Sounds("battle");
 		ai.ChargingSounds = Sounds("charge"); ai.DeathSounds = Sounds("death"); ai.Rally = Sounds("rally");
 		ai.FireSound = Sounds("fire"); ai.SplatSound = Sound("splat");
@@ -131,7 +133,9 @@ public static class Scenes
 			CharacterName = name, CharacterAnimator = anim, Animations = clips.ToArray(),
 			CharacterMeshLOD = new[] { new CharacterRenderer.SkinnedRenderers { LODDistance = 1000, CharacterMeshs = new[] {
 				new CharacterRenderer.SkinnedMeshes { CMesh = body, RenderAllMaterials = true, UseRandomMaterial = true } } } } };
-		cr.MyRandMats = new[] { new CharacterRenderer.RandomMaterials { Materials = new[] { new Material(look) { name = "Red" }, new Material(look) { name = "Blue" } } } };
+		// One random material for each army of this type that the menu's four slots can give (TeamColor 0 to 3).
+		cr.MyRandMats = new[] { new CharacterRenderer.RandomMaterials { Materials = new[] {
+			new Material(look) { name = "Red" }, new Material(look) { name = "Blue" }, new Material(look) { name = "Green" }, new Material(look) { name = "Yellow" } } } };
 		return root;
 	}
 
@@ -142,15 +146,17 @@ public static class Scenes
 		GameObject canvas = Make("Canvas");
 		canvas.AddComponent<RectTransform>();
 		BattleMenu menu = Menu = Make("BattleMenu").AddComponent<BattleMenu>();
-		// A second map: the same battle ground under its own scene, centred elsewhere and narrower.
-		menu.MapsDat = new[] { MapInfo("Plains", Map, new Vector3(120, 0, 120), 120), MapInfo("Hills", "Hills", new Vector3(100, 0, 140), 80) };
+		// Each panel lies within 80..160, where CompanyAI lets soldiers stand on the 240 grid, an army's half width
+		// inside it. A second map: the same battle ground under its own scene, centred elsewhere and narrower.
+		menu.MapsDat = new[] { MapInfo("Plains", Map, new Vector3(120, 0, 120), 30), MapInfo("Hills", "Hills", new Vector3(115, 0, 125), 25) };
 		menu.MapImage = Ui<Image>("MapImage", canvas.transform);
 		RectTransform mapRect = menu.MapImage.rectTransform;
 		mapRect.sizeDelta = new Vector2(400, 400);
 		menu.MapSel = Drop("MapSel", canvas.transform);
 		menu.Weather = Drop("Weather", canvas.transform, "Random", "Clear", "Overcast", "Storm");
+		// Option h starts the battle at hour h + 1 (DayNightCycle).
 		string[] hours = new string[24];
-		for (int h = 0; h < 24; h++) hours[h] = h + ":00";
+		for (int h = 0; h < 24; h++) hours[h] = (h + 1) % 24 + ":00";
 		menu.Time = Drop("Time", canvas.transform, hours);
 		menu.BattleLibrary = Library;
 		GameObject loading = Make("Loading", canvas.transform);
@@ -170,7 +176,7 @@ public static class Scenes
 			ui.amount = Field("Amount", slot, "0");
 			ui.rank = Field("Rank", slot, "1.5");
 			ui.Army = Ui<Image>("Army", mapRect);
-			ui.Army.rectTransform.localPosition = new Vector3(175 + 50 * (i % 2), 200 + 40 * (i / 2), 0);
+			ui.Army.rectTransform.localPosition = new Vector3(100 + 200 * (i % 2), 200 + 160 * (i / 2), 0);
 			ui.Army.rectTransform.localEulerAngles = new Vector3(0, 0, i % 2 == 0 ? 90 : 270);
 			DragArmy drag = ui.Army.gameObject.AddComponent<DragArmy>();
 			drag.Father = mapRect;
@@ -263,6 +269,7 @@ public static class Scenes
 		PlayerControl player = Make("PlayerControl").AddComponent<PlayerControl>();
 		player.Cam = camObj.transform;
 		player.UnitCam = Make("UnitCam").transform;
+		MousetimeC unitLook = player.UnitCam.gameObject.AddComponent<MousetimeC>();
 		player.PossessMessage = Make("PossessMessage", canvas.transform);
 		player.mousecam = look; player.fly = fly;
 		player.HPUI = Make("HPUI", canvas.transform).transform;
@@ -288,7 +295,7 @@ public static class Scenes
 		igm.HelpMessage = Make("HelpMessage", canvas.transform); igm.HelpMessage.SetActive(false);
 		igm.Cross = Make("Cross", canvas.transform);
 		igm.CiniText = Ui<Text>("CiniText", canvas.transform);
-		igm.ms = look; igm.ms2 = look;
+		igm.ms = look; igm.ms2 = unitLook;
 		fly.Menu = igm.Menu; fly.Slider = igm.Slider; fly.ChuckErr = igm.ChuckErr; fly.ms = look;
 
 		// The world: the day from the menu's time, the weather from the menu's choice (Clear, Overcast, Storm) or a random day.

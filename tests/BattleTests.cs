@@ -18,8 +18,8 @@ public class BattleTests
 		Assert.Equal("Swordsman", menu.PlayerBattle[0].unit.options[0].text);
 		Assert.Equal("16", menu.PlayerBattle[0].amount.text);
 		Assert.False(menu.PlayerBattle[2].Army.gameObject.activeSelf);
-		// 16 units give a side of 5; Spacing 3 and SpacingRanks 2 on a map 120 wide, rank 1.5.
-		float ratio = 1f / 120 / 2;
+		// 16 units give a side of 5; Spacing 3 and SpacingRanks 2 on a map 30 wide, rank 1.5.
+		float ratio = 1f / 30 / 2;
 		Vector3 scale = menu.PlayerBattle[0].Army.transform.localScale;
 		Assert.Equal((ratio * 10 + ratio * 2) / 1.5f, scale.x, 4);
 		Assert.Equal((ratio * 15 + ratio * 2) * 1.5f, scale.y, 4);
@@ -43,7 +43,7 @@ public class BattleTests
 		Assert.Equal(new[] { 0, 1 }, maker.Armies.Select(a => a.Team));
 		Assert.Equal(new[] { false, true }, maker.Armies.Select(a => a.HoldPosition));
 		Assert.Equal(new[] { 0, 1 }, maker.Armies.Select(a => a.TeamColor));
-		// The markers sit at 175 and 225 of a map panel 400 wide: 15 either side of the centre.
+		// The markers sit at 100 and 300 of a map panel 400 wide: half of MapWidth 30 either side of the centre.
 		Assert.Equal(105, maker.Armies[0].Position.x, 3);
 		Assert.Equal(135, maker.Armies[1].Position.x, 3);
 		Assert.Equal(270, maker.Armies[0].Rotation.y, 3);
@@ -67,13 +67,30 @@ public class BattleTests
 	public void Start_ASavedPrefsFileChoosesTheArmies()
 	{
 		TestWorld.Fresh();
-		File.WriteAllLines(Host.PrefsPath, new[] { "cat1=1", "unit1=0", "team1=0", "amount1=9", "rank1=1", "cat2=1", "unit2=0", "team2=2", "amount2=25", "rank2=1" });
+		// Four armies on the Hills, their markers at the panel's corners: three Infantry (team colours 0, 1, 2) and Archers.
+		int[] cats = { 1, 1, 2, 1 }, teams = { 0, 2, 1, 3 }, amounts = { 9, 25, 8, 12 }, xs = { 0, 400, 0, 400 }, ys = { 0, 400, 400, 0 };
+		File.WriteAllLines(Host.PrefsPath, new[] { "Time=14" }.Concat(Enumerable.Range(0, 4).SelectMany(i => new[] {
+			"cat" + (i + 1) + "=" + cats[i], "unit" + (i + 1) + "=0", "team" + (i + 1) + "=" + teams[i], "amount" + (i + 1) + "=" + amounts[i],
+			"rank" + (i + 1) + "=1", "x" + (i + 1) + "=" + xs[i], "y" + (i + 1) + "=" + ys[i], "zrot" + (i + 1) + "=" + (45 + 90 * i), "map" + (i + 1) + "=1" })));
 		Host.PrefsPath = Host.PrefsPath;
 		BattleMenu menu = Program.OpenMenu();
+		string hour = menu.Time.captionText.text;
 		Assert.True(Program.StartBattle(menu));
 		CompanyAI[] ai = Companies();
-		Assert.Equal(new[] { 9, 25 }, ai.Select(a => a.Amount));
-		Assert.Equal(new[] { 0, 2 }, ai.Select(a => a.Team));
+		Assert.Equal(amounts, ai.Select(a => a.Amount));
+		Assert.Equal(teams, ai.Select(a => a.Team));
+		Assert.Equal(new[] { 0, 1, -1, 2 }, ai.Select(a => a.SetRandom));
+		Assert.Equal(amounts, ai.Select(a => a.Units.Count));
+		Host.Frame();
+		Assert.True(Host.DrawMeshCalls >= amounts.Sum());
+		// The hour the menu shows is the hour the battle starts at.
+		Assert.Equal(hour, (int)Host.Find<DayNightCycle>().CurrentHour + ":00");
+		bool blocked = false;
+		Host.Press(KeyCode.K);
+		Assert.True(Host.RunUntil(() => { blocked |= ai.Any(a => a.Units.Any(u => u.Trans.Animation == a.BlockAnimId)); return CompanyAI.BattleOver; }, 20000));
+		Assert.True(blocked);
+		Assert.True(Host.RunUntil(() => Scenes.Battle.Victorious.gameObject.activeSelf, 5));
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 	}
 
 	[Fact]

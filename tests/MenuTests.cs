@@ -141,7 +141,7 @@ public class MenuTests
 		menu.StartBattle();
 		Host.Frame();
 		TheBattleMaker.Army army = Host.Find<TheBattleMaker>().Armies[0];
-		Near(new Vector3(180, 0, 60), army.Position);
+		Near(new Vector3(135, 0, 105), army.Position);
 		Assert.Equal(240, army.Rotation.y, 3);
 	}
 
@@ -156,8 +156,8 @@ public class MenuTests
 		Assert.Same(menu.MapsDat[1].MapSprite, menu.MapImage.sprite);
 		menu.StartBattle();
 		Host.Frames(2);
-		// The first marker sits at 175 of 400 (MapCord -0.125) and mid-height: 10 west of the Hills' centre.
-		Near(new Vector3(90, 0, 140), Company(0).transform.position);
+		// The first marker sits at 100 of 400 (MapCord -0.5) and mid-height: 12.5 west of the Hills' centre.
+		Near(new Vector3(102.5f, 0, 125), Company(0).transform.position);
 		Assert.NotNull(Scenes.Battle);
 	}
 

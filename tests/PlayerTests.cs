@@ -158,6 +158,21 @@ public class PlayerTests
 		Host.Frame();
 		Assert.Equal(1.2f, PlayerControl.PlayerInput.magnitude, 3);
 		Host.Key(KeyCode.W, false); Host.Key(KeyCode.LeftShift, false);
+		// "Mouse X" turns the soldier's view (its UnitCam's own look), and W then walks it the new way.
+		float Yaw(Vector3 v) => (float)(System.Math.Atan2(v.x, v.z) * 180 / System.Math.PI);
+		float ahead = Yaw(Cam.forward);
+		Host.Axis("Mouse X", 30);
+		Host.Frame();
+		Host.Axis("Mouse X", 0);
+		Assert.InRange(Mathf.DeltaAngle(ahead, Yaw(Cam.forward)), 85, 95);
+		at = s.Trans.Position;
+		Host.Key(KeyCode.W, true);
+		Host.Frames(30);
+		Host.Key(KeyCode.W, false);
+		Assert.InRange(Mathf.DeltaAngle(Yaw(Cam.forward), Yaw(s.Trans.Position - at)), -30, 30);
+		// The menu opened and closed while possessing leaves the camera's own look off.
+		Host.Press(KeyCode.Escape); Host.Press(KeyCode.Escape);
+		Assert.False(pc.mousecam.enabled);
 		Host.Key(KeyCode.Mouse0, true);
 		Host.Frame();
 		Assert.True(PlayerControl.PlayerAttack);
