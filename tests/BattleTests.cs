@@ -112,10 +112,10 @@ public class BattleTests
 		TestWorld.Fresh();
 		Host.Build(() =>
 		{
-			Box("Ground", 8, new Vector3(10, -0.5f, 10), new Vector3(20, 1, 20));
-			Box("Hill", 8, new Vector3(15, 1, 5), new Vector3(2, 2, 2));
-			Box("Wall", 20, new Vector3(5, 1, 15), new Vector3(2, 2, 2));
-			Box("7", 30, new Vector3(15, 0.5f, 15), new Vector3(2, 1, 2));
+			TestWorld.Box("Ground", 8, new Vector3(10, -0.5f, 10), new Vector3(20, 1, 20));
+			TestWorld.Box("Hill", 8, new Vector3(15, 1, 5), new Vector3(2, 2, 2));
+			TestWorld.Box("Wall", 20, new Vector3(5, 1, 15), new Vector3(2, 2, 2));
+			TestWorld.Box("7", 30, new Vector3(15, 0.5f, 15), new Vector3(2, 1, 2));
 			UnitGrid g = new GameObject("UnitGrid").AddComponent<UnitGrid>();
 			g.GridSize = 20; g.UnitSize = 1; g.GroundCollision = (1 << 8) | (1 << 20) | (1 << 30);
 		});
@@ -128,13 +128,6 @@ public class BattleTests
 		Assert.False(flat.Occupied);
 		Assert.Equal(new Vector2(3, 3), flat.Position);
 		Assert.Equal(399, UnitGrid.GetGridPosition(new Vector3(1000, 0, 1000)));
-	}
-	static void Box(string name, int layer, Vector3 center, Vector3 size)
-	{
-		GameObject g = new GameObject(name);
-		g.layer = layer;
-		BoxCollider b = g.AddComponent<BoxCollider>();
-		b.center = center; b.size = size;
 	}
 
 	[Fact]

@@ -27,12 +27,7 @@ public class FightersAndVrTests
 	}
 
 	// The ground the fighters stand on, its top at their feet.
-	static void Ground()
-	{
-		GameObject g = new GameObject("ground");
-		g.transform.position = new Vector3(0, -1, 0);
-		g.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
-	}
+	static void Ground() => TestWorld.Box("ground", 0, new Vector3(0, -1, 0), new Vector3(100, 1, 100));
 
 	// A fighter as its prefab holds it: collider, rigidbody, health, animation with its clips, voice; sight blocked by layer 8.
 	static Bot Fighter(string name, int team, Vector3 pos, float yaw, int health = 100)

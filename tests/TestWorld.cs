@@ -23,6 +23,15 @@ static class TestWorld
 		return Program.OpenMenu();
 	}
 
+	// A still box collider on a layer, as a scene's ground or wall.
+	public static void Box(string name, int layer, Vector3 center, Vector3 size)
+	{
+		GameObject g = new GameObject(name);
+		g.layer = layer;
+		BoxCollider b = g.AddComponent<BoxCollider>();
+		b.center = center; b.size = size;
+	}
+
 	// The battle's companies, in the order TheBattleMaker made them.
 	public static CompanyAI[] Companies()
 	{
