@@ -112,6 +112,7 @@ public class Bot : MonoBehaviour
 				for (int i = 0; i < TeamHealth.Teams [HP.MyTeam].EnemyUnits.Count; i++) {
 					Enemys.Add (TeamHealth.Teams [HP.MyTeam].EnemyUnits [i]);
 				}
+				CurrentCheck = 0;
 			}
 			sortcount++;
 			if (sortcount >= 50 && Enemys.Count > 0) {

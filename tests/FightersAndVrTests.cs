@@ -129,6 +129,21 @@ public class FightersAndVrTests
 	}
 
 	[Fact]
+	public void Bot_ScansOnWhenAnEnemyItWasCheckingChangesSides()
+	{
+		Fresh();
+		Bot a = null;
+		TeamHealth near = null, far = null;
+		// Both enemies stand behind a, unseen, so its scan walks to the last of them.
+		Host.Build(() => { Ground(); near = Unit("near", 2, new Vector3(0, 0, -10)); far = Unit("far", 2, new Vector3(0, 0, -20)); a = Fighter("a", 1, Vector3.zero, 0); });
+		Assert.True(Host.RunUntil(() => a.CurrentCheck == 1, 30));
+		far.MyTeam = 1;
+		Host.Frame();
+		near.transform.position = new Vector3(0, 0, 10);
+		Assert.True(Host.RunUntil(() => a.Target == near.transform, 10));
+	}
+
+	[Fact]
 	public void Bot_HuntsItsTargetForHuntTimeThenForgetsIt()
 	{
 		Fresh();
