@@ -87,7 +87,7 @@ public class TeamHealth : MonoBehaviour
 				Teams [i].Units.Add (myunit);
 				Teams [i].EnemyUnits.Remove (myunit);
 			} else {
-				Teams [i].EnemyUnits.Add (myunit);
+				if (!Teams [i].EnemyUnits.Contains (myunit)) Teams [i].EnemyUnits.Add (myunit);
 				Teams [i].Units.Remove (myunit);
 			}
 		}
