@@ -157,9 +157,7 @@ public class Bot : MonoBehaviour
 				if (vtimer >= VisionReactionTime) {
 					vtimer = 0;
 					if (source) {
-						// Random.value can return 1, which would make this index equal to the
-						// array length.
-						source.clip = SawSomething [(int)(UnityEngine.Random.value * SawSomething.Length)];
+						source.clip = SawSomething [UnityEngine.Random.Range (0, SawSomething.Length)];
 						source.Play ();
 					}
 				}
@@ -178,7 +176,7 @@ public class Bot : MonoBehaviour
 				if (vtimer2 >= ActionReactionTime && TargetVisible) {
 					Charge = true;
 					if (source) {
-						source.clip = ChargeEnemy [(int)(UnityEngine.Random.value * ChargeEnemy.Length)];
+						source.clip = ChargeEnemy [UnityEngine.Random.Range (0, ChargeEnemy.Length)];
 						source.Play ();
 					}
 				}
@@ -228,7 +226,7 @@ public class Bot : MonoBehaviour
 				// The swing plays only on frames where the timer was just reset to exactly zero.
 				if (attacktimer == 0) {
 					attackrandwait = AttackSpeedWait * (0.5f + (UnityEngine.Random.value * 0.5f));
-					int index = (int)(Attacks.Length * UnityEngine.Random.value);
+					int index = UnityEngine.Random.Range (0, Attacks.Length);
 					CrossFadeAnimation (AttackSpeedAnimation, 0.05f, Attacks [index]);
 				} else if (attacktimer > AttackSpeedAnimation + 0.06f) {
 
@@ -270,7 +268,7 @@ public class Bot : MonoBehaviour
 				htimer += Time.deltaTime;
 				if (hsaytimer <= 0) {
 					if (source) {
-						source.clip = HuntEnemy [(int)(UnityEngine.Random.value * HuntEnemy.Length)];
+						source.clip = HuntEnemy [UnityEngine.Random.Range (0, HuntEnemy.Length)];
 						source.Play ();
 					}
 					hsaytimer = HuntSayTime;

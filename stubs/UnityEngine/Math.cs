@@ -438,6 +438,9 @@ namespace UnityEngine
 		public static float value { get { lock (gate) return rng.Next(0x1000001) / (float)0x1000000; } }
 
 		public static float Range(float min, float max) => min + (max - min) * value;
+
+		// max excluded, as the engine's int form.
+		public static int Range(int min, int max) { lock (gate) return rng.Next(min, max); }
 	}
 
 	public struct LayerMask
