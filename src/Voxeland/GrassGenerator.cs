@@ -46,8 +46,8 @@ namespace Voxeland
             for (int i = heights.offsetX; i < heights.offsetX + heights.sizeX; i++)
                 for (int j = heights.offsetZ; j < heights.offsetZ +  heights.sizeZ; j++)
                 {
-                    // With min 50 and max 100, height 100 gives 0.5, which is then clamped to 0.2.
-                    float h = 1 - (heights[i, j] - heightMinHeight) / heightMaxHeight;
+                    // With min 50 and max 100, height 100 gives 0, which is then clamped to 0.01.
+                    float h = 1 - (heights[i, j] - heightMinHeight) / (heightMaxHeight - heightMinHeight);
                     h = Mathf.Clamp( h, heightMinChance, heightMaxChance );
 
                     if (h > Noise.FastRandom()) grass[i, j] = type;
