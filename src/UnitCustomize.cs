@@ -93,9 +93,8 @@ public class UnitCustomize : MonoBehaviour {
 
     void Update()
     {
-        // Caps the move multiplier at 10; float.Parse throws on empty or non-numeric text, so this
-        // runs every frame only while the field holds a number.
-        if (float.Parse(Move.text)>10)
+        // Caps the move multiplier at 10; a blank or non-numeric field (mid-edit) is left as typed.
+        if (float.TryParse(Move.text, out float MoveMult) && MoveMult>10)
         {
             Move.text = "" + 10;
         }
@@ -296,11 +295,11 @@ public class UnitCustomize : MonoBehaviour {
                     }
                     if (At.Length > i && At.Length > 1)
                     {
-                        cu.AttackMult = float.Parse(At[i]);
+                        cu.AttackMult = float.Parse(At[i], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (Sp.Length > i && Sp.Length > 1)
                     {
-                        cu.MoveMult = float.Parse(Sp[i]);
+                        cu.MoveMult = float.Parse(Sp[i], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (Id.Length > i && Id.Length > 1)
                     {
@@ -337,8 +336,8 @@ public class UnitCustomize : MonoBehaviour {
                 stringnames = stringnames + CustomUnits[i].Name + ",";
                 stringhp = stringhp + CustomUnits[i].Hp + ",";
                 stringdm = stringdm + CustomUnits[i].Damage + ",";
-                stringat = stringat + CustomUnits[i].AttackMult + ",";
-                stringsp = stringsp + CustomUnits[i].MoveMult + ",";
+                stringat = stringat + CustomUnits[i].AttackMult.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+                stringsp = stringsp + CustomUnits[i].MoveMult.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                 stringid = stringid + CustomUnits[i].LibraryId + ",";
                 stringvid = stringvid + CustomUnits[i].ViewerId + ",";
             }

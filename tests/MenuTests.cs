@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -53,6 +54,9 @@ public class MenuTests
 		form.CharacterViewList.value = 1;
 		Assert.Equal((false, true), (form.CharactersView[0].Model.activeSelf, form.CharactersView[1].Model.activeSelf));
 		Assert.Equal(("80", "6"), (form.Health.text, form.Damage.text));
+		form.Move.text = "";
+		Host.Frame();
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 		form.Name.text = "Ranger"; form.Health.text = "150"; form.AttackSpeed.text = "1.5"; form.Move.text = "25";
 		Host.Frame();
 		Assert.Equal("10", form.Move.text);
@@ -76,11 +80,18 @@ public class MenuTests
 		form.Name.text = "Ranger"; form.Health.text = "120";
 		form.SaveCharacter();
 		form.CharacterViewList.value = 1;
-		form.Health.text = "150"; form.Damage.text = "25"; form.AttackSpeed.text = "1.5"; form.Move.text = "2";
-		form.SaveCharacter();
-		menu.PlayerBattle[1].category.value = 3;
-		menu.SaveLast();
-		menu = Restart();
+		// Typed, saved and loaded again under a culture whose decimal separator is a comma.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			form.Health.text = "150"; form.Damage.text = "25"; form.AttackSpeed.text = "1,5"; form.Move.text = "2";
+			form.SaveCharacter();
+			menu.PlayerBattle[1].category.value = 3;
+			menu.SaveLast();
+			menu = Restart();
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 		form = Host.Find<UnitCustomize>();
 		UnitCustomize.CustomUnit u = Assert.Single(UnitCustomize.CustomUnits);
 		Assert.Equal(("Ranger", 1, 1, 150, 25, 1.5f, 2f), (u.Name, u.LibraryId, u.ViewerId, u.Hp, u.Damage, u.AttackMult, u.MoveMult));
