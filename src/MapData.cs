@@ -77,8 +77,9 @@ public class MapData : MonoBehaviour {
                 // expected.
                 Texture2D m_Texture2D = new Texture2D(CameraMap.targetTexture.width, CameraMap.targetTexture.width);
                 // ReadPixels copies from the active RenderTexture, so the camera's target has to
-                // be made active first.
+                // be made active first, and rendered from the place the camera was just moved to.
                 RenderTexture.active = CameraMap.targetTexture;
+                CameraMap.Render();
                 m_Texture2D.ReadPixels(new Rect(0, 0, CameraMap.targetTexture.width, CameraMap.targetTexture.height), 0, 0);
                 m_Texture2D.Apply();
                 byte[] bytes = m_Texture2D.EncodeToPNG();

@@ -32,6 +32,8 @@ namespace UnityEngine
 
 		public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; this.replacementTag = replacementTag; }
 		public void ResetReplacementShader() { replacementShader = null; replacementTag = null; }
+		// Draws nothing here.
+		public void Render() { }
 	}
 
 	public enum LightType { Directional = 1, Point = 2 }
