@@ -324,7 +324,9 @@ public class BattleMenu : MonoBehaviour {
                 // width. Example: MapWidth 400 gives 0.00125.
                 float MapRatio = 1f / MapDat.MapWidth / 2;
 
-                float UCount = int.Parse(PlayerBattle[i].amount.text);
+                // A slot whose amount or rank is blank or being typed keeps its marker as it is.
+                if (!int.TryParse(PlayerBattle[i].amount.text, out int UAmount)) continue;
+                float UCount = UAmount;
                 // The formation is treated as roughly square: the side is the square root of the
                 // amount, at least 1, rounded down, plus one. Example: amount 250 gives 15 + 1 =
                 // 16.
@@ -350,7 +352,7 @@ public class BattleMenu : MonoBehaviour {
                 float xScale = MapRatio * xMov + MapRatio * 2;
                 float yScale = MapRatio * yMov + MapRatio * 2;
 
-                float rats = float.Parse(PlayerBattle[i].rank.text);
+                if (!float.TryParse(PlayerBattle[i].rank.text, out float rats)) continue;
 
                 // The rank ratio stretches one axis and shrinks the other by the same factor, so a
                 // larger value gives a wider, shallower block. A rank of 0 divides by zero, and
@@ -478,7 +480,7 @@ public class BattleMenu : MonoBehaviour {
                 PlayerBattle[i].category.image.color = PlayerBattle[i].UnitColor;
                 PlayerBattle[i].Army.color = PlayerBattle[i].UnitColor;
                 PlayerBattle[i].ArmyArrow.color = PlayerBattle[i].UnitColor;
-                if (PlayerBattle[i].category.options.Count - 1 < BattleLibrary.UnitLibrary.Count)
+                if (PlayerBattle[i].category.options.Count - 1 < BattleLibrary.CategoryLibrary.Count)
                 {
                     PlayerBattle[i].category.options.Add(new Dropdown.OptionData());
                 }
@@ -553,6 +555,8 @@ public class BattleMenu : MonoBehaviour {
                         PlayerBattle[i].unit.options.Add(new Dropdown.OptionData());
                         PlayerBattle[i].unit.options[m].text = UnitCustomize.CustomUnits[m].Name;
                     }
+                    // A unit deleted since the slot chose one may leave its index past the list.
+                    PlayerBattle[i].unit.value = Mathf.Min(PlayerBattle[i].unit.value, UnitCustomize.CustomUnits.Count - 1);
                 }
             }
         }

@@ -111,11 +111,14 @@ public class MenuTests
 		form.Name.text = "Ranger"; form.SaveCharacter();
 		form.Name.text = "Guard"; form.SaveCharacter();
 		menu.PlayerBattle[0].category.value = 3;
+		menu.PlayerBattle[0].unit.value = 1;
 		form.CustomViewList.value = 1;
 		form.DeleteUnit();
+		Host.Frame();
 		Assert.Equal("Guard", UnitCustomize.CustomUnits.Single().Name);
 		Assert.Equal("Guard,", PlayerPrefs.GetString("ccnames"));
-		Assert.Equal("Custom", menu.PlayerBattle[0].category.captionText.text);
+		Assert.Equal(("Custom", 0, "Guard"), (menu.PlayerBattle[0].category.captionText.text, menu.PlayerBattle[0].unit.value, menu.PlayerBattle[0].unit.captionText.text));
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 		form.CustomViewList.value = 1;
 		form.DeleteUnit();
 		Assert.Empty(UnitCustomize.CustomUnits);
