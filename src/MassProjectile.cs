@@ -150,9 +150,10 @@ public class MassProjectile : MonoBehaviour
 				// Hits are only queued in the physics pass, and the sounds are played here.
 				if (HitSounds[n] != null)
 				{
-					LocalSounds.RequestLocalSound(HitSounds[n], BulletHits[(int)(UnityEngine.Random.value * (BulletHits.Length - 1))], 0.3f, 0.8f, false, 1f);
+					LocalSounds.RequestLocalSound(HitSounds[n], BulletHits[UnityEngine.Random.Range(0, BulletHits.Length)], 0.3f, 0.8f, false, 1f);
 				}
 				HitSounds.RemoveAt(n);
+				n--;
 			}
 		}
 
@@ -508,9 +509,10 @@ public class MassProjectile : MonoBehaviour
 							AllProjectiles[n].GoalPosition = zero;
 							AllProjectiles[n].RealPosition.y = UnitGrid.TheGrid[gridpos].GroundHeight + UnitGrid.TheGrid[gridpos].GroundBoost + 0.5f;
 							AllProjectiles[n].MyPosition = AllProjectiles[n].RealPosition;
+							Explosion(AllProjectiles[n].RealPosition, AllProjectiles[n].Damage, AllProjectiles[n].ai.Team);
 						}
 					}
-					if (n < AllProjectiles.Count)
+					if (!remove)
 					{
 						AllProjectiles[n].LastPos = nextpos;
 					}
@@ -537,16 +539,21 @@ public class MassProjectile : MonoBehaviour
 					float ttemp_dtist = Vector3.Distance(CamPos, AllProjectiles[n].MyPosition);
 					if (ttemp_dtist > 40)
 					{
-						Explosion(AllProjectiles[n].RealPosition, AllProjectiles[n].Damage, AllProjectiles[n].ai.Team);
 						AllProjectiles.RemoveAt(n);
 						remove = true;
 					}
 
 				}
-				// The remove flag keeps a removed shot's index (now the next shot) from being read again.
+				// The remove flag keeps a removed shot's index (now the next shot) from being read again,
+				// and steps the index back so that the next shot is not skipped in this pass.
 				if (!remove && AllProjectiles[n].timealive > Life)
 				{
 					AllProjectiles.RemoveAt(n);
+					remove = true;
+				}
+				if (remove)
+				{
+					n--;
 				}
 			}
 		}

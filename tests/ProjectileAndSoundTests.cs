@@ -55,7 +55,8 @@ public class ProjectileAndSoundTests
 
 	// Three shots for the second army, each from 12.85 off its target: the hit scan samples every 1 and meets it 0.85
 	// short. At the nearest enemy t from s's side (damage 30); at t2, t's farthest comrade, from beyond him, where no one
-	// stands (100); and at t from s's side leading him 4 sideways (no damage), to the side whose path is clearer.
+	// stands (100); and at t from s's side leading him 4 sideways (no damage), to the side whose path is clearer. Before
+	// them a shot at t from inside him (no damage) hits on the first pass; the shot after it must still take that pass.
 	[Fact]
 	public void MassProjectile_ShotsLeadArcHitCountTheKillBlastTheirCellAndStick()
 	{
@@ -73,21 +74,25 @@ public class ProjectileAndSoundTests
 		});
 		// The target's move times the flight time (distance / MoveSpeed) puts the aim 4 off t.
 		Vector3 lead = (Clear(to + side) > Clear(to - side) ? side : -side) * arrows.MoveSpeed / Vector3.Distance(from, to);
+		arrows.SpawnProjectile(to - Vector3.up * 0.5f, to, t.Trans, 0, ai[1], s.Trans, 0, Vector3.zero);
 		arrows.SpawnProjectile(from, to, t.Trans, 30, ai[1], s.Trans, 0, Vector3.zero);
 		arrows.SpawnProjectile(Off(t2.Trans.Position, 2 * t2.Trans.Position - to), t2.Trans.Position, t2.Trans, 100, ai[1], s.Trans, 0, Vector3.zero);
 		arrows.SpawnProjectile(from, to, t.Trans, 0, ai[1], s.Trans, 0, lead);
 		int draws = Host.DrawMeshCalls;
-		Host.Frames(2);
-		Assert.Equal(draws + 3, Host.DrawMeshCalls);
+		Host.Frame();
+		// The first pass took the shot from inside t out and stepped the three after it; the next frame draws them and its dust.
+		Assert.All(arrows.AllProjectiles, p => Assert.False(p.CalculateDir));
+		Host.Frame();
+		Assert.Equal(draws + 4, Host.DrawMeshCalls);
 		MassProjectile.MyProjectile straight = arrows.AllProjectiles[0], led = arrows.AllProjectiles[2];
 		Assert.True(straight.RealPosition.y > from.y && straight.GoalPosition.y > 0);
 		Assert.True(Vector3.Dot(led.GoalPosition - straight.GoalPosition, lead.normalized) > 0.2f);
 		Assert.True(Host.RunUntil(() => led.GoalPosition == Vector3.zero, 40));
-		// Hit and blast on t; the kill of t2 counted once; a dust burst for each.
+		// Hit and blast on t; the kill of t2 counted once; a dust burst for each of the four shots, the last as it sticks.
 		Assert.Equal(40, t.HP);
 		Assert.True(t2.HP <= 0);
 		Assert.Equal(1, ai[1].EnemiesKilled);
-		Assert.Equal(2, arrows.Impact.TotalDecals);
+		Assert.Equal(4, arrows.Impact.TotalDecals);
 		Assert.Same(led, arrows.AllProjectiles.Single());
 		Assert.Equal(0, led.RealPosition.y, 3);
 	}
