@@ -195,12 +195,14 @@ public class PartielRender : MonoBehaviour {
 					// Decals on steep ground, normal x or z over 0.5, are always removed; only
 					// flat ones with Stay persist.
 					if(Mathf.Abs(ParticleTransforms[i].Norm.x)>0.5f || Mathf.Abs(ParticleTransforms[i].Norm.z)>0.5f){
-						// After a removal the loop index still advances, so the following entry is
-						// skipped for this frame.
+						// After a removal the loop index steps back, so the following entry is
+						// not skipped this frame.
 						ParticleTransforms.RemoveAt(i);
+						i--;
 					}
 					else if(!ParticleTransforms[i].Stay){
 						ParticleTransforms.RemoveAt(i);
+						i--;
 					}
 				}
 			}
@@ -262,7 +264,7 @@ public class PartielRender : MonoBehaviour {
 				if(ftimer==0.0f){
 					CombineInstance gg;
 					gg=new CombineInstance();
-					Mesh sgg=new Mesh();
+					Mesh sgg;
 					sgg=AllParticles[i].ParticleTransform.GetComponent<MeshFilter>().mesh;
 					gg.mesh=sgg;
 					Vector3 dfd=AllParticles[i].ParticleTransform.localPosition;
