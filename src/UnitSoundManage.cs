@@ -12,6 +12,7 @@ public class UnitSoundManage : MonoBehaviour
         public AudioSource source;
         public SpriteManager.Soldier unit; 
         public bool Dialog;
+        public float Pitch;
     }
 
     public int MaxSources = 10;
@@ -48,8 +49,8 @@ public class UnitSoundManage : MonoBehaviour
 
     void Update()
     {
-        // Pitch is multiplied by this, so sounds slow down and speed up with game time and are
-        // silent-pitched at time scale 0.
+        // Each playing source's pitch is multiplied by this, so sounds slow down and speed up with
+        // game time and are silent-pitched at time scale 0 until it runs again.
         delt = Time.timeScale;
         AvailableSources = 0;
         TotalDialogs = 0;
@@ -57,8 +58,12 @@ public class UnitSoundManage : MonoBehaviour
         {
             if(Sources[i].source.isPlaying)
             {
-                // Counts every playing source, whatever its Dialog flag.
-                TotalDialogs++;
+                // Counts the playing sources that hold a dialog.
+                if (Sources[i].Dialog)
+                {
+                    TotalDialogs++;
+                }
+                Sources[i].source.pitch = Sources[i].Pitch * delt;
                 Sources[i].source.transform.position = Sources[i].unit.Trans.Position;
             }
             else
@@ -97,7 +102,8 @@ public class UnitSoundManage : MonoBehaviour
                     float PitchRand = PitchVar * Random.value;
                     // Pitch is spread evenly over PitchStart ± PitchVar / 2; e.g. start 1 and var
                     // 0.2 gives 0.9 to 1.1.
-                    Sources[i].source.pitch = (PitchStart - (PitchVar * .5f)+PitchRand) * delt;
+                    Sources[i].Pitch = PitchStart - (PitchVar * .5f)+PitchRand;
+                    Sources[i].source.pitch = Sources[i].Pitch * delt;
                 }
                 else
                 {
@@ -140,7 +146,6 @@ public class UnitSoundManage : MonoBehaviour
         {
             Sources[CloserTarget].source.transform.position = unit.Trans.Position;
             done = true;
-            AvailableSources--;
             Sources[CloserTarget].source.loop = false;
             Sources[CloserTarget].source.Stop();
             Sources[CloserTarget].source.clip = clip;
@@ -149,7 +154,8 @@ public class UnitSoundManage : MonoBehaviour
             Sources[CloserTarget].unit = unit;
             Sources[CloserTarget].Dialog = Dialog;
             float PitchRand = PitchVar * Random.value;
-            Sources[CloserTarget].source.pitch = (PitchStart - (PitchVar * .5f) + PitchRand) * delt;
+            Sources[CloserTarget].Pitch = PitchStart - (PitchVar * .5f) + PitchRand;
+            Sources[CloserTarget].source.pitch = Sources[CloserTarget].Pitch * delt;
         }
     }
 	
