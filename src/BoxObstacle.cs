@@ -47,7 +47,9 @@ public class BoxObstacle : MonoBehaviour
 			if (d == 0) {
 				int posgrid = UnitGrid.GetGridPosition (pos);
 				unusedpoints.Add (UnitGrid.TheGrid [posgrid]);
-				FilledGrids.Add (UnitGrid.TheGrid [posgrid]);
+				if (!UnitGrid.TheGrid [posgrid].Occupied) {
+					FilledGrids.Add (UnitGrid.TheGrid [posgrid]);
+				}
 			}
 			for (int i = 0; i < unusedpoints.Count; i++) {
 					UnitGrid.TheGrid [unusedpoints [i].GId].Occupied = true;
