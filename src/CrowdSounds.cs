@@ -165,7 +165,7 @@ public class CrowdSounds : MonoBehaviour{
 			Swords.volume = Mathf.Min(MaxSwordVolume*VolumeScale*towards, vol);
 			//Extra fights sword is more noticeable as more are fighting, so this equation helps gradually add more
 			float volsmall = Mathf.Min(1f,unitsFighting/20f);
-			SwordsSmall.volume = Mathf.Min(MaxSwordVolume*VolumeScale,1-volsmall);
+			SwordsSmall.volume = Mathf.Min(MaxSwordVolume*VolumeScale,volsmall);
 		} else {
 			//Otherwise fades out over time
 			Swords.volume = Mathf.Max (0f, Swords.volume - SwordFadeSpeed * Time.deltaTime);
