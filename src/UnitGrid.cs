@@ -26,8 +26,8 @@ public class UnitGrid : MonoBehaviour
         public List<int> NearObstacles;
 
         /// <summary>
-        /// Neighbour ids in order: +1, -1, +row, -row, then the four diagonals; ids are not wrapped
-        /// at row ends.
+        /// Neighbour ids in order: +1, -1, +row, -row, then the four diagonals; a neighbour off the
+        /// grid or past a row end is the cell's own id.
         /// </summary>
         public int[] Connections;
 
@@ -235,6 +235,14 @@ public class UnitGrid : MonoBehaviour
 
                 gp.Connections[4] = tpt + GridSize + 1; gp.Connections[5] = tpt + GridSize - 1;
                 gp.Connections[6] = tpt - GridSize + 1; gp.Connections[7] = tpt - GridSize - 1;
+                // A neighbour off the grid, or wrapped to the far end of a row, is the cell itself.
+                for (int c = 0; c < 8; c++)
+                {
+                    if (gp.Connections[c] < 0 || gp.Connections[c] >= TheGrid.Length || Mathf.Abs(gp.Connections[c] % GridSize - j) > 1)
+                    {
+                        gp.Connections[c] = tpt;
+                    }
+                }
 
                 gp.NearObstacles = new List<int>();
                 gp.Position = new Vector2(TPos.x + x, TPos.y + y);
@@ -472,6 +480,7 @@ public class UnitGrid : MonoBehaviour
             PathsToCompute[Path].StartingGridPoint = NewSpot;
             AddPathData(PathsToCompute[Path].StartingGridPoint, Path);
             TheGrid[PathsToCompute[Path].StartingGridPoint].Paths[Path].MyDistance = 0;
+            TheGrid[PathsToCompute[Path].StartingGridPoint].Paths[Path].Pass = PathsToCompute[Path].CurrentPass;
             PathsToCompute[Path].ConnectionsCompute.Add(TheGrid[PathsToCompute[Path].StartingGridPoint]);
 
             PathsToCompute[Path].AllPoints = new List<GridPoint>();
@@ -556,8 +565,8 @@ public class UnitGrid : MonoBehaviour
         {
             for (int c = 0; c < TheGrid[id].Connections.Length; c++)
             {
-                // Assumes any neighbour with data has an entry for this path index.
-                if (TheGrid[TheGrid[id].Connections[c]].Paths.Count > 0 && TheGrid[TheGrid[id].Connections[c]].Paths[Path].MyDistance < BestDist)
+                // A neighbour counts only if it has an entry for this path index.
+                if (TheGrid[TheGrid[id].Connections[c]].Paths.Count > Path && TheGrid[TheGrid[id].Connections[c]].Paths[Path].MyDistance < BestDist)
                 {
                     Best = TheGrid[id].Connections[c];
                     BestDist = TheGrid[TheGrid[id].Connections[c]].Paths[Path].MyDistance;

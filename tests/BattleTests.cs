@@ -128,6 +128,33 @@ public class BattleTests
 		Assert.False(flat.Occupied);
 		Assert.Equal(new Vector2(3, 3), flat.Position);
 		Assert.Equal(399, UnitGrid.GetGridPosition(new Vector3(1000, 0, 1000)));
+		// A unit at a row's end occupies the cells beside it: none off the grid, none across at the next row's start.
+		var t = new CharacterRenderer.CharacterTransform();
+		UnitGrid.OccupyPosition(19, t, 1, false);
+		Assert.Equal(new[] { 18, 19, 38, 39 }, UnitGrid.TheGrid.Where(p => p.AllUnits.Contains(t)).Select(p => p.GId));
+	}
+
+	[Fact]
+	public void UnitGrid_ComputePathLeadsEachFloodToItsTarget()
+	{
+		TestWorld.Fresh();
+		Transform corner = null, middle = null;
+		Host.Build(() =>
+		{
+			TestWorld.Box("Ground", 8, new Vector3(10, -0.5f, 10), new Vector3(20, 1, 20));
+			UnitGrid g = new GameObject("UnitGrid").AddComponent<UnitGrid>();
+			g.GridSize = 20; g.UnitSize = 1; g.GroundCollision = 1 << 8; g.PathRange = 4;
+			corner = new GameObject("Corner").transform; corner.position = new Vector3(-1, 0, -1);
+			middle = new GameObject("Middle").transform; middle.position = new Vector3(10.1f, 0, 10.1f);
+		});
+		Assert.Equal(1, UnitGrid.ComputePathToTarget(corner));
+		Assert.Equal(2, UnitGrid.ComputePathToTarget(middle));
+		Host.Frames(7);
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+		// The middle's flood has started again; its cell keeps distance 0, so the cell beside it steps straight to it.
+		Assert.Equal(new Vector3(10, 0, 10), UnitGrid.GetBestPath(UnitGrid.GetGridPosition(new Vector3(11.1f, 0, 10.1f)), 2));
+		// The middle's flood never comes beside the corner: the cell there gives its own place.
+		Assert.Equal(new Vector3(0, 0, 1), UnitGrid.GetBestPath(1, 2));
 	}
 
 	[Fact]
