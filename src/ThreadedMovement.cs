@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System.IO;
 using UniExtensions.Async;
@@ -638,15 +639,14 @@ public class ThreadedMovement : MonoBehaviour
 		for (int u = 0; u < Units.Count; u++)
 		{
 			// Dead units are hidden when they sink below their cell's ground, unless some
-			// neighbour is within 0.5 of their height. The HP>0 check inside this branch never
-			// passes, so RenderCharacter is only ever cleared here.
+			// neighbour is within 0.5 of their height. A shown unit takes the result, so a
+			// hidden unit stays hidden.
 			if (Units [u].HP <= 0) {
 				bool aboveground = true;
 				float groundheight = UnitGrid.TheGrid [Units [u].Trans.GridPoint].GroundBoost + UnitGrid.TheGrid [Units [u].Trans.GridPoint].GroundHeight;
 				if (Units [u].GroundHeight < groundheight - 0.1f) {
 					bool at = false;
-					// The unit's cell must not sit on the grid border, since all 8 connections are
-					// read.
+					// On the grid border, a connection off the grid is the unit's own cell.
 					for (int y = 0; y < 8; y++) {
 						float neighborheight = UnitGrid.TheGrid [UnitGrid.TheGrid[Units [u].Trans.GridPoint].Connections [y]].GroundBoost + UnitGrid.TheGrid [UnitGrid.TheGrid[Units [u].Trans.GridPoint].Connections [y]].GroundHeight;
 
@@ -659,7 +659,7 @@ public class ThreadedMovement : MonoBehaviour
 					}
 
 				}
-				if (Units [u].HP > 0) {
+				if (Units [u].Trans.RenderCharacter) {
 					Units [u].Trans.RenderCharacter = aboveground;
 				}
 				if (Units [u].Trans.RenderCharacter && Units [u].Trans.Groundmaxed && !Units[u].Trans.PlayOnce) {
@@ -1579,9 +1579,10 @@ public class ThreadedMovement : MonoBehaviour
 	public List<UnitGrid.GridPoint> gp;
 	/// <summary>
 	/// Adds Trans to every cell within GridSpread rings of GridSpot. DoneSpread marks cells already
-	/// collected in this call and is cleared again at the end. gp is shared, so this must not run
-	/// at the same time as UnoccupyPosition on another job.
+	/// collected in this call and is cleared again at the end. gp is shared, so this and
+	/// UnoccupyPosition are synchronized: calls from different jobs take turns.
 	/// </summary>
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	public void OccupyPosition(int GridSpot, CharacterRenderer.CharacterTransform Trans, int GridSpread, bool DebugSpace)
 	{
 		gp.Clear ();
@@ -1616,6 +1617,7 @@ public class ThreadedMovement : MonoBehaviour
 	/// <summary>
 	/// the counterpart to occupypath, used when the troops need to stop occupying a grid square. So containers and more importantly morts
 	/// </summary>
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	public void UnoccupyPosition(int GridSpot, CharacterRenderer.CharacterTransform Trans, int GridSpread)
 	{
 		gp.Clear ();
