@@ -16,11 +16,11 @@ public class CombineUnitMeshes : MonoBehaviour {
 		if(!Combined){
 			Combined=transform;
 		}
-		// This includes a MeshFilter on this object itself, so Combined defaulting to this
-		// transform also gets hidden.
+		// This includes a MeshFilter on this object itself; Combined's own object stays on to
+		// draw the result, and its first mesh is combined with the rest.
 		meshs=GetComponentsInChildren<MeshFilter>();//the meshes to combine
 		for(int i=0;i<meshs.Length;i++){
-			meshs[i].gameObject.SetActive(false);//turn off the meshes
+			if(meshs[i].transform!=Combined) meshs[i].gameObject.SetActive(false);//turn off the meshes
 		}
 		Transform[] trans=GetComponentsInChildren<Transform>();//the transform inside
 		// Meshes are captured once here; children added after Start are never combined.
@@ -30,7 +30,7 @@ public class CombineUnitMeshes : MonoBehaviour {
 		for(int i=0;i<meshs.Length;i++){
 			com[i].mesh=meshs[i].mesh;
 			com[i].transform=meshs[i].transform.localToWorldMatrix;
-			meshs[i].gameObject.SetActive(false);
+			if(meshs[i].transform!=Combined) meshs[i].gameObject.SetActive(false);
 		}
 	}
 	
@@ -41,10 +41,16 @@ public class CombineUnitMeshes : MonoBehaviour {
 		if(Combine|CombineOnce){
 			CombineOnce=false;
 			for(int i=0;i<meshs.Length;i++){
-				// Matrices are refreshed so moved children show at their current world pose.
-				com[i].transform=meshs[i].transform.localToWorldMatrix;
+				// Matrices are refreshed so moved children show at their current pose, taken into
+				// Combined's space since the result is drawn under Combined's transform.
+				com[i].transform=Combined.worldToLocalMatrix*meshs[i].transform.localToWorldMatrix;
 			}
-			// A fresh Mesh is assigned each rebuild, so each rebuild allocates another mesh.
+			// A fresh Mesh is assigned each rebuild; the one the last rebuild made is destroyed,
+			// and the first rebuild leaves the mesh Combined held alone.
+			if(!once){
+				Destroy(Combined.GetComponent<MeshFilter>().sharedMesh);
+			}
+			once=false;
 			Combined.GetComponent<MeshFilter>().mesh=new Mesh();
 			Combined.GetComponent<MeshFilter>().mesh.CombineMeshes(com);
 		}

@@ -51,7 +51,7 @@ public class MeshToolsTests
 	{
 		TestWorld.Fresh();
 		CombineUnitMeshes c = null;
-		GameObject unit = null, arm = null;
+		GameObject unit = null, arm = null, rider = null;
 		MeshFilter combined = null;
 		Host.Build(() =>
 		{
@@ -63,8 +63,14 @@ public class MeshToolsTests
 			combined.gameObject.AddComponent<MeshRenderer>();
 			c.Combined = combined.transform;
 			c.CombineOnce = true;
+			// Combined left empty: the rider's own filter draws its parts, under its own transform.
+			rider = Part("rider", null, new Vector3(0, 0, 5), null);
+			rider.AddComponent<CombineUnitMeshes>().Combine = true;
+			Part("horse", rider.transform, new Vector3(2, 0, 0), Tri());
 		});
 		Host.Frame();
+		Assert.True(rider.activeSelf);
+		Assert.True(rider.GetComponent<MeshFilter>().sharedMesh.vertices[0] == new Vector3(2, 0, 0));
 		Mesh m = combined.sharedMesh;
 		Assert.False(arm.activeSelf);
 		Assert.False(c.CombineOnce);
@@ -76,6 +82,7 @@ public class MeshToolsTests
 		c.Combine = true;
 		Host.Frame();
 		Assert.True(combined.sharedMesh.vertices[4] == new Vector3(3, 0, 10));
+		Assert.False(m); // the mesh of the rebuild before is destroyed
 	}
 
 	[Fact]
