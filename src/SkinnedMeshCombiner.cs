@@ -47,8 +47,8 @@ public class SkinnedMeshCombiner : MonoBehaviour{
             }
 
             //check for a texture 
-            if(smr.material.mainTexture!=null){
-                textures.Add(smr.GetComponent<Renderer>().material.mainTexture as Texture2D);
+            if(smr.sharedMaterial.mainTexture!=null){
+                textures.Add(smr.GetComponent<Renderer>().sharedMaterial.mainTexture as Texture2D);
             }
             else{
                 // A blank area of its own keeps the atlas areas in line with the meshes.
@@ -62,7 +62,8 @@ public class SkinnedMeshCombiner : MonoBehaviour{
             // Each mesh's vertex count marks where its UV range ends in the combined mesh.
             UVs[u] = ci.mesh.vertexCount;
 
-            ci.transform=smr.transform.localToWorldMatrix; 
+            // Vertices go into this object's space, where the new renderer's mesh lives.
+            ci.transform=transform.worldToLocalMatrix*smr.transform.localToWorldMatrix; 
             combineInstances.Add(ci); 
 
             // Destroy is deferred to end of frame, so smr stays usable for the rest of this loop.
@@ -75,7 +76,7 @@ public class SkinnedMeshCombiner : MonoBehaviour{
         for (int i = 0 ; i < bones.Count ; i++) { 
             // Bindposes come from current bone poses, so the rig must be in its bind pose when
             // Start runs.
-            bindposes.Add(bones[i].worldToLocalMatrix * transform.worldToLocalMatrix); 
+            bindposes.Add(bones[i].worldToLocalMatrix * transform.localToWorldMatrix); 
         } 
 
         // Add new skinned mesh renderer 

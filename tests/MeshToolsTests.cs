@@ -113,6 +113,7 @@ public class MeshToolsTests
 				smr.bones = new[] { bone };
 				smr.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = k == 1 ? null : tex };
 			}
+			root.transform.position = new Vector3(0, 0, 10);
 		});
 		Host.Frame();
 		SkinnedMeshRenderer r = root.GetComponent<SkinnedMeshRenderer>();
@@ -123,6 +124,11 @@ public class MeshToolsTests
 		Vector2[] uv = r.sharedMesh.uv;
 		for (int i = 0; i < 9; i++)
 			if (i / 3 != 1) Assert.True(cols[i / 3] == atlas.GetPixel((int)(uv[i].x * atlas.width), (int)(uv[i].y * atlas.height)), "vertex " + i);
+		// Skinned by its bone and bind pose, each vertex is where its part had it.
+		Vector3[] v = r.sharedMesh.vertices;
+		Matrix4x4[] bind = r.sharedMesh.bindposes;
+		for (int i = 0; i < 9; i++)
+			Assert.True(r.bones[i / 3].localToWorldMatrix.MultiplyPoint3x4(bind[i / 3].MultiplyPoint3x4(v[i])) == Tri().vertices[i % 3] + new Vector3(0, 0, 10), "skinned " + i);
 	}
 
 	[Fact]
