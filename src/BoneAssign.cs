@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Each frame of animation, every saved vertex is moved by the world offset between ModelTarg and
-/// this transform. The rend mesh must keep the vertex count it had in Awake.
+/// this transform, taken into this transform's space. The rend mesh must keep the vertex count it
+/// had in Awake.
 /// </summary>
 public class BoneAssign : MonoBehaviour {
 
@@ -13,6 +14,7 @@ public class BoneAssign : MonoBehaviour {
 	public Transform ModelTarg;
 
 	private GameObject newtrans;
+	private Mesh made;
 	public Vector3 [] Vpossave;
 
 	public Animation anim;
@@ -21,10 +23,16 @@ public class BoneAssign : MonoBehaviour {
 	{
 		Mesh tnm = Object.Instantiate(rend.sharedMesh);
 		Vpossave = tnm.vertices;
+		Destroy(tnm);
 		newtrans = new GameObject("NEWTRANS");
 		newtrans.transform.position = transform.position;
 		newtrans.transform.rotation = transform.rotation;
 		newtrans.transform.parent = transform.parent;
+	}
+
+	private void OnDestroy()
+	{
+		Destroy(newtrans);
 	}
 
 	/// <summary>
@@ -40,7 +48,7 @@ public class BoneAssign : MonoBehaviour {
 			Vector3 vdiff = newtrans.transform.localPosition - transform.localPosition;
 
 
-			// A new mesh copy is made every animated frame.
+			// A new mesh copy is made every animated frame; the previous frame's copy is destroyed.
 			Mesh tnm = Object.Instantiate(rend.sharedMesh);
 
 			Vector3[] bones = tnm.vertices;
@@ -50,11 +58,13 @@ public class BoneAssign : MonoBehaviour {
 			{
 				Vector3 p1 = ModelTarg.TransformPoint(Vpossave[n]);
 				Vector3 p2 = transform.TransformPoint(Vpossave[n]);
-				bones[n] = Vpossave[n] + (p1 - p2);
+				bones[n] = Vpossave[n] + transform.InverseTransformVector(p1 - p2);
 			}
 
 			tnm.vertices = bones;
 			tnm.RecalculateBounds ();
+			Destroy(made);
+			made = tnm;
 			rend.sharedMesh = tnm;
 		
 		}

@@ -156,6 +156,12 @@ public class MeshToolsTests
 		anim.Play();
 		Host.Frame();
 		Assert.True(mf.sharedMesh.vertices[0] == new Vector3(0, 2, -1));
+		Mesh copy = mf.sharedMesh;
+		mf.transform.rotation = Quaternion.Euler(0, 0, 90); // a turned model: its vertices still land where the hand puts them
+		Host.Frame();
+		Assert.False(copy); // the last frame's copy is destroyed, the shared mesh kept
+		Assert.True(first);
+		Assert.True(mf.transform.TransformPoint(mf.sharedMesh.vertices[0]) == new Vector3(0, 2, -1));
 	}
 
 	[Fact]
