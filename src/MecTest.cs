@@ -21,8 +21,7 @@ public class MecTest : MonoBehaviour
 		{
 			if (CrossFade)
 			{
-				// PlayAnimationFrame plays fromclip, not clip, so with CrossFade on the Idle clip
-				// is what actually plays.
+				// PlayAnimationFrame plays clip; fromclip names the Idle clip the change comes from.
 				PlayAnimationFrame(Anim, Idle, Clips[CurrentAnim], 0, Speed);
 			}
 			else
@@ -35,7 +34,7 @@ public class MecTest : MonoBehaviour
     }
 	public static void PlayAnimationFrame(Animator anim, AnimationClip fromclip, AnimationClip clip, float time, float speed)
 	{
-		anim.Play(fromclip.name, 0, time);
+		anim.Play(clip.name, 0, time);
 		anim.speed = speed;
 	}
 }

@@ -246,16 +246,16 @@ public class MeshToolsTests
 	public void MecTest_ChangedCurrentAnimPlaysThatClip()
 	{
 		TestWorld.Fresh();
-		AnimationClip walk = Clip("walk", 1), swing = Clip("swing", 1);
+		AnimationClip walk = Clip("walk", 1), swing = Clip("swing", 1), idle = Clip("idle", 1);
 		MecTest t = null;
 		Animator anim = null;
 		Host.Build(() =>
 		{
 			GameObject g = new GameObject("dude");
 			anim = g.AddComponent<Animator>();
-			anim.clips.AddRange(new[] { walk, swing });
+			anim.clips.AddRange(new[] { walk, swing, idle });
 			t = g.AddComponent<MecTest>();
-			t.Anim = anim; t.Clips = new[] { walk, swing }; t.Speed = 1.5f; t.CrossFade = false;
+			t.Anim = anim; t.Clips = new[] { walk, swing }; t.Idle = idle; t.Speed = 1.5f; t.CrossFade = false;
 			t.CurrentAnim = 1;
 		});
 		Host.Frame();
@@ -265,6 +265,10 @@ public class MeshToolsTests
 		Host.Frame();
 		Assert.Same(walk, anim.GetCurrentAnimatorClipInfo(0)[0].clip);
 		Assert.Equal("Animation is: walk", Host.Log.Last());
+		t.CrossFade = true; // from Idle, still to the chosen clip
+		t.CurrentAnim = 1;
+		Host.Frame();
+		Assert.Same(swing, anim.GetCurrentAnimatorClipInfo(0)[0].clip);
 	}
 
 	[Fact]
