@@ -12,9 +12,9 @@ public class ScaleMin : MonoBehaviour {
 		rat = ParTrans.lossyScale.x/ParTrans.lossyScale.y;
 		rat2 = ParTrans.lossyScale.y/ParTrans.lossyScale.x;
 
-		// The shorter axis is shrunk by the parent's aspect ratio, keeping this 0.79-scaled child
+		// The parent's longer axis is shrunk by its aspect ratio, keeping this 0.79-scaled child
 		// undistorted inside a non-uniform parent.
-		Vector3 s = new Vector3(.79f * Mathf.Min(1,rat),.79f * Mathf.Min(1,rat2),.79f);
+		Vector3 s = new Vector3(.79f * Mathf.Min(1,rat2),.79f * Mathf.Min(1,rat),.79f);
 
 		MyTrans.localScale = s;
 

@@ -134,7 +134,7 @@ public class SmallScriptsTests
 	}
 
 	[Fact]
-	public void ScaleMin_ShrinksIconAlongParentsShorterAxis()
+	public void ScaleMin_ShrinksIconAlongParentsLongerAxis()
 	{
 		TestWorld.Fresh();
 		RectTransform icon = null;
@@ -148,7 +148,7 @@ public class SmallScriptsTests
 			s.ParTrans = panel; s.MyTrans = icon;
 		});
 		Host.Frame();
-		Assert.True(icon.localScale == new Vector3(0.79f, 0.395f, 0.79f));
+		Assert.True(icon.lossyScale == new Vector3(0.79f, 0.79f, 0.79f));
 	}
 
 	[Fact]
