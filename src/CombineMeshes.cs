@@ -36,7 +36,7 @@ public class CombineMeshes : MonoBehaviour {
                     continue;
                 }
                 else
-                if (meshRenderer.materials.Length != meshFilter.sharedMesh.subMeshCount ) {
+                if (meshRenderer.sharedMaterials.Length != meshFilter.sharedMesh.subMeshCount ) {
                     // Submesh s is drawn with material s, so the counts must match before pairing
                     // them.
                     Debug.LogError( "Mismatch between material count and submesh count. Is this the correct MeshRenderer?" );
@@ -62,9 +62,9 @@ public class CombineMeshes : MonoBehaviour {
                     }
                 
                     CombineInstance combineInstance = new CombineInstance();
-                    // Baking localToWorldMatrix puts vertices in world space, so the result lines
-                    // up only while this object has an identity transform.
-                    combineInstance.transform = meshRenderer.transform.localToWorldMatrix;
+                    // Vertices are taken from world space into this object's space, where the
+                    // combined mesh is drawn.
+                    combineInstance.transform = transform.worldToLocalMatrix * meshRenderer.transform.localToWorldMatrix;
                     combineInstance.subMeshIndex = s;
                     combineInstance.mesh = meshFilter.sharedMesh;
                     (combineInstanceArrays[materialArrayIndex] as ArrayList).Add( combineInstance );
@@ -94,7 +94,8 @@ public class CombineMeshes : MonoBehaviour {
             combineInstances[m].subMeshIndex = 0;
         }
         
-        // Combine into one
+        // Combine into one, destroying the mesh an earlier Combine made
+        DestroyImmediate( meshFilterCombine.sharedMesh );
         meshFilterCombine.sharedMesh = new Mesh();
         // Not merging keeps submesh m aligned with materials[m]. Matrices are off because the
         // transforms were already applied in the first pass.

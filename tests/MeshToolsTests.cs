@@ -44,6 +44,9 @@ public class MeshToolsTests
 		Assert.Contains(m.vertices, v => v == new Vector3(6, 0, 0));
 		Assert.DoesNotContain(m.vertices, v => v.y >= 50);
 		Assert.Contains(Host.Log, l => l.StartsWith("Mismatch between material count"));
+		c.transform.position = new Vector3(0, 0, 3); // combined again away from the origin: the parts stay where they are
+		c.Combine();
+		Assert.Contains(c.GetComponent<MeshFilter>().sharedMesh.vertices, v => v == new Vector3(6, 0, -3));
 	}
 
 	[Fact]
