@@ -150,18 +150,20 @@ public class RenderGIPlane : MonoBehaviour {
 			Texture2D Left= RenderSettings.skybox.GetTexture("_LeftTex") as Texture2D;
 			Texture2D Back= RenderSettings.skybox.GetTexture("_BackTex") as Texture2D;
 			Texture2D Up= RenderSettings.skybox.GetTexture("_UpTex") as Texture2D;
+			Texture2D Down= RenderSettings.skybox.GetTexture("_DownTex") as Texture2D;
 			Color[] FrontCol= Front.GetPixels();
 			Color[] RightCol= Right.GetPixels();
 			Color[] LeftCol= Left.GetPixels();
 			Color[] BackCol= Back.GetPixels();
 			Color[] UpCol=Up.GetPixels();
+			Color[] DownCol=Down.GetPixels();
+			if(generated) DestroyImmediate(generated);
 			generated = new Cubemap(Front.height,TextureFormat.ARGB32,true);
 			generated.SetPixels(RightCol,CubemapFace.PositiveX);
 			generated.SetPixels(LeftCol,CubemapFace.NegativeX);
-			generated.SetPixels(FrontCol,CubemapFace.PositiveY);
-			generated.SetPixels(BackCol,CubemapFace.NegativeY);
-			generated.SetPixels(UpCol,CubemapFace.PositiveZ);
-			// The back image fills both NegativeY and NegativeZ.
+			generated.SetPixels(UpCol,CubemapFace.PositiveY);
+			generated.SetPixels(DownCol,CubemapFace.NegativeY);
+			generated.SetPixels(FrontCol,CubemapFace.PositiveZ);
 			generated.SetPixels(BackCol,CubemapFace.NegativeZ);
 			generated.Apply();
 			EnvironmentMap=generated;
@@ -282,16 +284,19 @@ public class RenderGIPlane : MonoBehaviour {
 				// Without render textures, each pass is read from the screen into a new Texture2D
 				// of matching resolution.
 				if(RTCount==0){
+		if(RendTexStatic) DestroyImmediate(RendTexStatic);
 		RendTexStatic= new Texture2D(CurrentRes,CurrentRes);
 		RendTexStatic.ReadPixels(new Rect(0,0,CurrentRes,CurrentRes),0,0);
 		RendTexStatic.Apply();
 				}
 				if(RTCount==1){
+		if(RendTexNormStatic) DestroyImmediate(RendTexNormStatic);
 		RendTexNormStatic= new Texture2D(CurrentRes,CurrentRes);
 		RendTexNormStatic.ReadPixels(new Rect(0,0,CurrentRes,CurrentRes),0,0);
 		RendTexNormStatic.Apply();
 				}
 				if(RTCount==2){
+		if(RendTexPosStatic) DestroyImmediate(RendTexPosStatic);
 		RendTexPosStatic= new Texture2D(CurrentRes,CurrentRes);
 		RendTexPosStatic.ReadPixels(new Rect(0,0,CurrentRes,CurrentRes),0,0);
 		RendTexPosStatic.Apply();
@@ -338,5 +343,11 @@ public class RenderGIPlane : MonoBehaviour {
 			 RendTexPos.filterMode=FilterMode.Trilinear;
 			RendTexPos.wrapMode=TextureWrapMode.Repeat;
 		
+	}
+	// The render textures go with the component.
+	void OnDestroy(){
+		if(RendTex) DestroyImmediate(RendTex);
+		if(RendTexNorm) DestroyImmediate(RendTexNorm);
+		if(RendTexPos) DestroyImmediate(RendTexPos);
 	}
 }

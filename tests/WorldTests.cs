@@ -475,6 +475,28 @@ public class WorldTests
 		Assert.Equal(0.3f, Shader.GetGlobalFloat("Wet"));
 		Assert.Same(gi.RendTex, Shader.GetGlobalTexture("OrthRend"));
 		Near(gi.transform.position, Shader.GetGlobalVector("ProbPos"));
+
+		// A six-sided sky gives the environment map each image on its own face (+X -X +Y -Y +Z -Z).
+		string[] sides = { "_RightTex", "_LeftTex", "_UpTex", "_DownTex", "_FrontTex", "_BackTex" };
+		Color[] colours = { Color.red, Color.green, Color.blue, Color.white, Color.yellow, Color.black };
+		RenderSettings.skybox = new Material(Shader.Find("six sided"));
+		for (int i = 0; i < 6; i++)
+		{
+			Texture2D t = new Texture2D(2, 2);
+			t.SetPixels(Enumerable.Repeat(colours[i], 4).ToArray());
+			RenderSettings.skybox.SetTexture(sides[i], t);
+		}
+		gi.generatrmap = true;
+		Host.Frame(0.1f);
+		for (int i = 0; i < 6; i++) Near(colours[i], gi.generated.GetPixels((CubemapFace)i)[3]);
+		Assert.Same(gi.generated, Shader.GetGlobalTexture("CubeM"));
+
+		// Without render textures each pass is read back, the last read-back of that pass destroyed.
+		gi.UseRenderTexture = false;
+		Assert.True(Host.RunUntil(() => gi.RendTexStatic, 30, 0.1f));
+		Texture2D read = gi.RendTexStatic;
+		Assert.True(Host.RunUntil(() => gi.RendTexStatic != read, 30, 0.1f));
+		Assert.True(read == null);
 	}
 
 	[Fact]
