@@ -113,9 +113,8 @@ public class WeatherGenerator : MonoBehaviour
 			DayNight.SunMorning = Color.Lerp(DayNight.SunMorning, CurrentWeatherCol.MornSunColor,Time.deltaTime*TransitionTime); 
 			DayNight.SunNight = Color.Lerp(DayNight.SunNight, CurrentWeatherCol.NightSunColor,Time.deltaTime*TransitionTime);
 
-			// Raises particles and volume toward the target only while the target is above the
-			// current particle cap.
-			if(CurrentRain<RainPart.maxParticles)
+			// Moves particles and volume toward the target while the particle cap differs from it.
+			if(CurrentRain!=RainPart.maxParticles)
 			{
 				//transitions rain sound and rain at dusk and dawn, sharper during day and night.
 				float perc = (float)CurrentRain/(float)MaxRain;
@@ -135,8 +134,8 @@ public class WeatherGenerator : MonoBehaviour
 			{
 				GI.Wetness = Mathf.Lerp(GI.Wetness, 0 , TransitionTime*0.05f);
 			}
-			//transition rain decrease in amount if rain is slowing down
-			if(CurrentRain>RainPart.maxParticles)
+			//transition rain up to the amount, or down to it while above 1000 if rain is slowing down
+			if(CurrentRain>RainPart.maxParticles || RainPart.maxParticles>1000)
 			{
 				float perc = (float)CurrentRain/(float)MaxRain;
 				RainSound.volume = Mathf.Lerp(RainSound.volume, perc , Time.deltaTime*TransitionTime*0.2f);
@@ -207,11 +206,11 @@ public class WeatherGenerator : MonoBehaviour
 				{
 					// Each hour is picked at random from the previous hour's connection list, so
 					// repeated entries are more likely to be chosen.
-					Scheduale[i] = Weathers[Scheduale[i-1]].Connections[(int)(Weathers[Scheduale[i-1]].Connections.Count*Random.value)];
+					Scheduale[i] = Weathers[Scheduale[i-1]].Connections[Mathf.Min((int)(Weathers[Scheduale[i-1]].Connections.Count*Random.value),Weathers[Scheduale[i-1]].Connections.Count-1)];
 				}
 				else
 				{
-					Scheduale[i] = (int)(Random.value*Weathers.Length);
+					Scheduale[i] = Mathf.Min((int)(Random.value*Weathers.Length),Weathers.Length-1);
 				}
 				// Counts hours per weather to work out the day's leading two.
 				Weathers[Scheduale[i]].AmountToday++;

@@ -314,11 +314,19 @@ public class WorldTests
 		Host.Frames(3, 0.25f);
 		Assert.True(w.RainPrefab.gameObject.activeSelf);
 		Assert.InRange(d.SkyDayTop.r, 0.01f, 0.29f);
+		Assert.InRange(w.RainPart.maxParticles, 1, 7999);   // the rain comes in with the sky
 		Assert.True(Host.RunUntil(() => d.SkyDayTop == w.Weathers[2].DaySkyTop, 200, 0.25f));
 		Host.Frames(200, 0.25f);
 		Assert.InRange(w.RainPart.maxParticles, 7000, 8000);
 		Assert.Equal(0.4f, w.RainSound.volume, 2);
 		Assert.InRange(w.GI.Wetness, 0.5f, 0.7f);
+
+		// A new plan starting dry sets its sky at once; the rain still dies away.
+		WeatherGenerator.GenerateRandom = false; WeatherGenerator.StaticWeather = 0;
+		w.GenerateWeatherNow = true;
+		Host.Frames(100, 0.25f);
+		WeatherGenerator.GenerateRandom = true;
+		Assert.False(w.RainPart.maxParticles > 0 || w.RainPrefab.gameObject.activeSelf);
 	}
 
 	[Fact]
