@@ -86,7 +86,7 @@ public class DayNightCycle : MonoBehaviour
 		if(Application.isPlaying)
 		{
 			// Shown multiplier against a 1440 s reference day. Example: 300 s gives 4.
-			TimeMult = (int)(1440/DayLength)-1;
+			TimeMult = (int)(1440/DayLength);
 		}
 	}	
 	
@@ -316,10 +316,10 @@ public class DayNightCycle : MonoBehaviour
 	{
 		float aH = CurrentHour;
 		string pm = " AM";
-		// Hour 13 still reads AM, since the test is strictly above 13.
-		if(aH>13)
+		// From 12 the hour reads PM, and from 13 it counts on from 1.
+		if(aH>=12)
 		{
-			aH = aH-12;
+			if(aH>=13) aH = aH-12;
 			pm = " PM";
 		}
 		if(ShowTime&&InGameMenu.Cinimatic==false)

@@ -53,10 +53,10 @@ public class WorldTests
 		Host.Press(KeyCode.Y, 0);
 		Assert.Equal(120f, d.DayLength);
 		Assert.Equal(6.1f, d.CurrentHour, 3);
-		Assert.Contains("Time Scale: 6X", Host.Labels);
+		Assert.Contains("Time Scale: 7X", Host.Labels);
 		Host.Press(KeyCode.T, 0);
 		Assert.Equal(240f, d.DayLength);
-		Assert.Contains("Time Scale: 5X", Host.Labels);
+		Assert.Contains("Time Scale: 6X", Host.Labels);
 
 		Assert.True(Host.RunUntil(() => d.CurrentTime < 60, 30, 10));
 		Assert.Equal(0f, d.CurrentHour);
