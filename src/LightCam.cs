@@ -22,6 +22,8 @@ public class LightCam : MonoBehaviour {
 		// CreateTextures is set in the inspector.
 		if(CreateTextures){
 			MyCam.SetReplacementShader(RenderWith,"RenderType");
+			if(RendTex) DestroyImmediate(RendTex);
+			if(PosTex) DestroyImmediate(PosTex);
 			RendTex= new RenderTexture(Res,Res,1,RenderTextureFormat.DefaultHDR,RenderTextureReadWrite.Default);
 			PosTex= new RenderTexture(Res,Res,1,RenderTextureFormat.DefaultHDR,RenderTextureReadWrite.Default);
 			RendTex.useMipMap=false;
@@ -45,5 +47,10 @@ public class LightCam : MonoBehaviour {
 		float GS= MyCam.orthographicSize/Res;
 		Shader.SetGlobalFloat("GridSize",GS);
 		
+	}
+	// The textures go with the component.
+	void OnDestroy(){
+		if(RendTex) DestroyImmediate(RendTex);
+		if(PosTex) DestroyImmediate(PosTex);
 	}
 }

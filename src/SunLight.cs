@@ -71,7 +71,7 @@ public class SunLight : MonoBehaviour {
 		// Backing the camera off by CloseShadowRange*DistantShadowSizeMult (50*5 = 250 by default)
 		// keeps the far box in front of it.
 		transform.position -= transform.forward * (CloseShadowRange*DistantShadowSizeMult);
-		fps = 1/ Time.deltaTime;
+		fps = 1/ Time.unscaledDeltaTime;
 		
 				if (EnableShadows) {
 						Shader.EnableKeyword ("ShadOn");
@@ -199,10 +199,10 @@ public class SunLight : MonoBehaviour {
 						// a rebuild is asked for, as Start does in play mode.
 						if (!Cam.targetTexture || NewRenderTex) {//if using a texture, set up texture
 								if (CloseDepth) {
-										Destroy (CloseDepth);
+										DestroyImmediate (CloseDepth);
 								}
 								if (FarDepth) {
-										Destroy (FarDepth);
+										DestroyImmediate (FarDepth);
 								}
 								// Setting counter to UpdateTime makes the close pass due at once;
 								// dcounter is set 0.4 s short, so the far pass follows shortly
@@ -239,5 +239,10 @@ public class SunLight : MonoBehaviour {
 	}
 	private void OnGUI() {
 		GUI.Label (new Rect (0, 60, 200, 30), "FPS: "+(int)fps);
+	}
+	// The depth textures go with the component.
+	void OnDestroy() {
+		if (CloseDepth) DestroyImmediate (CloseDepth);
+		if (FarDepth) DestroyImmediate (FarDepth);
 	}
 }

@@ -77,7 +77,7 @@ public class SunLightGI : MonoBehaviour {
 		// The camera sits CloseShadowRange*DistantShadowSizeMult behind the anchor, 250 units by
 		// default, against the sun direction.
 		transform.position -= transform.forward * (CloseShadowRange*DistantShadowSizeMult);
-		fps = 1/ Time.deltaTime;
+		fps = 1/ Time.unscaledDeltaTime;
 		
 		if (EnableShadows) {
 			Shader.EnableKeyword ("ShadOn");
@@ -217,13 +217,13 @@ public class SunLightGI : MonoBehaviour {
 		if(MyLight)
 		{if (!Cam.targetTexture || NewRenderTex) {//if using a texture, set up texture
 				if (CloseDepth) {
-					Destroy (CloseDepth);
+					DestroyImmediate (CloseDepth);
 				}
 				if (FarDepth) {
-					Destroy (FarDepth);
+					DestroyImmediate (FarDepth);
 				}
 				if (GI) {
-					Destroy (GI);
+					DestroyImmediate (GI);
 				}
 				// This makes the close pass due at once; the far pass follows 0.4 s later.
 				counter = UpdateTime;
@@ -263,5 +263,11 @@ public class SunLightGI : MonoBehaviour {
 	}
 	private void OnGUI() {
 		GUI.Label (new Rect (0, 60, 200, 30), "FPS: "+(int)fps);
+	}
+	// The depth and GI textures go with the component.
+	void OnDestroy() {
+		if (CloseDepth) DestroyImmediate (CloseDepth);
+		if (FarDepth) DestroyImmediate (FarDepth);
+		if (GI) DestroyImmediate (GI);
 	}
 }
