@@ -98,15 +98,15 @@ public class DayNightCycle : MonoBehaviour
 		{
 			if(Input.GetKeyUp(KeyCode.T)&&DayLength<1440)
 			{
-				// T doubles the day length and Y halves it, with TimeMult stepping by one to
-				// match.
+				// T doubles the day length and Y halves it, with TimeMult following against the
+				// 1440 s reference day.
 				DayLength=DayLength+DayLength;
-				TimeMult=TimeMult-1;
+				TimeMult=(int)(1440/DayLength);
 			}
 			if(Input.GetKeyUp(KeyCode.Y))
 			{
 				DayLength = DayLength-(DayLength*0.5f);
-				TimeMult=TimeMult+1;
+				TimeMult=(int)(1440/DayLength);
 			}
 		}
 		

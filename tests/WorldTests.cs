@@ -53,7 +53,7 @@ public class WorldTests
 		Host.Press(KeyCode.Y, 0);
 		Assert.Equal(120f, d.DayLength);
 		Assert.Equal(6.1f, d.CurrentHour, 3);
-		Assert.Contains("Time Scale: 7X", Host.Labels);
+		Assert.Contains("Time Scale: 12X", Host.Labels);
 		Host.Press(KeyCode.T, 0);
 		Assert.Equal(240f, d.DayLength);
 		Assert.Contains("Time Scale: 6X", Host.Labels);
