@@ -388,6 +388,7 @@ public class CharacterRenderer : MonoBehaviour
         myid = AllCharacters.Count;
         newclass.RandMats = MyRandMats;
         AllCharacters.Add(newclass);
+        Combined = new CombineInstance[myid + 1];
 
         for (int i = 0; i < TheDude.CharacterMeshLOD.Length; i++)
         {
@@ -1112,16 +1113,16 @@ public class CharacterRenderer : MonoBehaviour
                     for (int k = 0; k < TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins.Length; k++)
                     {
                         newcom = new CombineInstance();
-                        nm = new Mesh();
-                        TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins[k].BakeMesh(nm);
+                        Mesh baked = new Mesh();
+                        TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins[k].BakeMesh(baked);
                         // Collapses every triangle of the baked skin into submesh 0, so it
                         // combines as one material slot.
                         if (TheDude.CharacterMeshLOD[i].CharacterMeshs[j].MergeSubs)
                         {
                             newcom.subMeshIndex = 0;
-                            nm.SetTriangles(nm.triangles, 0);
+                            baked.SetTriangles(baked.triangles, 0);
                         }
-                        newcom.mesh = nm;
+                        newcom.mesh = baked;
                         Vector3 poss = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins[k].transform.localPosition;
                         Quaternion roty = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins[k].transform.localRotation;
                         if (TheDude.CharacterMeshLOD[i].CharacterMeshs[j].Offset.Length > k)
@@ -1136,9 +1137,7 @@ public class CharacterRenderer : MonoBehaviour
                     {
                         CombineInstance solidcom;
                         solidcom = new CombineInstance();
-                        nm = new Mesh();
-                        nm = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].GetComponent<MeshFilter>().mesh;
-                        solidcom.mesh = nm;
+                        solidcom.mesh = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].GetComponent<MeshFilter>().mesh;
                         Transform fd;
                         fd = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.parent;
                         // Temporarily re-parents the solid to this object to read its pose
@@ -1162,7 +1161,12 @@ public class CharacterRenderer : MonoBehaviour
                     frm = new Mesh();
                     // Merged into submeshes, one per source mesh, so each part keeps its own
                     // material slot.
-                    frm.CombineMeshes(dd, true);
+                    frm.CombineMeshes(dd, false);
+                    // The baked skins, first in dd, were only the combine's input.
+                    for (int k = 0; k < TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins.Length; k++)
+                    {
+                        Destroy(dd[k].mesh);
+                    }
                     dd = new CombineInstance[0];
                
                 }

@@ -160,18 +160,32 @@ public class BattleTests
 	[Fact]
 	public void CharacterRenderer_BakesEveryClipThenDrawsEveryUnit()
 	{
-		Assert.True(Program.StartBattle(Menu()));
+		BattleMenu menu = Menu();
+		// Beside its body the soldier has a part combined from two skins, the first skin's two materials one for each.
+		CharacterRenderer.Character dude = Scenes.Library.UnitLibrary[0].CharacterPrefab.GetComponent<CharacterRenderer>().TheDude;
+		SkinnedMeshRenderer body = dude.CharacterMeshLOD[0].CharacterMeshs[0].CMesh;
+		SkinnedMeshRenderer shield = Scenes.Make("Shield", body.transform.parent).AddComponent<SkinnedMeshRenderer>();
+		shield.sharedMesh = Scenes.Triangle();
+		shield.sharedMaterials = new[] { body.sharedMaterial, new Material(body.sharedMaterial) };
+		dude.CharacterMeshLOD[0].CharacterMeshs = new[] { dude.CharacterMeshLOD[0].CharacterMeshs[0],
+			new CharacterRenderer.SkinnedMeshes { CombineSkins = new[] { shield, body }, RenderAllMaterials = true, UseRandomMaterial = true } };
+		Assert.True(Program.StartBattle(menu));
 		CharacterRenderer cr = Host.Find<CharacterRenderer>();
 		Assert.True(CharacterRenderer.AllCharacters.Single().IsComplete);
 		foreach (CharacterRenderer.SolidAnimation a in cr.TheDude.Animations)
 			Assert.True(a.LOD[0].Meshes.Count >= a.FrameRate);
 		var frames = cr.TheDude.Animations[1].LOD[0].Meshes.Select(m => m.Mesh[0]).ToList();
 		Assert.Equal(frames.Count, frames.Distinct().Count());
+		Assert.All(cr.TheDude.Animations[1].LOD[0].Meshes, m => Assert.Equal(2, m.Mesh[1].subMeshCount));
 		Host.Frame();
-		Assert.True(Host.DrawMeshCalls >= 32);
+		Assert.True(Host.DrawMeshCalls >= 96);
 		float before = CharacterRenderer.AllCharacters[0].CharacterRenders[0].PlayTime;
 		Host.Frames(2);
 		Assert.NotEqual(before, CharacterRenderer.AllCharacters[0].CharacterRenders[0].PlayTime);
+		// Combining the units' meshes instead of drawing each.
+		cr.CombineMeshes = true;
+		Host.Frames(2);
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 	}
 
 	[Fact]
