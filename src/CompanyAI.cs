@@ -791,7 +791,7 @@ public class CompanyAI : MonoBehaviour {
 						Units[i].PlayDeath=false;
 						if(Units[i].Enemy!=null)
 						{
-							Units[i].Enemies.Remove(Units[i].Trans);
+							Units[i].Enemy.Enemies.Remove(Units[i].Trans);
 						}
 						UnitGrid.UnoccupyPosition(Units[i].Trans.GridPoint,Units[i].Trans,GridSpaces);
 						
@@ -983,8 +983,8 @@ public class CompanyAI : MonoBehaviour {
 						
 						bool RamCheck=false;
 						// Units[i].Enemy can be null here when only InputMove let the unit into
-						// this block, so this condition dereferences it.
-						if((Units[i].CurrentSpeed>RamSpeedMin)&&((CharacterWeight>(Units[i].Enemy.MyMaster.CharacterWeight*1.5f))))
+						// this block; such a unit has nothing to ram.
+						if((Units[i].CurrentSpeed>RamSpeedMin)&&(Units[i].Enemy!=null)&&((CharacterWeight>(Units[i].Enemy.MyMaster.CharacterWeight*1.5f))))
 						{
 							RamCheck=true;
 						}
@@ -1019,7 +1019,7 @@ public class CompanyAI : MonoBehaviour {
 								Units[i].HP=0;
 							}
 							
-							if((Units[i].DoDamage)&&(!Units[i].Trans.DeathOnLand)&&(!Units[i].AttackIdle))
+							if((Units[i].DoDamage)&&(!Units[i].Trans.DeathOnLand)&&(!Units[i].AttackIdle)&&(Units[i].Enemy!=null))
 							{
 								// Damage is applied once the attack clip has played past
 								// AttackTimeDamage. With AttackTimeDamage=0.6 and MaxPlay=1, that
@@ -1112,19 +1112,22 @@ public class CompanyAI : MonoBehaviour {
 											
 													Vector3 tmp=(Units[i].Trans.Position-UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Position).normalized;
 													float dotp=Vector3.Dot(tmp,UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.RotationDirection);
-													if((dotp>0)&&(r>(UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.MyMaster.BlockChance)))
+													if((dotp>0)&&(r>(1-UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.MyMaster.BlockChance)))
 													{
-														if((!Units[i].Enemy.Trans.PlayOnce)&&(Units[i].Enemy.AttackIdle))
+														if((!UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].PlayOnce)&&(UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.AttackIdle))
 														{
-														Units[i].Enemy.Block=true;
+														UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.Block=true;
 														}
 													}
+													else
+													{
 													UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.HP-=SplashDamage;
 													UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.BleedNow=true;
-													 LocalSounds.RequestLocalSound(Units[i],SwordHits[(int)(UnityEngine.Random.value*(SwordHits.Length-1))],SwordPitchVar,HitVolume,false,1f);
+													 if(SwordHits.Length>0){LocalSounds.RequestLocalSound(Units[i],SwordHits[(int)(UnityEngine.Random.value*(SwordHits.Length-1))],SwordPitchVar,HitVolume,false,1f);}
 													if((UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.HP<=0)&&((object)UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold!=(object)Units[i].Enemy)&&(!UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.MyMaster.IsChuck)){
 														EnemiesKilled++;
 														}
+													}
 												}
 											}
 										}
@@ -1235,7 +1238,7 @@ public class CompanyAI : MonoBehaviour {
 							// result falls between 0.9 and 1.0, so attacks drift out of sync.
 							Units[i].Trans.Speed=SlowCheck*(UnityEngine.Random.value*AttackRandomRange+(1-AttackRandomRange));
 							Units[i].Trans.Reset=true;
-							if((Units[i].Enemy.HP<=0)||(Units[i].Enemy.Trans.DeathOnLand))
+							if((Units[i].Enemy==null)||(Units[i].Enemy.HP<=0)||(Units[i].Enemy.Trans.DeathOnLand))
 							{
 							Units[i].Attacking=false;
 							Units[i].Enemy=null;

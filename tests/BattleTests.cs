@@ -210,6 +210,8 @@ public class BattleTests
 	{
 		Assert.True(Program.StartBattle(Menu()));
 		CompanyAI[] ai = Companies();
+		// The first company's blows splash, and it has no hit sounds.
+		ai[0].SplashRange = 2; ai[0].SplashDamage = 10; ai[0].SwordHits = new AudioClip[0];
 		Assert.All(ai, a => Assert.Equal(16, a.Units.Count));
 		Assert.All(ai, a => Assert.All(a.Units, u => Assert.Equal(1, u.Trans.Position.y, 1)));
 		Assert.Same(ai[1], ai[0].EnemysAI.Single());

@@ -242,6 +242,31 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void CompanyAI_ThePossessedSoldierSwingsAtNothingWhenItsFoeFallsAndRunsWithNoFoeLeft()
+	{
+		CompanyAI[] ai = Battle();
+		// A company that rams from a run.
+		ai[1].RamSpeedMin = 0.3f;
+		SpriteManager.Soldier s = Possess(ai[1]);
+		// Mouse0 held; its foe in reach falls to another blow just as its own blow is due.
+		Host.Key(KeyCode.Mouse0, true);
+		Host.Frame();
+		SpriteManager.Soldier foe = ai[0].Units[0];
+		s.Enemy = foe; s.edst = 0; foe.HP = 0;
+		s.DoDamage = true; s.AttackIdle = false; s.Trans.PlayOnce = false;
+		Host.Frame();
+		Host.Key(KeyCode.Mouse0, false);
+		Assert.Equal(ai[1].AttackAnimsId[0], s.Trans.Animation);
+		Assert.False(s.Attacking);
+		// Every foe fallen, it runs faster than its company rams, with nothing to ram.
+		foreach (SpriteManager.Soldier u in ai[0].Units) u.HP = 0;
+		Host.Key(KeyCode.W, true); Host.Key(KeyCode.LeftShift, true);
+		Host.Frames(30);
+		Assert.True(s.CurrentSpeed > ai[1].RamSpeedMin);
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+	}
+
+	[Fact]
 	public void SlowTime_PEasesTimeToTheSliderAndBackAndPossessionForcesItOff()
 	{
 		CompanyAI[] ai = Battle();
