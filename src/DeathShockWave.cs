@@ -122,7 +122,7 @@ public class DeathShockWave : MonoBehaviour
 			// Speed 200 and 60 fps, about 3.3 rings are added per frame.
 			if (Bombs[i].travel >= 1)
 			{
-				Bombs[i].travel = 0;
+				Bombs[i].travel -= (int)Bombs[i].travel;
 			}
 			Bombs[i].travel += deltatime*Speed;
 			int Steps = (int)Bombs[i].travel;
