@@ -163,7 +163,7 @@ public Vector3 norm;
 		}
 
 		// For example, 0.4 units under height+1 gives slow 0.6; a unit or more under gives 0.
-		slow=1-Mathf.Max(0,height+1-pos.y);
+		slow=1-Mathf.Min(1,Mathf.Max(0,height+1-pos.y));
 		
 		return height;
 	}

@@ -207,9 +207,12 @@ public class PlayerControl : MonoBehaviour
 				int controldude = (int)(ThreadedMovement.Units.Count * UnityEngine.Random.value);
 				if (SelectedDude.HitDude !=null)
 				{
-					// If nothing is selected, Dude stays whatever it was before, and the lines
-					// below need it to be non-null.
 					Dude = SelectedDude.HitDude;
+				}
+				else
+				{
+					// This frame's aim missed: the click was on the soldier aimed at before it.
+					Dude = tempdude.HitDude;
 				}
 				mousecam.enabled = false;
 				fly.enabled = false;

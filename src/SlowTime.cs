@@ -55,10 +55,11 @@ public class SlowTime : MonoBehaviour
 			Active.isOn = halftime;
 			last = Active.isOn;
 		}
-		// While possessing a unit, slow motion is forced off every frame.
+		// While possessing a unit, slow motion and its toggle are forced off every frame.
 		if (PlayerControl.Posses == true)
 		{
 			halftime = false;
+			Active.isOn = last = false;
 		}
 
 		float r = Mathf.Round(TimeScaler.value * 100);

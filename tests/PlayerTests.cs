@@ -76,6 +76,15 @@ public class PlayerTests
 		Assert.Equal(1, Cam.position.y, 4);
 		Host.Frame();
 		Assert.Equal(1, Cam.position.y, 4);
+		// Shift+E at 10 fps drops 3 a frame, below ground+1 by more than 1: the camera never rises while E is held.
+		Cam.position = new Vector3(120, 10, 120);
+		Host.Key(KeyCode.LeftShift, true);
+		for (int i = 0; i < 8; i++)
+		{
+			float y = Cam.position.y;
+			Host.Frame(0.1f);
+			Assert.True(Cam.position.y <= y);
+		}
 	}
 
 	[Fact]
@@ -191,6 +200,15 @@ public class PlayerTests
 		Assert.True(pc.mousecam.enabled && pc.fly.enabled);
 		Assert.Null(Cam.parent);
 		Assert.False(pc.HPUI.gameObject.activeSelf);
+		// A click on the frame the aim's quarter-second grace runs out takes the soldier it was on.
+		s = Aim(ai[1], 1);
+		Cam.LookAt(Cam.position + Vector3.up);
+		Host.Frames(6);
+		Host.Press(KeyCode.Mouse1);
+		Assert.Null(pc.SelectedDude.HitDude);
+		Assert.Same(s.Trans, PlayerControl.Dude);
+		Assert.True(s.InputMove && Cam.parent == pc.UnitCam);
+		Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
 	}
 
 	[Fact]
@@ -285,6 +303,13 @@ public class PlayerTests
 		Assert.True(Host.RunUntil(() => Time.timeScale == 0.25f, 25));
 		Possess(ai[1]);
 		Assert.True(Host.RunUntil(() => Time.timeScale == 1, 25));
+		// The toggle goes off with it, so after giving the soldier back time stays at 1 until it is turned on.
+		Assert.False(slow.Active.isOn);
+		Host.Press(KeyCode.Mouse1);
+		Host.Frames(10);
+		Assert.Equal(1, Time.timeScale);
+		slow.Active.isOn = true;
+		Assert.True(Host.RunUntil(() => Time.timeScale == 0.25f, 25));
 	}
 
 	[Fact]
