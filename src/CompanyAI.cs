@@ -1224,9 +1224,8 @@ public class CompanyAI : MonoBehaviour {
 							
 							Units[i].Trans.PlayOnce=true;
 							Units[i].Trans.Loop=false;
-							// Random.value can return 1.0, which would make the index equal to
-							// AttackAnimsId.Length. AttackAnimsId must not be empty.
-							int record=(int)(UnityEngine.Random.value*(AttackAnimsId.Length));
+							// AttackAnimsId must not be empty.
+							int record=UnityEngine.Random.Range(0,AttackAnimsId.Length);
 							Units[i].Trans.Animation=AttackAnimsId[record];
 							float SlowCheck=AttackAnimationSpeed;
 							if(AttackAnimationSpeed<SlowestAttackAnim)
@@ -1435,12 +1434,12 @@ public class CompanyAI : MonoBehaviour {
 			tmpUnit.Path=new List<int>();
 			
 			if(SetRandom<0){
-			tmpUnit.Trans.SelectedMaterial=(int)(RandomMaterialAmount*UnityEngine.Random.value);
+			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range(0,RandomMaterialAmount);
 			}else{
 			float tmpmt = ((float)(SetRandom*ColorsPerTeam));
 			// With SetRandom set, the material index comes from this team's own block of
 			// ColorsPerTeam entries. With SetRandom=2 and 3 colours, the index falls in 6 to 8.
-			tmpUnit.Trans.SelectedMaterial=(int)(UnityEngine.Random.Range(tmpmt,tmpmt+ColorsPerTeam));
+			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range((int)tmpmt,(int)tmpmt+ColorsPerTeam);
 			}
 
 			rcount++;
@@ -1714,10 +1713,10 @@ public class CompanyAI : MonoBehaviour {
 			tmpUnit.LastDr=Force;
 			
 			if(SetRandom<0){
-			tmpUnit.Trans.SelectedMaterial=(int)(RandomMaterialAmount*UnityEngine.Random.value);
+			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range(0,RandomMaterialAmount);
 			}else{
 			float tmpmt = ((float)(SetRandom*ColorsPerTeam));
-			tmpUnit.Trans.SelectedMaterial=(int)(UnityEngine.Random.Range(tmpmt,tmpmt+ColorsPerTeam));
+			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range((int)tmpmt,(int)tmpmt+ColorsPerTeam);
 			}
 		
 		tmpUnit.Trans.GridPoint=UnitGrid.GetGridPosition(Position);
