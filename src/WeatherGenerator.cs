@@ -206,11 +206,11 @@ public class WeatherGenerator : MonoBehaviour
 				{
 					// Each hour is picked at random from the previous hour's connection list, so
 					// repeated entries are more likely to be chosen.
-					Scheduale[i] = Weathers[Scheduale[i-1]].Connections[Mathf.Min((int)(Weathers[Scheduale[i-1]].Connections.Count*Random.value),Weathers[Scheduale[i-1]].Connections.Count-1)];
+					Scheduale[i] = Weathers[Scheduale[i-1]].Connections[Random.Range(0,Weathers[Scheduale[i-1]].Connections.Count)];
 				}
 				else
 				{
-					Scheduale[i] = Mathf.Min((int)(Random.value*Weathers.Length),Weathers.Length-1);
+					Scheduale[i] = Random.Range(0,Weathers.Length);
 				}
 				// Counts hours per weather to work out the day's leading two.
 				Weathers[Scheduale[i]].AmountToday++;
