@@ -994,7 +994,7 @@ public class CompanyAI : MonoBehaviour {
 						{
 							PlayerSend=true;
 						}
-						if((Units[i].edst>UnitAttackRange)||(RamCheck)||(PlayerSend))
+						if((Units[i].EnemyDistance>UnitAttackRange)||(RamCheck)||(PlayerSend))
 						{
 							if(!Units[i].Trans.PlayOnce)
 							{

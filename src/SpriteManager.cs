@@ -67,10 +67,10 @@ public class SpriteManager : MonoBehaviour {
 		public bool InDeadPosition;
 		public CompanyAI MyMaster;
 		public int ThreadedGrid;
-		public float edst;
+		public float EnemyDistance;
 		public Vector3 enemydr;
-		public Quaternion nxt;
-		public float mgn;
+		public Quaternion NextRotation;
+		public float MoveMagnitude;
 		public float spd;
 		public float movenerf;
 		public float spdtot;
@@ -90,8 +90,8 @@ public class SpriteManager : MonoBehaviour {
 			public Vector3 InputDirection;
 			public bool PlayerBlock;
 
-			public int viscount;
-			public int pviscount;
+			public int WaypointSightStep;
+			public int EnemySightStep;
 			public bool TargetVisible;
 			public CharacterRenderer.CharacterTransform Leader;
 			public Vector3 GoalLocation;

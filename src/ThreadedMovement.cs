@@ -406,7 +406,7 @@ public class ThreadedMovement : MonoBehaviour
 						Units[u].damagetimer = 0.5f;
 					}
 				}
-				Units [u].mgn = Units [u].MoveDirection.magnitude;
+				Units [u].MoveMagnitude = Units [u].MoveDirection.magnitude;
 
 
 				if (Units [u].Leader != null && !Units[u].ForceAttack) {
@@ -483,7 +483,7 @@ public class ThreadedMovement : MonoBehaviour
 								int countunt = Mathf.Min (Units [u].MyMaster.EnemysAI [countenm].Units.Count - 1, (int)Mathf.Max (0, rnd1.Next (0, Units [u].MyMaster.EnemysAI [countenm].Units.Count - 1)));
 								float dst1 = Vector3.Distance (Units [u].Trans.Position, Units [u].MyMaster.EnemysAI [countenm].Units [countunt].Trans.Position);
 
-								if (dst1 < Units [u].edst) {
+								if (dst1 < Units [u].EnemyDistance) {
 									Units [u].Enemy = Units [u].MyMaster.EnemysAI [countenm].Units [countunt];
 								}
 							}
@@ -791,11 +791,11 @@ public class ThreadedMovement : MonoBehaviour
 
 				//if the target exists, determine the distance to it and set the target for direct dir
 				if (Units [u].Enemy != null) {
-					// edst is the gap between edges rather than centres. It subtracts the enemy's
+					// EnemyDistance is the gap between edges rather than centres. It subtracts the enemy's
 					// full width plus half of this unit's width.
 					float mindst = (Units [u].Enemy.MyMaster.TrueWidth + Units [u].MyMaster.TrueWidth * 0.5f);
 
-					Units [u].edst = Vector3.Distance (Units [u].Enemy.Trans.Position, Units [u].Trans.Position) - mindst;
+					Units [u].EnemyDistance = Vector3.Distance (Units [u].Enemy.Trans.Position, Units [u].Trans.Position) - mindst;
 
 					Vector3 targetpos = Units [u].Enemy.Trans.Position;
 
@@ -811,7 +811,7 @@ public class ThreadedMovement : MonoBehaviour
 							Units [u].GotoLocation = true;
 						}
 						if (goaldist > 10 && !PlayerControl.HoldGround) {
-							Units [u].edst = 9999;
+							Units [u].EnemyDistance = 9999;
 						}
 						if (Units [u].GotoLocation) {
 							targetpos = Units [u].GoalLocation;
@@ -829,20 +829,20 @@ public class ThreadedMovement : MonoBehaviour
 							// This probes one cell further along the line to the enemy each pass.
 							// An occupied cell restarts the probe. Reaching the enemy's cell marks
 							// it visible, and giving up after 30 steps marks it not visible.
-							Units [u].pviscount++;
+							Units [u].EnemySightStep++;
 
 							Vector3 draw = (Units[u].Enemy.Trans.Position - Units[u].Trans.Position).normalized;
 
-							int g1 = UnitGrid.GetGridPosition (Units [u].Trans.Position + draw * Units [u].pviscount);
+							int g1 = UnitGrid.GetGridPosition (Units [u].Trans.Position + draw * Units [u].EnemySightStep);
 							if (UnitGrid.TheGrid [g1].Occupied) {
-								Units [u].pviscount = 0;
+								Units [u].EnemySightStep = 0;
 							} else {
 								if (Units [u].Enemy.Trans.GridPoint == g1) {
 									Units [u].TargetVisible = true;
-									Units [u].pviscount = 0;
+									Units [u].EnemySightStep = 0;
 								}
-								if (Units [u].pviscount > 30) {
-									Units [u].pviscount = 0;
+								if (Units [u].EnemySightStep > 30) {
+									Units [u].EnemySightStep = 0;
 									Units [u].TargetVisible = false;
 								}
 							}
@@ -857,21 +857,21 @@ public class ThreadedMovement : MonoBehaviour
 							if (Units [u].Path.Count > 1) {
 								Units [u].Path.RemoveAt (1);
 							}
-							Units [u].viscount = 0;
+							Units [u].WaypointSightStep = 0;
 						} else {
-							Units [u].viscount++;
+							Units [u].WaypointSightStep++;
 
 							Vector3 draw = (nev1 - Units[u].Trans.Position).normalized;
-							int g1 = UnitGrid.GetGridPosition (Units [u].Trans.Position + draw * Units [u].viscount);
+							int g1 = UnitGrid.GetGridPosition (Units [u].Trans.Position + draw * Units [u].WaypointSightStep);
 							if (UnitGrid.TheGrid [g1].Occupied) {
-								Units [u].viscount = 0;
+								Units [u].WaypointSightStep = 0;
 							} else {
 								if (Units [u].Path.Count > 1 && g1 == Units[u].Path[1]) {
 									Units [u].Path.RemoveAt (1);
-									Units [u].viscount = 0;
+									Units [u].WaypointSightStep = 0;
 								}
-								if (Units [u].viscount > 50) {
-									Units [u].viscount = 0;
+								if (Units [u].WaypointSightStep > 50) {
+									Units [u].WaypointSightStep = 0;
 								}
 							}
 
@@ -882,7 +882,7 @@ public class ThreadedMovement : MonoBehaviour
 						Units [u].enemydr = Vector3.Normalize (targetpos - Units [u].Trans.Position);
 					}
 				} else {
-					Units [u].edst = 99999f;
+					Units [u].EnemyDistance = 99999f;
 					Units [u].enemydr = Units [u].MoveDirection;
 				}
 				// Player input cancels the current target unless an attack animation is playing.
@@ -897,7 +897,7 @@ public class ThreadedMovement : MonoBehaviour
 					if (!attack1) {
 						Units [u].Moving = true;
 						Units [u].Attacking = false;
-						Units [u].edst = 99999f;
+						Units [u].EnemyDistance = 99999f;
 						Units [u].Trans.Loop = true;
 						Units [u].Enemy = Temp;
 						if (Units [u].Trans.PlayOnce) {
@@ -963,14 +963,14 @@ public class ThreadedMovement : MonoBehaviour
 						// While following a goal without walking to it, a unit with no enemy
 						// within 8 plus attack range does not steer toward the waypoint, so only
 						// the push terms move it.
-						if (Units [unit].edst > 8f + Units[unit].MyMaster.UnitAttackRange) {
+						if (Units [unit].EnemyDistance > 8f + Units[unit].MyMaster.UnitAttackRange) {
 							final = zero;
 						}
 					} 
 
 					//if we have a target, the closer we get to the target the more directly to it we want to head, and the less like we are to fell around when we get up close
 					if (Units [unit].Enemy != null) {
-						if (Units [unit].edst <= Units [unit].MyMaster.UnitMoveSpeed * 1.8f || Units[unit].edst <= Units[unit].MyMaster.UnitAttackRange) {
+						if (Units [unit].EnemyDistance <= Units [unit].MyMaster.UnitMoveSpeed * 1.8f || Units[unit].EnemyDistance <= Units[unit].MyMaster.UnitAttackRange) {
 							float attackdiss = 4f;
 							if (Units [unit].Enemy.CurrentSpeed > 0.25f) {
 								Vector3 tmpdr = (Units [unit].Trans.Position - Units [unit].Enemy.Trans.Position).normalized;
@@ -984,7 +984,7 @@ public class ThreadedMovement : MonoBehaviour
 								}
 
 							}
-							if (Units [unit].edst <= Units [unit].MyMaster.UnitAttackRange * attackdiss && Units [unit].MyMaster.RamSpeedMin >= 1) {
+							if (Units [unit].EnemyDistance <= Units [unit].MyMaster.UnitAttackRange * attackdiss && Units [unit].MyMaster.RamSpeedMin >= 1) {
 									final *= 0.5f;
 							}
 						}
@@ -1667,7 +1667,7 @@ public class ThreadedMovement : MonoBehaviour
 		}
 
 
-		Units [unit].spd = Units [unit].mgn / Units [unit].MyMaster.UnitMoveSpeed;
+		Units [unit].spd = Units [unit].MoveMagnitude / Units [unit].MyMaster.UnitMoveSpeed;
 
 
 		float dmlt = framemlt;
@@ -1714,13 +1714,13 @@ public class ThreadedMovement : MonoBehaviour
 					disper = Mathf.Max (0, disper);
 
 					Vector3 tmpdr1 = UnityEngine.Vector3.Normalize (Units [unit].CollisionPoint - Units [unit].Trans.Position);
-					pushnorm = -(tmpdr1 * (Mathf.Max (Units [unit].mgn, 0.5f) * 1.1f * delttime));
+					pushnorm = -(tmpdr1 * (Mathf.Max (Units [unit].MoveMagnitude, 0.5f) * 1.1f * delttime));
 
 				}
 			}
 
 			Vector3 normzMove = Units [unit].MoveDirection;
-			float mangez = Units [unit].mgn;
+			float mangez = Units [unit].MoveMagnitude;
 			float spdy = Units [unit].spd;
 
 			Units [unit].Attacking = false;
@@ -1733,7 +1733,7 @@ public class ThreadedMovement : MonoBehaviour
 
 			//set the unit's rotation to the last calculated rotation if it is not attacking
 			if (Units [unit].RotationDirection != zero) {
-				Units [unit].nxt = Quaternion.LookRotation (Units [unit].RotationDirection);
+				Units [unit].NextRotation = Quaternion.LookRotation (Units [unit].RotationDirection);
 			} 
 
 
@@ -1743,7 +1743,7 @@ public class ThreadedMovement : MonoBehaviour
 
 
 				if (!Units [unit].Attacking) {
-					Units [unit].Trans.Rotation = Quaternion.Lerp (Units [unit].Trans.Rotation, Units [unit].nxt, Units [unit].MyMaster.MaxTurn * cmlt * umove * Units [unit].MyMaster.limitmove * Mathf.Min (1, (spdy + 0.1f) * 1.5f));
+					Units [unit].Trans.Rotation = Quaternion.Lerp (Units [unit].Trans.Rotation, Units [unit].NextRotation, Units [unit].MyMaster.MaxTurn * cmlt * umove * Units [unit].MyMaster.limitmove * Mathf.Min (1, (spdy + 0.1f) * 1.5f));
 				}
 			}
 

@@ -270,7 +270,7 @@ public class PlayerTests
 		Host.Key(KeyCode.Mouse0, true);
 		Host.Frame();
 		SpriteManager.Soldier foe = ai[0].Units[0];
-		s.Enemy = foe; s.edst = 0; foe.HP = 0;
+		s.Enemy = foe; s.EnemyDistance = 0; foe.HP = 0;
 		s.DoDamage = true; s.AttackIdle = false; s.Trans.PlayOnce = false;
 		Host.Frame();
 		Host.Key(KeyCode.Mouse0, false);
