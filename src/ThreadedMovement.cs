@@ -379,8 +379,7 @@ public class ThreadedMovement : MonoBehaviour
 		{
 
 
-			float dst = Vector3.Distance (Units [u].Trans.Position, cpos);
-			Units [u].Trans.PlayerDistance = dst;
+			Units [u].Trans.PlayerDistance = Vector3.Distance (Units [u].Trans.Position, cpos);
 			if (Units [u].HP > 0 && u < Units.Count) {
 
 
@@ -480,7 +479,7 @@ public class ThreadedMovement : MonoBehaviour
 							if (Units [u].MyMaster.EnemysAI [countenm].Units.Count > 0) {
 								// The upper bound Count-1 is exclusive, so the last enemy unit is
 								// only picked when the list has exactly one unit.
-								int countunt = Mathf.Min (Units [u].MyMaster.EnemysAI [countenm].Units.Count - 1, (int)Mathf.Max (0, rnd1.Next (0, Units [u].MyMaster.EnemysAI [countenm].Units.Count - 1)));
+								int countunt = Mathf.Min (Units [u].MyMaster.EnemysAI [countenm].Units.Count - 1, Mathf.Max (0, rnd1.Next (0, Units [u].MyMaster.EnemysAI [countenm].Units.Count - 1)));
 								float dst1 = Vector3.Distance (Units [u].Trans.Position, Units [u].MyMaster.EnemysAI [countenm].Units [countunt].Trans.Position);
 
 								if (dst1 < Units [u].EnemyDistance) {
@@ -745,7 +744,7 @@ public class ThreadedMovement : MonoBehaviour
 						if (UnitGrid.TheGrid [UnitGrid.TheGrid [Units [u].Trans.GridPoint].Connections [i]].AllUnits.Count > 4) {
 							ursur++;
 						}
-						tempnum = (int)Mathf.Min (tempnum, UnitGrid.TheGrid [UnitGrid.TheGrid [Units [u].Trans.GridPoint].Connections [i]].AllUnits.Count);
+						tempnum = Mathf.Min (tempnum, UnitGrid.TheGrid [UnitGrid.TheGrid [Units [u].Trans.GridPoint].Connections [i]].AllUnits.Count);
 					}
 
 
@@ -955,8 +954,7 @@ public class ThreadedMovement : MonoBehaviour
 				if (Units [unit].WayPoints.Count > 0) {
 
 					//The raw movement direction for this unit, is the location of the first waypoint
-					Vector3 TargetDr = Units [unit].WayPoints [0];
-					Vector3 final = TargetDr;
+					Vector3 final = Units [unit].WayPoints [0];
 
 					//if the unit is following a player command and doesn't have a direct goal to move to, then the unit should center when moving
 					if (Units [unit].GoalLocation != zero && !Units [unit].GotoLocation) {
@@ -1548,8 +1546,7 @@ public class ThreadedMovement : MonoBehaviour
 			} 
 
 
-			float crDst = Units[unit].RankDst;
-			if(crDst > UnitGrid.us)
+			if(Units[unit].RankDst > UnitGrid.us)
 			{
 				Vector3 TargDr = UnityEngine.Vector3.Normalize(Targ - Units[unit].Trans.Position);
 				GetTargetPos (unit, TargDr);
@@ -1703,8 +1700,7 @@ public class ThreadedMovement : MonoBehaviour
 
 				Units [unit].CollisionPoint = tempcp;
 
-				float thr = UnitGrid.us;
-				float disper = Vector3.Distance (Units [unit].CollisionPoint, Units [unit].Trans.Position) - thr;
+				float disper = Vector3.Distance (Units [unit].CollisionPoint, Units [unit].Trans.Position) - UnitGrid.us;
 
 
 				// Pushes the unit back when it is within one cell plus 1 of its collision point,
