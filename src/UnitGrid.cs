@@ -214,7 +214,6 @@ public class UnitGrid : MonoBehaviour
         // Index = i * GridSize + j, with i along world x and j along world z; e.g. GridSize 100, i
         // 2, j 5 gives 205.
         TheGrid = new GridPoint[GridSize * GridSize];
-        int tg = TheGrid.Length;
 
         Vector2 TPos = new Vector2(transform.position.x, transform.position.z);
 
@@ -222,14 +221,11 @@ public class UnitGrid : MonoBehaviour
         for (int i = 0; i < GridSize; i++)
         {
             float y = 0;
-            int iwT = i;
             for (int j = 0; j < GridSize; j++)
             {
-                int jwT = j;
-
                 GridPoint gp = new GridPoint();
                 gp.Connections = new int[8];
-                int tpt = (iwT * GridSize) + jwT;
+                int tpt = (i * GridSize) + j;
                 gp.Connections[0] = tpt + 1; gp.Connections[1] = tpt - 1;
                 gp.Connections[2] = tpt + GridSize; gp.Connections[3] = tpt - GridSize;
 
@@ -272,9 +268,7 @@ public class UnitGrid : MonoBehaviour
                     gp.ObNear = true;
                 }
 
-                float tp = hit.point.y;
-
-                gp.GroundHeight = tp;
+                gp.GroundHeight = hit.point.y;
                 gp.GroundNorm = hit.normal;
 
             }
@@ -512,9 +506,7 @@ public class UnitGrid : MonoBehaviour
                             NewCon.Add(TheGrid[TheGrid[TId].Connections[g]]);
                             Vector2 NPos = TheGrid[TheGrid[TId].Connections[g]].Position;
                             Debug.DrawLine(pos, new Vector3(NPos.x, pos.y, NPos.y));
-                            int h = 1;
-
-                            TheGrid[TheGrid[TId].Connections[g]].Paths[Path].MyDistance = Dist + h;
+                            TheGrid[TheGrid[TId].Connections[g]].Paths[Path].MyDistance = Dist + 1;
                             TheGrid[TheGrid[TId].Connections[g]].Paths[Path].Pass = PathsToCompute[Path].CurrentPass;
                         }
                     }
