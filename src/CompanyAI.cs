@@ -251,7 +251,7 @@ public class CompanyAI : MonoBehaviour {
 					}
 				}
 			if(!found){
-			GameObject abc=(GameObject)Instantiate(CharacterPrefab,zero,CharacterPrefab.transform.rotation);
+			Instantiate(CharacterPrefab,zero,CharacterPrefab.transform.rotation);
 				
 			Instantiated.Add(CharacterName);
 			}
@@ -1124,7 +1124,7 @@ public class CompanyAI : MonoBehaviour {
 													UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.HP-=SplashDamage;
 													UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.BleedNow=true;
 													 if(SwordHits.Length>0){LocalSounds.RequestLocalSound(Units[i],SwordHits[(int)(UnityEngine.Random.value*(SwordHits.Length-1))],SwordPitchVar,HitVolume,false,1f);}
-													if((UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.HP<=0)&&((object)UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold!=(object)Units[i].Enemy)&&(!UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.MyMaster.IsChuck)){
+													if((UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.HP<=0)&&(UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold!=Units[i].Enemy)&&(!UnitGrid.TheGrid[Units[i].Enemy.Trans.GridPoint].AllUnits[c].Sold.MyMaster.IsChuck)){
 														EnemiesKilled++;
 														}
 													}
@@ -1381,7 +1381,7 @@ public class CompanyAI : MonoBehaviour {
 			spawnPos-=Ranks[FrontRowCount].right*SpacingRanks*count2;
 			// A ray is cast 2000 units down onto GroundCollision. If it misses, hit keeps its
 			// previous point, which at first is the origin.
-			Physics.Raycast(spawnPos, Vector3.down, out hit, 2000,(int)GroundCollision);
+			Physics.Raycast(spawnPos, Vector3.down, out hit, 2000,GroundCollision);
 			spawnPos=hit.point;
 			
 			spawnPos.y+=UnitHeight;
@@ -1436,10 +1436,10 @@ public class CompanyAI : MonoBehaviour {
 			if(SetRandom<0){
 			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range(0,RandomMaterialAmount);
 			}else{
-			float tmpmt = ((float)(SetRandom*ColorsPerTeam));
+			int tmpmt = SetRandom*ColorsPerTeam;
 			// With SetRandom set, the material index comes from this team's own block of
 			// ColorsPerTeam entries. With SetRandom=2 and 3 colours, the index falls in 6 to 8.
-			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range((int)tmpmt,(int)tmpmt+ColorsPerTeam);
+			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range(tmpmt,tmpmt+ColorsPerTeam);
 			}
 
 			rcount++;
@@ -1715,8 +1715,8 @@ public class CompanyAI : MonoBehaviour {
 			if(SetRandom<0){
 			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range(0,RandomMaterialAmount);
 			}else{
-			float tmpmt = ((float)(SetRandom*ColorsPerTeam));
-			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range((int)tmpmt,(int)tmpmt+ColorsPerTeam);
+			int tmpmt = SetRandom*ColorsPerTeam;
+			tmpUnit.Trans.SelectedMaterial=UnityEngine.Random.Range(tmpmt,tmpmt+ColorsPerTeam);
 			}
 		
 		tmpUnit.Trans.GridPoint=UnitGrid.GetGridPosition(Position);
