@@ -338,7 +338,7 @@ public class CharacterRenderer : MonoBehaviour
         {
             rpos = Root.position;
         }
-        nm = new Mesh();
+        combinedmesh = new Mesh();
         frm = new Mesh();
         for (int i = 0; i < TheDude.Animations.Length; i++)
         {
@@ -467,7 +467,7 @@ public class CharacterRenderer : MonoBehaviour
         {
             //If we only need to generate a single
             //baked frame sequence, then generate it!
-            int fsdfsd = frames;
+            int bakeframes = frames;
             float cfade = 0;
 
             if (TheDude.Animations[an].IsCrossFade || TheDude.Animations[an].CrossPlayThrough)
@@ -477,7 +477,7 @@ public class CharacterRenderer : MonoBehaviour
                 int cfadeframes = (int)(frames * TheDude.Animations[an].CrossFadeTime);
                 if (TheDude.Animations[an].IsCrossFade)
                 {
-                    fsdfsd = cfadeframes;
+                    bakeframes = cfadeframes;
                 }
                 cfade = Mathf.Min(1, (float)f / (float)cfadeframes);
                 // For play-through clips, the weight ramps back down over the last cfadeframes
@@ -571,9 +571,9 @@ public class CharacterRenderer : MonoBehaviour
             ++f;
             // For fade-only clips the bake stops after the fade frames; otherwise it stops after
             // the full count.
-            if (f > fsdfsd)
+            if (f > bakeframes)
             {
-                TheDude.Animations[an].TotalFrames = fsdfsd;
+                TheDude.Animations[an].TotalFrames = bakeframes;
                 if (an >= TheDude.Animations.Length - 1)
                 {
                     // Last animation baked: baking stops, and this character is marked complete,
@@ -740,22 +740,22 @@ public class CharacterRenderer : MonoBehaviour
                             AllCharacters[myid].CharacterRenders[j].Reset = false;
                             AllCharacters[myid].CharacterRenders[j].PlayTime = 0;
                         }
-                        float huh = GetAnimationFrame(AllCharacters[myid].CharacterRenders[j].Animation, AllCharacters[myid].CharacterRenders[j].Speed, AllCharacters[myid].CharacterRenders[j].PlayTime, false, max);
-                        float fdggdfgddhh = max - 1;
+                        float nextplay = GetAnimationFrame(AllCharacters[myid].CharacterRenders[j].Animation, AllCharacters[myid].CharacterRenders[j].Speed, AllCharacters[myid].CharacterRenders[j].PlayTime, false, max);
+                        float endplay = max - 1;
                         // On the step that would pass the end, PlayTime is left at its last value
                         // and PlayOnce is cleared, so the unit holds its final pose.
-                        if (huh > fdggdfgddhh)
+                        if (nextplay > endplay)
                         {
-                            huh = fdggdfgddhh + 1;
+                            nextplay = endplay + 1;
                             AllCharacters[myid].CharacterRenders[j].PlayOnce = false;
                         }
                         else
                         {
-                            AllCharacters[myid].CharacterRenders[j].PlayTime = huh;
+                            AllCharacters[myid].CharacterRenders[j].PlayTime = nextplay;
                         }
                     }
                 }
-                Quaternion dsfsdd = AllCharacters[myid].CharacterRenders[j].Rotation;
+                Quaternion unitrot = AllCharacters[myid].CharacterRenders[j].Rotation;
 
                 bool shadowss = CastShadows;
                 // Units past MaxShadowLOD are drawn without shadows, whatever CastShadows is.
@@ -783,7 +783,7 @@ public class CharacterRenderer : MonoBehaviour
                         AllCharacters[myid].CharacterRenders[j].CrossFading = false;
                     }
                 }
-                RenderMesh(AllCharacters[myid].CharacterRenders[j].Lod, ans, (int)AllCharacters[myid].CharacterRenders[j].PlayTime, AllCharacters[myid].CharacterRenders[j].Position, dsfsdd, shadowss, myid, j);
+                RenderMesh(AllCharacters[myid].CharacterRenders[j].Lod, ans, (int)AllCharacters[myid].CharacterRenders[j].PlayTime, AllCharacters[myid].CharacterRenders[j].Position, unitrot, shadowss, myid, j);
                 AllCharacters[myid].CharacterRenders[j].AnimationLooped = false;
             }
         }
@@ -798,14 +798,14 @@ public class CharacterRenderer : MonoBehaviour
     CombineInstance[] Combined;
     void RenderCombined()
     { //combine the meshes.
-        nm.CombineMeshes(Combined);
+        combinedmesh.CombineMeshes(Combined);
     }
     public RandomMaterials[] MyRandMats;
     public Vector3 campos;
     public int MeshesGenerated;
     public int FramesCompressed;
     public Mesh frm;
-    Mesh nm;
+    Mesh combinedmesh;
     Vector3 rpos;
     MeshFrames frms;
     SubMeshes sm;
@@ -977,9 +977,9 @@ public class CharacterRenderer : MonoBehaviour
     {
         if (CurrentTime < max)
         {
-            float animationLength = TheDude.Animations[Anim].FrameRate * deltatime;
-            animationLength *= Speed;
-            CurrentTime += animationLength;
+            float advance = TheDude.Animations[Anim].FrameRate * deltatime;
+            advance *= Speed;
+            CurrentTime += advance;
         }
         else
         {
@@ -1109,7 +1109,7 @@ public class CharacterRenderer : MonoBehaviour
                 }
                 else if (TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins.Length > 0 || TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids.Length > 0)
                 {
-                    List<CombineInstance> ds = new List<CombineInstance>();
+                    List<CombineInstance> combinelist = new List<CombineInstance>();
                     for (int k = 0; k < TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins.Length; k++)
                     {
                         newcom = new CombineInstance();
@@ -1130,7 +1130,7 @@ public class CharacterRenderer : MonoBehaviour
                         }
                         Matrix4x4 trans = Matrix4x4.TRS(poss, roty, TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins[k].transform.localScale);
                         newcom.transform = trans;
-                        ds.Add(newcom);
+                        combinelist.Add(newcom);
                     }
 
                     for (int k = 0; k < TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids.Length; k++)
@@ -1138,36 +1138,36 @@ public class CharacterRenderer : MonoBehaviour
                         CombineInstance solidcom;
                         solidcom = new CombineInstance();
                         solidcom.mesh = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].GetComponent<MeshFilter>().mesh;
-                        Transform fd;
-                        fd = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.parent;
+                        Transform oldparent;
+                        oldparent = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.parent;
                         // Temporarily re-parents the solid to this object to read its pose
                         // relative to this object. The parent is restored below, before the next
                         // solid.
                         TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.parent = transform;
                         Vector3 poss = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.localPosition;
-                        Vector3 sclaye = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.lossyScale;
+                        Vector3 scale = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.lossyScale;
                         Quaternion roty = TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.localRotation;
                         // The local offset is scaled by this object's world scale, to match the
                         // world-scaled size taken from lossyScale.
                         poss.x *= transform.lossyScale.x;
                         poss.y *= transform.lossyScale.y;
                         poss.z *= transform.lossyScale.z;
-                        Matrix4x4 trans = Matrix4x4.TRS(poss, roty, sclaye);
+                        Matrix4x4 trans = Matrix4x4.TRS(poss, roty, scale);
                         solidcom.transform = trans;
-                        ds.Add(solidcom);
-                        TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.parent = fd;
+                        combinelist.Add(solidcom);
+                        TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSolids[k].transform.parent = oldparent;
                     }
-                    CombineInstance[] dd = ds.ToArray();
+                    CombineInstance[] combinearray = combinelist.ToArray();
                     frm = new Mesh();
                     // Merged into submeshes, one per source mesh, so each part keeps its own
                     // material slot.
-                    frm.CombineMeshes(dd, false);
-                    // The baked skins, first in dd, were only the combine's input.
+                    frm.CombineMeshes(combinearray, false);
+                    // The baked skins, first in combinearray, were only the combine's input.
                     for (int k = 0; k < TheDude.CharacterMeshLOD[i].CharacterMeshs[j].CombineSkins.Length; k++)
                     {
-                        Destroy(dd[k].mesh);
+                        Destroy(combinearray[k].mesh);
                     }
-                    dd = new CombineInstance[0];
+                    combinearray = new CombineInstance[0];
                
                 }
                 else
@@ -1195,9 +1195,9 @@ public class CharacterRenderer : MonoBehaviour
         // shift the baked meshes.
         if (Root)
         {
-            Vector3 sdfsdf = rpos;
-            sdfsdf.y += GroundBoost;
-            Root.position= sdfsdf;
+            Vector3 rootpos = rpos;
+            rootpos.y += GroundBoost;
+            Root.position= rootpos;
         }
     }
     /// <summary>
