@@ -289,7 +289,7 @@ public class CharacterRenderer : MonoBehaviour
             // Layout per pool material j: j*4 red (attacking the player), j*4+1 green (has a
             // leader), j*4+2 yellow (player-selected), j*4+3 white (the player). RenderMesh
             // indexes with the same offsets.
-            MyRandMats[i].Highlights = new Material[(int)MyRandMats[i].Materials.Length * 4];
+            MyRandMats[i].Highlights = new Material[MyRandMats[i].Materials.Length * 4];
             for (int j = 0; j < MyRandMats[i].Materials.Length; j++)
             {
                 int def = j * 4;
@@ -345,8 +345,7 @@ public class CharacterRenderer : MonoBehaviour
             // Scales the bake rate by the quality setting. For example, 90 at a resolution of 0.5
             // gives 45 frames, so half the meshes. Playback speed uses the same value, so clip
             // duration stays the same.
-            int realfr = (int)(TheDude.Animations[i].FrameRate * GraphicsSettings.animationResolution);
-            TheDude.Animations[i].FrameRate =realfr;
+            TheDude.Animations[i].FrameRate = (int)(TheDude.Animations[i].FrameRate * GraphicsSettings.animationResolution);
         }
         // Clears the shared flag for all instances; it is set again on the first in-game draw.
         threaddone = true;
@@ -959,15 +958,11 @@ public class CharacterRenderer : MonoBehaviour
     float GetLastFrame(int Anim, float Speed)
     {
 
-        float animationLength = TheDude.Animations[Anim].TotalFrames;
-
-        return animationLength;
+        return TheDude.Animations[Anim].TotalFrames;
     }
     float GetMaxAnimationFrame(int Anim, float Speed, float CurrentTime, bool loop)
     {
-        float animationLength = TheDude.Animations[Anim].TotalFrames;
-
-        return animationLength;
+        return TheDude.Animations[Anim].TotalFrames;
     }
     /// <summary>
     /// Advances by FrameRate * deltaTime * Speed baked frames. For example, 90 * 0.016 * 1 = 1.44
@@ -1015,7 +1010,7 @@ public class CharacterRenderer : MonoBehaviour
     /// </summary>
     void InitalizeAnimation(int animation)
     {
-        frames = (int)(TheDude.Animations[animation].FrameRate);
+        frames = TheDude.Animations[animation].FrameRate;
         if (TheDude.CharacterAnimator)
         {
             if (TheDude.Animations[animation].IsCrossFade || TheDude.Animations[animation].CrossPlayThrough)
