@@ -100,7 +100,6 @@ public class PlayerControl : MonoBehaviour
 		if(Input.GetKeyUp(KeyCode.Mouse1) && InGameMenu.BattleStarted)
 		{
 
-			bool canposs = true;
 			
 			if (SelectedDude != null || Posses)
 			{
@@ -183,8 +182,7 @@ public class PlayerControl : MonoBehaviour
 		if (SelectedDude != null && SelectedDude.HitDude != null)
 		{
 			SelectedDude.HitDude.Sold.PlayerSelected = true;
-			Vector3 low = SelectedDude.HitPoint;
-			PlayerLook = low;
+			PlayerLook = SelectedDude.HitPoint;
 		}
 		if (playsound)
 		{
