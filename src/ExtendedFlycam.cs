@@ -80,13 +80,13 @@ public Vector3 norm;
 		
 		Vector3 pos = transform.position;
 		
-	int RefreshGridPoint=UnitGrid.GetGridPosition(pos);
+	int gridPoint=UnitGrid.GetGridPosition(pos);
 		
 		float gs=UnitGrid.gs/2;
 		Vector3 grid_Center=UnitGrid.GridCenter;
 		grid_Center.x+=gs;
 		grid_Center.z+=gs;
-		float tempheight=GetGroundHeight(RefreshGridPoint,pos);
+		float tempheight=GetGroundHeight(gridPoint,pos);
 		// Height above the ground is kept between 1 and 150 units.
 		pos.y = Mathf.Min (tempheight+150, Mathf.Max (pos.y, tempheight+1));
 
