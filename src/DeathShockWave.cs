@@ -208,7 +208,7 @@ public class DeathShockWave : MonoBehaviour
 		LastWave.CenterVector = new Vector3(UnitGrid.TheGrid[LastWave.Center].Position.x, UnitGrid.TheGrid[LastWave.Center].GroundHeight + UnitGrid.TheGrid[LastWave.Center].GroundBoost, UnitGrid.TheGrid[LastWave.Center].Position.y);
 		if (ExplosionPrefab)
 		{
-			GameObject A = Instantiate(ExplosionPrefab, LastWave.CenterVector, transform.rotation);
+			Instantiate(ExplosionPrefab, LastWave.CenterVector, transform.rotation);
 		}
 
 		LastWave.MaxDistance = MaxDistance;
