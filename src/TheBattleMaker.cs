@@ -91,14 +91,14 @@ public class TheBattleMaker : MonoBehaviour
 
 			// The front-row width is the square root of the army size times FrontRat. For example,
 			// 100 units with FrontRat 1.5 give 15.
-			ai.FrontRow = (int)(Mathf.Sqrt ((float)(Armies [i].Amount))* Armies[i].FrontRat);
+			ai.FrontRow = (int)(Mathf.Sqrt (Armies [i].Amount)* Armies[i].FrontRat);
 			Debug.Log ("Map Front Row is " + ai.FrontRow);
 
 			// Taken before the custom move multiplier, so it uses the prefab's base UnitMoveSpeed.
 			float animmult = UnitLibrary [Armies [i].Unit].RunSpeed / ai.UnitMoveSpeed;
 			if (Armies [i].Custom == true)
 			{
-				ai.UnitHealth = (int)Armies [i].CustomUnit.Hp;
+				ai.UnitHealth = Armies [i].CustomUnit.Hp;
 				ai.UnitDamage = Armies [i].CustomUnit.Damage;
 				ai.AttackAnimationSpeed *= Armies [i].CustomUnit.AttackMult;
 				ai.UnitMoveSpeed *= Armies [i].CustomUnit.MoveMult;
