@@ -13,17 +13,17 @@ public class Settings : MonoBehaviour {
 
         // Values are stored as index + 1. The current dropdown value is used as the default when a
         // key is missing, and the loaded value is turned back into an index by subtracting 1.
-        int i = PlayerPrefs.GetInt("TQ", TerrainQ.value + 1);
-        int i2 = PlayerPrefs.GetInt("Post", Post.value + 1);
-        int i3 = PlayerPrefs.GetInt("Shad", Shad.value + 1);
-        int i4 = PlayerPrefs.GetInt("CD", CharacterDetail.value + 1);
-        int i5 = PlayerPrefs.GetInt("CA", CharacterAnimation.value + 1);
+        int savedTQ = PlayerPrefs.GetInt("TQ", TerrainQ.value + 1);
+        int savedPost = PlayerPrefs.GetInt("Post", Post.value + 1);
+        int savedShad = PlayerPrefs.GetInt("Shad", Shad.value + 1);
+        int savedCD = PlayerPrefs.GetInt("CD", CharacterDetail.value + 1);
+        int savedCA = PlayerPrefs.GetInt("CA", CharacterAnimation.value + 1);
 
-        TerrainQ.value = i -1;
-        Post.value = i2 - 1;
-        Shad.value = i3 - 1;
-        CharacterDetail.value = i4 -1;
-        CharacterAnimation.value = i5 -1;
+        TerrainQ.value = savedTQ -1;
+        Post.value = savedPost - 1;
+        Shad.value = savedShad - 1;
+        CharacterDetail.value = savedCD -1;
+        CharacterAnimation.value = savedCA -1;
 
         // Saving right away writes the defaults on the first run, so every key exists from then
         // on.
