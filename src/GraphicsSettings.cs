@@ -57,12 +57,12 @@ public class GraphicsSettings : MonoBehaviour {
 	/// </summary>
 	public float ConvertToDecimal(float inp){
 		
-		float aa=inp;
-		if(aa==1){inp=.3f;}
-		if(aa==2){inp=.6f;}
-		if(aa==3){inp=.8f;}
-		if(aa==4){inp=1;}
-		if(aa==5){inp=1.5f;}
+		float level=inp;
+		if(level==1){inp=.3f;}
+		if(level==2){inp=.6f;}
+		if(level==3){inp=.8f;}
+		if(level==4){inp=1;}
+		if(level==5){inp=1.5f;}
 		return inp;
 	}
 	
