@@ -48,12 +48,12 @@ public class MapData : MonoBehaviour {
                 CameraMap.orthographicSize = MapWidth;
                 CameraMap.GetComponent<Transform>().rotation = Quaternion.LookRotation(Vector3.down);
 
-                Vector3 s2 = CenterPos;
+                Vector3 campos = CenterPos;
                 // The camera is lifted 200 units above the center and looks straight down, so the
                 // capture is a top-down view.
-                s2.y = s2.y +200;
+                campos.y = campos.y +200;
 
-                CameraMap.GetComponent<Transform>().position = s2;
+                CameraMap.GetComponent<Transform>().position = campos;
 
                 MapDataPrefab.CenterPos = CenterPos;
                 MapDataPrefab.MapName = MapName;
@@ -68,10 +68,10 @@ public class MapData : MonoBehaviour {
                 CameraMap.orthographic = true;
                 CameraMap.orthographicSize = MapWidth;
                 CameraMap.GetComponent<Transform>().rotation = Quaternion.LookRotation(Vector3.down);
-                Vector3 s2 = CenterPos;
-                s2.y = s2.y + 200;
+                Vector3 campos = CenterPos;
+                campos.y = campos.y + 200;
 
-                CameraMap.GetComponent<Transform>().position = s2;
+                CameraMap.GetComponent<Transform>().position = campos;
 
                 // The texture is made square from the target width, so a square render texture is
                 // expected.
