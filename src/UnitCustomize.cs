@@ -227,8 +227,7 @@ public class UnitCustomize : MonoBehaviour {
             }
           
 
-            int numOfUnits = CustomUnits.Count;
-            if (numOfUnits == 0)
+            if (CustomUnits.Count == 0)
             {
                 BattleMen.AddCustomSection();
                 BattleMen.RefreshCustomUnits();
