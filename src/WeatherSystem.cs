@@ -143,14 +143,12 @@ public class WeatherSystem : MonoBehaviour
 		// count.
 		if (CurrentSnowFlakes != LastSnowFlakes) {
 			if (CurrentSnowFlakes > LastSnowFlakes) {
-				int diff = CurrentSnowFlakes - LastSnowFlakes;
 				for (int i=LastSnowFlakes; i<CurrentSnowFlakes; i++) {
 					SnowFlakes [i].gameObject.SetActive (true);
 					CurSnowFlakes.Add (SnowFlakes [i]);
 				}
 			}
 			if (CurrentSnowFlakes < LastSnowFlakes) {
-				int diff = LastSnowFlakes - CurrentSnowFlakes;
 				for (int i=CurrentSnowFlakes; i<LastSnowFlakes; i++) {
 					SnowFlakes [i].gameObject.SetActive (false);
 					CurSnowFlakes.Remove (SnowFlakes [i]);
@@ -160,7 +158,6 @@ public class WeatherSystem : MonoBehaviour
 		}
 		if (CurSnowFlakes.Count > 0) {
 			checkdrop++;
-			Vector3 camforward = Cam.position;
 			Vector3 obpos = Cam.position;
 			obpos += Cam.forward * RainRange * 1.1f;
 			obpos.y += RainRange / 2;
@@ -201,14 +198,12 @@ public class WeatherSystem : MonoBehaviour
 		// or lowering the count only touches the slots between the old and new values.
 		if (CurrentRainDrops != LastDrops) {
 			if (CurrentRainDrops > LastDrops) {
-				int diff = CurrentRainDrops - LastDrops;
 				for (int i=LastDrops; i<CurrentRainDrops; i++) {
 					RainDrops [i].gameObject.SetActive (true);
 					CurRainDrops.Add (RainDrops [i]);
 				}
 			}
 			if (CurrentRainDrops < LastDrops) {
-				int diff = LastDrops - CurrentRainDrops;
 				for (int i=CurrentRainDrops; i<LastDrops; i++) {
 					RainDrops [i].gameObject.SetActive (false);
 					CurRainDrops.Remove (RainDrops [i]);
@@ -219,7 +214,6 @@ public class WeatherSystem : MonoBehaviour
 
 		if (CurRainDrops.Count > 0) {
 			checkdrop++;
-			Vector3 camforward = Cam.position;
 			Vector3 obpos = Cam.position;
 			obpos += Cam.forward * RainRange;
 			obpos.y += RainRange/2;
@@ -595,7 +589,6 @@ public class WeatherSystem : MonoBehaviour
 
 
 		void OnGUI(){
-		int asd = (int)(CurrentTemp * 10);
         GUI.Label(new Rect(4, 360, 200, 23), "Temp: " + (int) CurrentTemp +" °c"); 
 			}
 
