@@ -245,10 +245,10 @@ public class WeatherSystem : MonoBehaviour
 		// 310 gives (350/350)*30 = 30 degrees colder than the scheduled value.
 		float heigth = (((Cam.position.y + 40)/350)*30);
 		GoalTemp = Scheduale [CurrentSched].y - heigth;
-		float heith = Mathf.Max (0, Scheduale [CurrentSched].y);
+		float schedtemp = Mathf.Max (0, Scheduale [CurrentSched].y);
 		// Snow cover limit falls steeply as the scheduled temperature rises. At 0 degrees or below
 		// it is 1; at 3 degrees it is 0.9^16, about 0.185; at 30 degrees or above it is 0.
-		MaxSnow = 1 - (heith / 30);
+		MaxSnow = 1 - (schedtemp / 30);
 		MaxSnow = Mathf.Pow (MaxSnow, 16);
 
 		if (CurrentTemp != GoalTemp) {
