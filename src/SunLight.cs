@@ -139,18 +139,18 @@ public class SunLight : MonoBehaviour {
 			counter+= Time.deltaTime;
 			dcounter+= Time.deltaTime;
 				}
-		// bab stays false once the far pass is due, so the close pass waits and the camera holds
+		// closePass stays false once the far pass is due, so the close pass waits and the camera holds
 		// one target for the frame.
-		bool bab = false;
+		bool closePass = false;
 		if (DistantShadows) {
 			if(dcounter<DistantShadowUpdateTime)
 			{
-				bab=true;
+				closePass=true;
 			}
 		}
-		else{bab=true;}
+		else{closePass=true;}
 		
-				if (bab) {
+				if (closePass) {
 						//update close shadows
 						if (counter >= UpdateTime || Dynamic) {//update every UpdateTimes
 								Shader.SetGlobalVector ("PlayerPos", Camera.main.transform.position);

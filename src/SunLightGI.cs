@@ -145,18 +145,18 @@ public class SunLightGI : MonoBehaviour {
 			counter+= Time.deltaTime;
 			dcounter+= Time.deltaTime;
 		}
-		bool bab = false;
+		bool closePass = false;
 		if (DistantShadows) {
 			if(dcounter<DistantShadowUpdateTime)
 			{
-				bab=true;
+				closePass=true;
 			}
 		}
-		else{bab=true;}
+		else{closePass=true;}
 		
 		// In a GI frame both depth passes are held back so the GI render owns the camera's target
 		// and shader.
-		if(UpdateGI){bab=false;}
+		if(UpdateGI){closePass=false;}
 		
 		// With the replacement shader reset, the camera draws the scene's normal shading into GI
 		// at the close range.
@@ -173,7 +173,7 @@ public class SunLightGI : MonoBehaviour {
 			Cam.GetComponent<Camera>().SetReplacementShader (DepthShader, "RenderType");
 		}
 		
-		if (bab) {
+		if (closePass) {
 			//update close shadows
 			if (counter >= UpdateTime || Dynamic) {//update every UpdateTimes
 				Shader.SetGlobalVector ("PlayerPos", Camera.main.transform.position);
