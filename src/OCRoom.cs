@@ -32,11 +32,11 @@ public class OCRoom : MonoBehaviour
 
 		for (int n = 0; n < Visible.Length; n++)
 		{
-			Renderer[] qq;
-			qq = Visible[n].GetComponentsInChildren<Renderer>();
-			for (int m = 0; m < qq.Length; m++)
+			Renderer[] renderers;
+			renderers = Visible[n].GetComponentsInChildren<Renderer>();
+			for (int m = 0; m < renderers.Length; m++)
 			{
-				visible.Add(qq[m]);
+				visible.Add(renderers[m]);
 			}	
 		}
 		for (int n = 0; n < NotVisible.Length; n++)
