@@ -246,7 +246,6 @@ public class RenderGIPlane : MonoBehaviour {
 		if(GetComponent<Camera>().pixelRect !=(new Rect(0,0,CurrentRes,CurrentRes))){
 			GetComponent<Camera>().pixelRect=new Rect(0,0,CurrentRes,CurrentRes);
 		}
-		Vector3 Normal = new Vector3(90,0,0);
 		if(!UseRenderTexture){
 			GetComponent<Camera>().targetTexture=null;
 		}
