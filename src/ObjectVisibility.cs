@@ -56,7 +56,6 @@ public class ObjectVisibility : MonoBehaviour
 		var pos = transform.position;
 
 		// loop through the cache and check if each light is on
-		var oldvisibility = 0f;
 		Visibility = 0;
 		for (var i = 0; i < lights.Count; i++)
 		{
