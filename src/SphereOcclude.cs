@@ -5,8 +5,6 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class SphereOcclude : MonoBehaviour {
 
-    public SphereOcclude() {}
-
     void Start() {
 
     }
