@@ -135,7 +135,7 @@ public class Calender : MonoBehaviour
 				hold=0;
 			}
 			//calculate a general day temp randomly
-			float time = ((float)i)*0.5f;
+			float time = i*0.5f;
 			// Adds half a degree per hour plus up to 2 random. Example: hour 10 gives base +5 to
 			// +7.
 			float tmpscl = time + (2*Random.value);
