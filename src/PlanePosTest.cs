@@ -12,7 +12,7 @@ public class PlanePosTest : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if(testob){
-		float test= Vector3.Distance(transform.position,testob.position);
+		float distance= Vector3.Distance(transform.position,testob.position);
 		
 		
 		// These give the test object's offset along each local axis of this transform.
@@ -23,7 +23,7 @@ public class PlanePosTest : MonoBehaviour {
 		Debug.DrawRay(testob.position,-transform.forward*forward);
 		// Maps the offset to a 0 to 1 coordinate across a plane of the given size, with the centre
 		// at 0.5.
-		Vector2 v2= new Vector2(right/size+.5f,up/size+.5f);
+		Vector2 planePos= new Vector2(right/size+.5f,up/size+.5f);
 		}
 	}
 }
