@@ -21,9 +21,9 @@ public class BoneAssign : MonoBehaviour {
 
 	private void Awake()
 	{
-		Mesh tnm = Object.Instantiate(rend.sharedMesh);
-		Vpossave = tnm.vertices;
-		Destroy(tnm);
+		Mesh meshCopy = Object.Instantiate(rend.sharedMesh);
+		Vpossave = meshCopy.vertices;
+		Destroy(meshCopy);
 		newtrans = new GameObject("NEWTRANS");
 		newtrans.transform.position = transform.position;
 		newtrans.transform.rotation = transform.rotation;
@@ -49,23 +49,23 @@ public class BoneAssign : MonoBehaviour {
 
 
 			// A new mesh copy is made every animated frame; the previous frame's copy is destroyed.
-			Mesh tnm = Object.Instantiate(rend.sharedMesh);
+			Mesh meshCopy = Object.Instantiate(rend.sharedMesh);
 
-			Vector3[] bones = tnm.vertices;
+			Vector3[] vertices = meshCopy.vertices;
 
 
-			for(int n = 0;n < bones.Length;n++)
+			for(int n = 0;n < vertices.Length;n++)
 			{
 				Vector3 p1 = ModelTarg.TransformPoint(Vpossave[n]);
 				Vector3 p2 = transform.TransformPoint(Vpossave[n]);
-				bones[n] = Vpossave[n] + transform.InverseTransformVector(p1 - p2);
+				vertices[n] = Vpossave[n] + transform.InverseTransformVector(p1 - p2);
 			}
 
-			tnm.vertices = bones;
-			tnm.RecalculateBounds ();
+			meshCopy.vertices = vertices;
+			meshCopy.RecalculateBounds ();
 			Destroy(made);
-			made = tnm;
-			rend.sharedMesh = tnm;
+			made = meshCopy;
+			rend.sharedMesh = meshCopy;
 		
 		}
 	
