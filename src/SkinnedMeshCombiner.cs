@@ -13,11 +13,11 @@ public class SkinnedMeshCombiner : MonoBehaviour{
         List<BoneWeight> boneWeights = new List<BoneWeight>(); 
         List<CombineInstance> combineInstances = new List<CombineInstance>(); 
         List<Texture2D> textures=new List<Texture2D>();
-        int VertexCount=0;
+        int SubMeshCount=0;
         foreach(SkinnedMeshRenderer smr in smrs) 
-            VertexCount+=smr.sharedMesh.subMeshCount;
+            SubMeshCount+=smr.sharedMesh.subMeshCount;
 
-        int[] UVs=new int[ VertexCount ];
+        int[] UVs=new int[ SubMeshCount ];
 
         int b=0;
         for(int u=0;u<smrs.Length;u++){
@@ -84,10 +84,10 @@ public class SkinnedMeshCombiner : MonoBehaviour{
         r.sharedMesh = new Mesh(); 
         // Sub-meshes are merged into one, which matches the single material assigned below.
         r.sharedMesh.CombineMeshes(combineInstances.ToArray(), true, true);
-        Texture2D tt=new Texture2D(128,128);
+        Texture2D atlas=new Texture2D(128,128);
         //check all textures
         
-        Rect[] packingResult=tt.PackTextures(textures.ToArray(),0);
+        Rect[] packingResult=atlas.PackTextures(textures.ToArray(),0);
         Vector2[] oldUV = r.sharedMesh.uv; //load old UV's 
         Vector2[] newUV = new Vector2[oldUV.Length]; //NewUV's are stored here
         int objectNum = 0; //The object number
@@ -107,7 +107,7 @@ public class SkinnedMeshCombiner : MonoBehaviour{
 
         // Shader.Find returns null if the shader is not included in the build.
         Material mt=new Material(Shader.Find("Diffuse"));
-        mt.mainTexture=tt;
+        mt.mainTexture=atlas;
         r.sharedMesh.uv=newUV;
         r.sharedMaterial=mt;
         r.bones = bones.ToArray(); 
