@@ -12,9 +12,9 @@ public class Swivel : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		Vector3 v3=transform.eulerAngles;
+		Vector3 rot=transform.eulerAngles;
 		// The sign is negated, so this mirrors the camera yaw rather than copying it.
-		v3.y=-Cam.eulerAngles.y;
-		transform.eulerAngles=v3;
+		rot.y=-Cam.eulerAngles.y;
+		transform.eulerAngles=rot;
 	}
 }

@@ -15,9 +15,9 @@ public class norot : MonoBehaviour {
 	/// This runs in LateUpdate so it overrides rotation set earlier in the same frame.
 	/// </summary>
 	void LateUpdate () {
-		Vector3 AU = transform.eulerAngles;
-		AU.x = startx;
-		AU.z = startz;
-		transform.eulerAngles = AU;
+		Vector3 rot = transform.eulerAngles;
+		rot.x = startx;
+		rot.z = startz;
+		transform.eulerAngles = rot;
 	}
 }
