@@ -114,7 +114,6 @@ public class CombineMeshes : MonoBehaviour {
         }
 
         // Assign materials
-        Material[] materialsArray = materials.ToArray( typeof(Material) ) as Material[];
-        meshRendererCombine.materials = materialsArray;
+        meshRendererCombine.materials = materials.ToArray( typeof(Material) ) as Material[];
     }
 }

@@ -14,9 +14,7 @@ public class ScaleMin : MonoBehaviour {
 
 		// The parent's longer axis is shrunk by its aspect ratio, keeping this 0.79-scaled child
 		// undistorted inside a non-uniform parent.
-		Vector3 s = new Vector3(.79f * Mathf.Min(1,rat2),.79f * Mathf.Min(1,rat),.79f);
-
-		MyTrans.localScale = s;
+		MyTrans.localScale = new Vector3(.79f * Mathf.Min(1,rat2),.79f * Mathf.Min(1,rat),.79f);
 
 	}
 }
