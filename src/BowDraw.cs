@@ -63,7 +63,7 @@ public class BowDraw : MonoBehaviour {
 			// Fire is set while drawing, so releasing the trigger shoots exactly one arrow at
 			// MaxForce times the last draw amount.
 			if(Fire){
-			GameObject newarrow = (GameObject)Instantiate(ArrowFly, ArrowShow.transform.position,ArrowShow.transform.rotation);
+			GameObject newarrow = Instantiate(ArrowFly, ArrowShow.transform.position,ArrowShow.transform.rotation);
 			Rigidbody rb = newarrow.GetComponent<Rigidbody>();
 			rb.velocity = newarrow.transform.forward * MaxForce* DrawAmount;
 			ArrowShow.SetActive(false);
