@@ -7,9 +7,6 @@ public class FPSInputController : MonoBehaviour
 	private CharacterMotor motor;
 	public SteamVR_TrackedObject Ob;
 	public Transform Hand;
-	public FPSInputController()
-	{
-	}
 	
 	void  Awake ()
 	{
