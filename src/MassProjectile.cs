@@ -163,7 +163,6 @@ public class MassProjectile : MonoBehaviour
 
 		delttime = Time.deltaTime;
 
-		Quaternion rota = Cam.rotation;
 
 
 		FrameDistance = delttime * MoveSpeed;
@@ -258,7 +257,6 @@ public class MassProjectile : MonoBehaviour
 	{
 		RayHit newh = new RayHit();
 		float tdist;
-		float gdist = 999;
 
 
 
@@ -311,7 +309,6 @@ public class MassProjectile : MonoBehaviour
 										float dttt = Vector2.Dot(diri, new Vector2(Direction.x, Direction.z));
 										TruePosition += Direction * dttt;
 
-										float pparentdistance = tdist;
 
 										tdist = Vector2.Distance(new Vector2(TruePosition.x, TruePosition.z), new Vector2(UnitGrid.TheGrid[gridpos].AllUnits[j].Position.x, UnitGrid.TheGrid[gridpos].AllUnits[j].Position.z));
 										float tttt = UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.MyMaster.CharacterHeight + UnitGrid.TheGrid[gridpos].GroundHeight + UnitGrid.TheGrid[gridpos].GroundBoost;
@@ -401,8 +398,6 @@ public class MassProjectile : MonoBehaviour
 				AllProjectiles[n].timealive += delttime;
 				AllProjectiles[n].MyPosition = AllProjectiles[n].RealPosition;
 				bool remove = false;
-				bool remove2 = false;
-				float gdist = 999;
 				int gridpos = UnitGrid.GetGridPosition(AllProjectiles[n].MyPosition);
 
 				if (AllProjectiles[n].GoalPosition != zero)
