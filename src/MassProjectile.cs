@@ -261,7 +261,7 @@ public class MassProjectile : MonoBehaviour
 
 
 		int gridpos = UnitGrid.GetGridPosition(StartPosition);
-		bool bbb = false;
+		bool teammate = false;
 
 		Vector3 TruePosition = StartPosition;
 		for (int c = 0; c < GridDistance; c++)
@@ -282,10 +282,10 @@ public class MassProjectile : MonoBehaviour
 							if (!newh.Hit)
 							{
 
-								bbb = false;
+								teammate = false;
 								if (TeamHit && UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.Team == ai.Sold.Team && UnitGrid.TheGrid[gridpos].AllUnits[j] != ai)
 								{
-									bbb = true;
+									teammate = true;
 								}
 
 
@@ -293,7 +293,7 @@ public class MassProjectile : MonoBehaviour
 
 								// Only living units are candidates, never the caster, and only
 								// while the sample point is above the cell's ground.
-								if (UnitGrid.TheGrid[gridpos].AllUnits[j] != ai && UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.HP > 0 && !bbb && TruePosition.y > (UnitGrid.TheGrid[gridpos].GroundHeight + UnitGrid.TheGrid[gridpos].GroundBoost))
+								if (UnitGrid.TheGrid[gridpos].AllUnits[j] != ai && UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.HP > 0 && !teammate && TruePosition.y > (UnitGrid.TheGrid[gridpos].GroundHeight + UnitGrid.TheGrid[gridpos].GroundBoost))
 								{
 
 									tdist = Vector2.Distance(new Vector2(TruePosition.x, TruePosition.z), new Vector2(UnitGrid.TheGrid[gridpos].AllUnits[j].Position.x, UnitGrid.TheGrid[gridpos].AllUnits[j].Position.z));
@@ -306,13 +306,13 @@ public class MassProjectile : MonoBehaviour
 										// the nearest approach. After that, the top and the width
 										// are checked again.
 										Vector2 diri = (new Vector2(UnitGrid.TheGrid[gridpos].AllUnits[j].Position.x, UnitGrid.TheGrid[gridpos].AllUnits[j].Position.z) - new Vector2(TruePosition.x, TruePosition.z)).normalized;
-										float dttt = Vector2.Dot(diri, new Vector2(Direction.x, Direction.z));
-										TruePosition += Direction * dttt;
+										float dot = Vector2.Dot(diri, new Vector2(Direction.x, Direction.z));
+										TruePosition += Direction * dot;
 
 
 										tdist = Vector2.Distance(new Vector2(TruePosition.x, TruePosition.z), new Vector2(UnitGrid.TheGrid[gridpos].AllUnits[j].Position.x, UnitGrid.TheGrid[gridpos].AllUnits[j].Position.z));
-										float tttt = UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.MyMaster.CharacterHeight + UnitGrid.TheGrid[gridpos].GroundHeight + UnitGrid.TheGrid[gridpos].GroundBoost;
-										if (TruePosition.y < tttt && tdist < UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.MyMaster.TrueWidth)
+										float unitTop = UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.MyMaster.CharacterHeight + UnitGrid.TheGrid[gridpos].GroundHeight + UnitGrid.TheGrid[gridpos].GroundBoost;
+										if (TruePosition.y < unitTop && tdist < UnitGrid.TheGrid[gridpos].AllUnits[j].Sold.MyMaster.TrueWidth)
 										{
 											newh.Hit = true;
 											newh.HitDude = UnitGrid.TheGrid[gridpos].AllUnits[j];
