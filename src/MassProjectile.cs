@@ -429,13 +429,11 @@ public class MassProjectile : MonoBehaviour
 						{
 							AllProjectiles[n].EurAngle.z = 0;
 						}
-						Quaternion newrot = Quaternion.Euler(AllProjectiles[n].EurAngle);
-						AllProjectiles[n].myrot = newrot;
+						AllProjectiles[n].myrot = Quaternion.Euler(AllProjectiles[n].EurAngle);
 					}
 					else
 					{
-						Quaternion newrot = Quaternion.LookRotation(AllProjectiles[n].GoalPosition);
-						AllProjectiles[n].myrot = newrot;
+						AllProjectiles[n].myrot = Quaternion.LookRotation(AllProjectiles[n].GoalPosition);
 					}
 
 
@@ -531,8 +529,7 @@ public class MassProjectile : MonoBehaviour
 					Vector3 fs = AllProjectiles[n].RealPosition - AllProjectiles[n].GoalPosition;
 					AllProjectiles[n].RealPosition.y = GetGroundHeight(fs, gridpos);
 					AllProjectiles[n].MyPosition = AllProjectiles[n].RealPosition;
-					float ttemp_dtist = Vector3.Distance(CamPos, AllProjectiles[n].MyPosition);
-					if (ttemp_dtist > 40)
+					if (Vector3.Distance(CamPos, AllProjectiles[n].MyPosition) > 40)
 					{
 						AllProjectiles.RemoveAt(n);
 						remove = true;
