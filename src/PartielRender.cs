@@ -80,9 +80,6 @@ public class PartielRender : MonoBehaviour {
 		Vector3 pp=transform.position;
 		pp.y+=GroundHeight;
 		Quaternion pr=transform.rotation;
-		Vector3 lt=(transform.forward);
-		Vector3 tt=(transform.right);
-		Vector3 jt=(transform.up);
 		
 		if(!MeshPhysics){
 			for(int i=0;i<Amount;i++){
@@ -167,7 +164,6 @@ public class PartielRender : MonoBehaviour {
 		}
 		//check if there is particles to be processed
 		if(ParticleTransforms.Count>0){
-			Quaternion gg=transform.rotation;
 			for(int i=0;i<ParticleTransforms.Count;i++){
 				bool ignore=false;
 				//get the current frame of animation to play
