@@ -84,9 +84,9 @@ public class PartielRender : MonoBehaviour {
 		if(!MeshPhysics){
 			for(int i=0;i<Amount;i++){
 				AllParticles.Add(new MYParticle());
-				GameObject gg=(GameObject)Instantiate(Particle,pp,pr);
-				gg.transform.parent=transform;
-				AllParticles[i].ParticleTransform=gg.transform;
+				GameObject piece=(GameObject)Instantiate(Particle,pp,pr);
+				piece.transform.parent=transform;
+				AllParticles[i].ParticleTransform=piece.transform;
 				// Random direction on the unit sphere plus DirectionForce, so the bias adds to
 				// length rather than being normalized away.
 				Vector3 fv3=new Vector3(-1.0f+Random.value*2.0f,-1.0f+Random.value*2.0f,-1.0f+Random.value*2.0f).normalized+DirectionForce;
@@ -99,7 +99,7 @@ public class PartielRender : MonoBehaviour {
 				}
 				// Speed ranges from StartingForce to twice StartingForce.
 				AllParticles[i].myspeed=(StartingForce)*(1.0f+Random.value);
-				gg.transform.rotation=Quaternion.LookRotation(fv32);
+				piece.transform.rotation=Quaternion.LookRotation(fv32);
 				AllParticles[i].Direction=fv3;
 			}
 		}
@@ -208,7 +208,7 @@ public class PartielRender : MonoBehaviour {
 		//bake particles
 		if(BakeParticles){
 			bool finished=true;
-			List<CombineInstance> gggg=new List<CombineInstance>();
+			List<CombineInstance> parts=new List<CombineInstance>();
 			//update all the particles
 			for(int i=0;i<AllParticles.Count;i++){
 				if(!MeshPhysics){
@@ -258,21 +258,21 @@ public class PartielRender : MonoBehaviour {
 				// A frame is captured only when ftimer is zero; without MeshPhysics it stays zero,
 				// so every Update captures one frame.
 				if(ftimer==0.0f){
-					CombineInstance gg;
-					gg=new CombineInstance();
-					Mesh sgg;
-					sgg=AllParticles[i].ParticleTransform.GetComponent<MeshFilter>().mesh;
-					gg.mesh=sgg;
-					Vector3 dfd=AllParticles[i].ParticleTransform.localPosition;
-					Vector3 dfds=AllParticles[i].ParticleTransform.lossyScale;
+					CombineInstance part;
+					part=new CombineInstance();
+					Mesh partMesh;
+					partMesh=AllParticles[i].ParticleTransform.GetComponent<MeshFilter>().mesh;
+					part.mesh=partMesh;
+					Vector3 partPos=AllParticles[i].ParticleTransform.localPosition;
+					Vector3 partScale=AllParticles[i].ParticleTransform.lossyScale;
 					// Local position is scaled by the emitter's scale so the baked mesh is in the
 					// emitter's space but at world size.
-					dfd.x*=transform.lossyScale.x;
-					dfd.y*=transform.lossyScale.y;
-					dfd.z*=transform.lossyScale.z;
-					Matrix4x4 gm=Matrix4x4.TRS(dfd,AllParticles[i].ParticleTransform.rotation,dfds);
-					gg.transform=gm;
-					gggg.Add(gg);
+					partPos.x*=transform.lossyScale.x;
+					partPos.y*=transform.lossyScale.y;
+					partPos.z*=transform.lossyScale.z;
+					Matrix4x4 gm=Matrix4x4.TRS(partPos,AllParticles[i].ParticleTransform.rotation,partScale);
+					part.transform=gm;
+					parts.Add(part);
 				}
 			}
 			if(MeshPhysics){
@@ -284,10 +284,10 @@ public class PartielRender : MonoBehaviour {
 				BakeParticles=false;
 			}
 			if(ftimer==0.0f){
-				CombineInstance[] gggv=gggg.ToArray();
-				Mesh gfxg=new Mesh();
-				gfxg.CombineMeshes(gggv);
-				MeshAnimations.Add(gfxg);
+				CombineInstance[] partArray=parts.ToArray();
+				Mesh frameMesh=new Mesh();
+				frameMesh.CombineMeshes(partArray);
+				MeshAnimations.Add(frameMesh);
 				AnimFrames+=1;
 				// Baked length is frame count over FPS, e.g. 60 frames at 30 FPS gives 2 seconds.
 				AnimTime=AnimFrames*(1.0f/FPS);
