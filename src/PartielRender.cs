@@ -84,7 +84,7 @@ public class PartielRender : MonoBehaviour {
 		if(!MeshPhysics){
 			for(int i=0;i<Amount;i++){
 				AllParticles.Add(new MYParticle());
-				GameObject piece=(GameObject)Instantiate(Particle,pp,pr);
+				GameObject piece=Instantiate(Particle,pp,pr);
 				piece.transform.parent=transform;
 				AllParticles[i].ParticleTransform=piece.transform;
 				// Random direction on the unit sphere plus DirectionForce, so the bias adds to

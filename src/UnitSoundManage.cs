@@ -36,7 +36,7 @@ public class UnitSoundManage : MonoBehaviour
         Quaternion spawnRot = transform.rotation;
         for(int i = 0;i<MaxSources;i++)
         {
-            GameObject NewSource = (GameObject)Instantiate(AudioPrefab, spawnPos, spawnRot);
+            GameObject NewSource = Instantiate(AudioPrefab, spawnPos, spawnRot);
             AudioSource NewAudio = NewSource.GetComponent<AudioSource>();
             Sounds NewSound = new Sounds();
             NewSound.source = NewAudio;
