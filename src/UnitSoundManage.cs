@@ -24,7 +24,7 @@ public class UnitSoundManage : MonoBehaviour
     public List<AudioClip> QuedClips;
     public int AvailableSources;
     public int TotalDialogs;
-    float delt;
+    float timeScale;
     
     void Start ()
     {
@@ -51,7 +51,7 @@ public class UnitSoundManage : MonoBehaviour
     {
         // Each playing source's pitch is multiplied by this, so sounds slow down and speed up with
         // game time and are silent-pitched at time scale 0 until it runs again.
-        delt = Time.timeScale;
+        timeScale = Time.timeScale;
         AvailableSources = 0;
         TotalDialogs = 0;
         for (int i = 0; i<Sources.Count;i++)
@@ -63,7 +63,7 @@ public class UnitSoundManage : MonoBehaviour
                 {
                     TotalDialogs++;
                 }
-                Sources[i].source.pitch = Sources[i].Pitch * delt;
+                Sources[i].source.pitch = Sources[i].Pitch * timeScale;
                 Sources[i].source.transform.position = Sources[i].unit.Trans.Position;
             }
             else
@@ -103,7 +103,7 @@ public class UnitSoundManage : MonoBehaviour
                     // Pitch is spread evenly over PitchStart ± PitchVar / 2; e.g. start 1 and var
                     // 0.2 gives 0.9 to 1.1.
                     Sources[i].Pitch = PitchStart - (PitchVar * .5f)+PitchRand;
-                    Sources[i].source.pitch = Sources[i].Pitch * delt;
+                    Sources[i].source.pitch = Sources[i].Pitch * timeScale;
                 }
                 else
                 {
@@ -155,7 +155,7 @@ public class UnitSoundManage : MonoBehaviour
             Sources[CloserTarget].Dialog = Dialog;
             float PitchRand = PitchVar * Random.value;
             Sources[CloserTarget].Pitch = PitchStart - (PitchVar * .5f) + PitchRand;
-            Sources[CloserTarget].source.pitch = Sources[CloserTarget].Pitch * delt;
+            Sources[CloserTarget].source.pitch = Sources[CloserTarget].Pitch * timeScale;
         }
     }
 	
