@@ -71,8 +71,7 @@ public class AudioLimit : MonoBehaviour
 			}
 			sum = Mathf.Max(sum, amp);
 		}
-		float result = sum;
-		return result;
+		return sum;
 	}
 
 	float GetPeak()
