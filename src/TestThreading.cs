@@ -37,8 +37,7 @@ public class TestThreading : MonoBehaviour {
 		for(int i=0;i<StressAmount;i++){
 			// Values are multiples of 10 from 0 to 990, so the results span 0 to about 3146.
 			randomfloats[i]=10*rnd.Next(0,100);
-			double g=5.0;
-			randomfloats[i]=(float)System.Math.Sqrt((double)randomfloats[i])*100.0f;
+			randomfloats[i]=(float)System.Math.Sqrt(randomfloats[i])*100.0f;
 		}
 	}
 	IEnumerator ThisIsAMagicalThread(){
@@ -48,8 +47,7 @@ public class TestThreading : MonoBehaviour {
 		for(int i=0;i<StressAmount;i++){
 			randomfloats[i]=10*rnd.Next(0,100);
 			//simulate longer
-			double g=5.0;
-			randomfloats[i]=(float)System.Math.Sqrt((double)randomfloats[i])*100.0f;
+			randomfloats[i]=(float)System.Math.Sqrt(randomfloats[i])*100.0f;
 		}
 		// The loop above runs before the first yield, so it is not inside the background task.
 		yield return new ForegroundTask();
